@@ -38,12 +38,12 @@ namespace LicHelper
             if (cparams.Length == 8)  reactiv = true; else  reactiv = false;
             string licFile = "";
             //export ACTRES
-            MLicHelper.eActivateResult result = MLicHelper.Activate(provider, sn, company, user, uemail, hostname, reactiv, out licFile);
+            MLicHelper.eActivateResult result = MLicHelper.Activate(sn, user, uemail, company, provider, hostname, reactiv, out licFile);
             
             session["ACTRES"] = result.ToString();
             //write online license file
             //COMMON_APPDATA
-            if ((result == MLicHelper.eActivateResult.Ok || result == MLicHelper.eActivateResult.OkReactivated) 
+            if ((result == MLicHelper.eActivateResult.OkActivated || result == MLicHelper.eActivateResult.OkReactivated) 
                 && licFile != null && licFile != string.Empty)
             {
                 string ldir = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);

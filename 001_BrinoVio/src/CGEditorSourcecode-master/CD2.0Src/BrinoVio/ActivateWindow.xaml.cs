@@ -233,7 +233,7 @@ namespace BrinoVio
                 {
                     CustomMessage.Display(this.ActivateResultToString(result), Window.GetWindow(this));
                     this.WaitingGrid.Visibility = Visibility.Hidden;
-                    if (result == MLicHelper.eActivateResult.Ok || result == MLicHelper.eActivateResult.OkReactivated)
+                    if (result == MLicHelper.eActivateResult.OkActivated || result == MLicHelper.eActivateResult.OkReactivated)
                     {
                         this.ActivateGrid.Visibility = Visibility.Hidden;
                         this.DeactivateGrid.Visibility = Visibility.Visible;
@@ -272,7 +272,7 @@ namespace BrinoVio
                 case MLicHelper.eActivateResult.FailedWrongSerial:
                     resultString = Properties.Resources.FailedWrongSerial;
                     break;
-                case MLicHelper.eActivateResult.Ok:
+                case MLicHelper.eActivateResult.OkActivated:
                     resultString = Properties.Resources.OkActivated;
                     break;
                 case MLicHelper.eActivateResult.OkReactivated:
@@ -348,7 +348,7 @@ namespace BrinoVio
                 this.WaitingGrid.Visibility = Visibility.Hidden;
             }));
 
-            if (result == MLicHelper.eDeActivateResult.Ok)
+            if (result == MLicHelper.eDeActivateResult.OkDeactivated)
             {
                 string commonAppDataFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BrinoVio");
 
@@ -401,7 +401,7 @@ namespace BrinoVio
                 case MLicHelper.eDeActivateResult.FailedWrongSerial:
                     resultString = Properties.Resources.DeFailedWrongSerial;
                     break;
-                case MLicHelper.eDeActivateResult.Ok:
+                case MLicHelper.eDeActivateResult.OkActivated:
                     resultString = Properties.Resources.OkDeactivated;
                     break;
                 default:
