@@ -401,8 +401,11 @@ namespace BrinoVio
                 case MLicHelper.eDeActivateResult.FailedWrongSerial:
                     resultString = Properties.Resources.DeFailedWrongSerial;
                     break;
-                case MLicHelper.eDeActivateResult.OkActivated:
+                case MLicHelper.eDeActivateResult.OkDeactivated:
                     resultString = Properties.Resources.OkDeactivated;
+                    break;
+                case MLicHelper.eDeActivateResult.FailedWrongChecksum:
+                    resultString = Properties.Resources.DeactivateError + " " + result;
                     break;
                 default:
                     break;
