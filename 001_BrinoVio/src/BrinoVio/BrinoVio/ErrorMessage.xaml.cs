@@ -9,6 +9,7 @@ namespace BrinoVio
     public partial class ErrorMessage : MetroWindow
     {
         private static ErrorMessage _myMessageBox;
+        public MessageBoxResult Result = MessageBoxResult.Cancel;
         public ErrorMessage()
         {
             InitializeComponent();
@@ -16,6 +17,13 @@ namespace BrinoVio
 
         private void OkClick(object sender, RoutedEventArgs e)
         {
+            Result = MessageBoxResult.OK;
+            Close();
+        }
+
+        private void NoClick(object sender, RoutedEventArgs e)
+        {
+            Result = MessageBoxResult.No;
             Close();
         }
 
