@@ -285,7 +285,7 @@ namespace BrinoVio
 
 		private void SetSettings()
 		{
-			if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "Settings.dtc"))
+			if (File.Exists(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "BrinoVio", "Settings.dtc")))
 			{
 				try
 				{
@@ -2059,7 +2059,7 @@ namespace BrinoVio
 						{
 							tabDynamic.SelectionChanged -= tabDynamic_SelectionChanged;
 							tabDynamic.SelectedIndex = mv.Number;
-							tabDynamic_SelectionChanged(null, null);
+							tabDynamic_SelectionChanged(tabDynamic, new SelectionChangedEventArgs(TabControl.SelectionChangedEvent, new object[0], new object[0]) { Source = tabDynamic });
 							tabDynamic.SelectionChanged += tabDynamic_SelectionChanged;
 
 						}

@@ -234,6 +234,7 @@ namespace BrinoVio
             }
             AskAboutTabsBox.IsChecked = MainWindow.MainSettings.AskAboutOverlay == "True";
             MuteNewTabs.IsChecked = MainWindow.MainSettings.IsMuted == "True";
+            PausePlaylistOnSwitch.IsChecked = MainWindow.MainSettings.IsPausePlaylistOnSwitch == "True";
             AutoNaming.IsChecked = MainWindow.MainSettings.IsRenaming == "True";
             LoadPreviousSession.IsChecked = MainWindow.MainSettings.IsLastTabs == "True";
             SyncStopCheckBox.IsChecked = MainWindow.MainSettings.IsSyncStop == "True";
