@@ -1296,7 +1296,7 @@ namespace BrinoVio
 			templates.Add(adding.TemplateName +
 			              MainWindow.MainSettings.Splitter +
 			              "captureFormat='"
-			              + CaptureFormat.SelectedValue + "' videoCodec='" + VideoCodec.SelectedValue + "' audioCodec='" + AudioCodec.SelectedValue + "' " +
+			              + CaptureFormat.SelectedValue + "' videoCodec='" + ((ComboBoxItem)VideoCodec.SelectedItem).Tag + "' audioCodec='" + AudioCodec.SelectedValue + "' " +
 			              Configuration.Text);
 			MainWindow.MainSettings.Templates = templates;
 			MainWindow.MainSettings.Save();
@@ -1470,7 +1470,7 @@ namespace BrinoVio
 			newWriterClass.PropsSet("jumpMaxRetryCount", "120");
 			newWriterClass.PropsSet("jumpRetryDelay", "6");
 			newWriterClass.EnableAV(1, 1);
-			newWriterClass.PluginsAdd(_synchronizer, 0);
+			newWriterClass.PluginsAdd(synchronizer, 0);
 
 			SimpleWriter newSimpleWriter = null;
 			Dispatcher.Invoke(new Action(() =>
@@ -1648,10 +1648,10 @@ namespace BrinoVio
 
 	            try
 	            {
-	                File.Move(writerName, MainWindow.MainSettings.ActionTarget + nameFromFile);
+	                File.Move(writerName, Path.Combine(MainWindow.MainSettings.ActionTarget, nameFromFile));
 	                if (newItems != null)
 	                {
-	                    newItems.FullPath = MainWindow.MainSettings.ActionTarget + nameFromFile;
+	                    newItems.FullPath = Path.Combine(MainWindow.MainSettings.ActionTarget, nameFromFile);
 	                }
 	            }
 	            catch (Exception)
@@ -1693,10 +1693,10 @@ namespace BrinoVio
 
 	            try
 	            {
-	                File.Copy(writerName, MainWindow.MainSettings.ActionTarget + nameFromFile, true);
+	                File.Copy(writerName, Path.Combine(MainWindow.MainSettings.ActionTarget, nameFromFile), true);
 	                if (newItems != null)
 	                {
-	                    newItems.FullPath = MainWindow.MainSettings.ActionTarget + nameFromFile;
+	                    newItems.FullPath = Path.Combine(MainWindow.MainSettings.ActionTarget, nameFromFile);
 	                }
 	            }
 	            catch (Exception)

@@ -540,7 +540,7 @@ namespace BrinoVio
             }
 
             string ltc;
-            MPDevice.PropsGet("ltc.audio_device", out ltc);
+            MPDevice.PropsGet("object::ltc.audio_device", out ltc);
             if (string.IsNullOrEmpty(ltc))
             {
                 LtcSourceBox.SelectedIndex = 0;
