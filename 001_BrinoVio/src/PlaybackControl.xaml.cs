@@ -312,7 +312,7 @@ namespace BrinoVio
             try
             {
                 _playlistTimer.IsEnabled = false;
-                if (CurrentItem != null) CurrentItem.FilePosSet(newValue, 0);
+                if (CurrentItem != null) CurrentItem.FilePosSet(newValue + _pointIn, 0);
                 _playlistTimer.IsEnabled = true;
             }
             catch (Exception)

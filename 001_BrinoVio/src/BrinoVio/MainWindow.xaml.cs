@@ -2527,7 +2527,7 @@ namespace BrinoVio
 			try
 			{
 				if (mdl != null && !((GeneralControl)mdl.Content).IsLiveOnly)
-					((GeneralControl)mdl.Content).tabControl1.SelectedIndex = 0;
+					((GeneralControl)mdl.Content).tabItemPlayback.IsSelected = true;
 			}
 			catch
 			{
@@ -2542,7 +2542,7 @@ namespace BrinoVio
 			try
 			{
 				if (mdl != null && !((GeneralControl)mdl.Content)._isRenderer)
-					((GeneralControl)mdl.Content).tabControl1.SelectedIndex = 1;
+					((GeneralControl)mdl.Content).tabItemCapture.IsSelected = true;
 			}
 			catch
 			{
@@ -2557,7 +2557,7 @@ namespace BrinoVio
 			try
 			{
 				if (mdl != null)
-					((GeneralControl)mdl.Content).tabControl1.SelectedIndex = 3;
+					((GeneralControl)mdl.Content).MiscTabItem.IsSelected = true;
 			}
 			catch (Exception)
 			{
@@ -2572,7 +2572,7 @@ namespace BrinoVio
 			try
 			{
 				if (mdl != null && ((GeneralControl)mdl.Content).MainPlaylist != null)
-					((GeneralControl)mdl.Content).tabControl1.SelectedIndex = 2;
+					((GeneralControl)mdl.Content).tabItemTitleDisplay.IsSelected = true;
 			}
 			catch
 			{

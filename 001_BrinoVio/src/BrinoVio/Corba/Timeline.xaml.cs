@@ -30,7 +30,7 @@ namespace BrinoVio
 
         private IMPlaylist _mPPlaylist;
         private double _interval = 60.0;
-        private ObservableCollection<PlaylistItem> playlistCollection;
+        private ObservableCollection<PlaylistItem> playlistCollection = new ObservableCollection<PlaylistItem>();
         private DispatcherTimer _timelineTimer;
         private ObservableCollection<TimelineItem> timelineCollection;
 

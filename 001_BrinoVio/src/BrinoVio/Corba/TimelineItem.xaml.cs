@@ -102,7 +102,7 @@ namespace BrinoVio
 
         private void UserControl_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            _tLineItem.FilePosSet((_duration * e.GetPosition(this).X) / Width, 0);
+            _tLineItem.FilePosSet(_inPoint + (_duration * e.GetPosition(this).X) / Width, 0);
         }
 
         public void UpdateWidth(double scaling)

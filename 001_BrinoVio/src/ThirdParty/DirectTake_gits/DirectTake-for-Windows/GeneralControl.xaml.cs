@@ -680,6 +680,7 @@ namespace BrinoVio
             }
 
             this._mainList.Clear();
+            this.timelineList.Clear();
             int cnt;
             double dDuration;
             this.MainPlaylist.PlaylistGetCount(out cnt, out dDuration);
@@ -1068,7 +1069,7 @@ namespace BrinoVio
             try
             {
                 insertIndex = -1;
-                this.MainPlaylist.PlaylistAdd(null, s + "*.*", "mformats=false", ref insertIndex, out pItem);
+                this.MainPlaylist.PlaylistAdd(null, Path.Combine(s, "*.*"), "mformats=false", ref insertIndex, out pItem);
             }
             catch
             {
