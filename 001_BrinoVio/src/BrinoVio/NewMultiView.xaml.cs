@@ -146,8 +146,8 @@ namespace BrinoVio
             if (tabItem.Tag != null)
             {
                 var structure = (MainWindow.SendedStructure)tabItem.Tag;
-                eMState state;
-                structure.Live.ObjectStateGet(out state);
+                eMState state = eMState.eMS_Stopped;
+                structure.Live?.ObjectStateGet(out state);
                 if (state == eMState.eMStarted)
                 {
                     var newMvElement = new MultiViewElement();
@@ -168,7 +168,8 @@ namespace BrinoVio
                 }
                 else
                 {
-                    structure.Playlist.ObjectStateGet(out state);
+                    state = eMState.eMS_Stopped;
+                    structure.Playlist?.ObjectStateGet(out state);
                     if (state != eMState.eMStopped)
                     {
                         var newMvElement = new MultiViewElement();
@@ -180,13 +181,13 @@ namespace BrinoVio
                         newMvElement.OpenTab += elem_OpenTab;
                         newMvElement.RemoveElem += elem_RemoveElem;
                         _elements.Insert((int)((MenuItem)sender).Tag, newMvElement);
+                        removedItems.Remove((MenuItem)sender);
+                        _elements[(int)((MenuItem)sender).Tag].Width = smallerRects[(int)((MenuItem)sender).Tag].Width;
+                        _elements[(int)((MenuItem)sender).Tag].Height = smallerRects[(int)((MenuItem)sender).Tag].Height;
+                        FillCanvas.Children.Insert(0, _elements[(int)((MenuItem)sender).Tag]);
+                        var thick = new Thickness(smallerRects[(int)((MenuItem)sender).Tag].Left, smallerRects[(int)((MenuItem)sender).Tag].Top, 0, 0);
+                        _elements[(int)((MenuItem)sender).Tag].Margin = thick;
                     }
-                    removedItems.Remove((MenuItem)sender);
-                    _elements[(int)((MenuItem)sender).Tag].Width = smallerRects[(int)((MenuItem)sender).Tag].Width;
-                    _elements[(int)((MenuItem)sender).Tag].Height = smallerRects[(int)((MenuItem)sender).Tag].Height;
-                    FillCanvas.Children.Insert(0, _elements[(int)((MenuItem)sender).Tag]);
-                    var thick = new Thickness(smallerRects[(int)((MenuItem)sender).Tag].Left, smallerRects[(int)((MenuItem)sender).Tag].Top, 0, 0);
-                    _elements[(int)((MenuItem)sender).Tag].Margin = thick;
                 }
             }
         }

@@ -26,6 +26,10 @@ namespace BrinoVio
         public TitleDisplayControl()
         {
             InitializeComponent();
+            for (int i = 0; i < _cgCompositions.Themes.Length; i++)
+            {
+                ThemesBox.Items.Add("Theme " + (i + 1));
+            }
             
         }
 
