@@ -1,12 +1,13 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace BrinoVio
 {
     /// <summary>
     /// A text block that turns into a text box while IsInEditMode (the tab name in a tab header).
-    /// Enter or leaving edit mode keeps the typed text in Text; Escape drops it.
+    /// Enter, or the owner setting IsInEditMode back to false, keeps the typed text in Text; Escape drops it.
     /// </summary>
     public class EditableTextBlock : UserControl
     {
@@ -27,7 +28,6 @@ namespace BrinoVio
             _textBlock = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
             _textBox = new TextBox { MinWidth = 40 };
             _textBox.KeyDown += TextBox_KeyDown;
-            _textBox.LostKeyboardFocus += (sender, e) => IsInEditMode = false;
             Content = _textBlock;
         }
 
@@ -56,7 +56,7 @@ namespace BrinoVio
                 block._isCancelled = false;
                 block._textBox.Text = block.Text;
                 block.Content = block._textBox;
-                block.Dispatcher.BeginInvoke(new System.Action(() =>
+                block.Dispatcher.BeginInvoke(DispatcherPriority.Input, new System.Action(() =>
                 {
                     block._textBox.Focus();
                     block._textBox.SelectAll();
