@@ -1,0 +1,114 @@
+// Stand-in for the file side of the Medialooks MPlatform objects (MPLATFORMLib) that play media:
+// the file name, in/out points, position, rate and play/pause/stop. No media is decoded, so the
+// duration of a file is unknown (0) and the position stays where the code sets it.
+using System.Xml.Linq;
+
+namespace MPLATFORMLib
+{
+    public abstract class MFileBase : MObjectBase, IMFile
+    {
+        private string _path = string.Empty;
+        private double _in;
+        private double _out;
+        private double _pos;
+        private double _rate = 1.0;
+
+        /// <summary>Length of the media in seconds; 0 when unknown.</summary>
+        protected virtual double Duration => 0.0;
+
+        protected override double FramePosition => _pos;
+
+        internal double Position => _pos;
+
+        internal double InPoint => _in;
+
+        /// <summary>Seconds the object plays: from in to out, or to its end when no out point is set.</summary>
+        internal double PlayTime => _out > _in ? _out - _in : System.Math.Max(0.0, Duration - _in);
+
+        /// <summary>Opens a file (its props as "name=value" pairs); the object is then stopped.</summary>
+        public void FileNameSet(string bsPath, string bsProps)
+        {
+            _path = bsPath ?? string.Empty;
+            PropsSetFromString(bsProps);
+            State = eMState.eMS_Stopped;
+        }
+
+        public void FileNameGet(out string pbsPath)
+        {
+            pbsPath = _path;
+        }
+
+        public void FileInOutSet(double dblIn, double dblOut)
+        {
+            _in = dblIn;
+            _out = dblOut;
+        }
+
+        public void FileInOutGet(out double pdblIn, out double pdblOut, out double pdblDuration)
+        {
+            pdblIn = _in;
+            pdblOut = _out;
+            pdblDuration = Duration;
+        }
+
+        public void FilePosSet(double dblPos, double dblTime)
+        {
+            _pos = dblPos;
+        }
+
+        public void FilePosGet(out double pdblPos)
+        {
+            pdblPos = _pos;
+        }
+
+        public void FileRateSet(double dblRate)
+        {
+            _rate = dblRate;
+        }
+
+        public void FileRateGet(out double pdblRate)
+        {
+            pdblRate = _rate;
+        }
+
+        public void FilePlayStart()
+        {
+            State = eMState.eMS_Running;
+        }
+
+        public void FilePlayPause(double dblTime)
+        {
+            State = eMState.eMS_Paused;
+        }
+
+        public virtual void FilePlayStop(double dblTime)
+        {
+            State = eMState.eMS_Stopped;
+        }
+
+        /// <summary>The frame at a position of the file.</summary>
+        public void FileFrameGet(double dblPos, double dblTime, out MFrame ppFrame)
+        {
+            ppFrame = MakeFrame(dblPos);
+        }
+
+        /// <summary>Writes path, in/out and position beside name, props and devices.</summary>
+        internal void SaveFile(XElement xml)
+        {
+            SaveState(xml);
+            xml.SetAttributeValue("path", _path);
+            xml.SetAttributeValue("in", ToXmlNumber(_in));
+            xml.SetAttributeValue("out", ToXmlNumber(_out));
+            xml.SetAttributeValue("pos", ToXmlNumber(_pos));
+        }
+
+        internal void LoadFile(XElement xml)
+        {
+            LoadState(xml);
+            _path = (string)xml.Attribute("path") ?? string.Empty;
+            _in = FromXmlNumber(xml.Attribute("in"));
+            _out = FromXmlNumber(xml.Attribute("out"));
+            _pos = FromXmlNumber(xml.Attribute("pos"));
+        }
+    }
+}

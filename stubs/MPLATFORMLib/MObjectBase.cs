@@ -1,0 +1,435 @@
+// Stand-in for what all Medialooks MPlatform objects (MPLATFORMLib) have in common: object name and state,
+// props, video/audio formats, devices, plugins, the OnEvent event, frames and persistence.
+// No video is decoded, captured or shown: frames are black frames of the object's video format,
+// handed out at its frame rate. There is no hardware: the only video input is "<None>".
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Xml.Linq;
+
+namespace MPLATFORMLib
+{
+    public abstract class MObjectBase : IMObject, IMProps, IMFormat
+    {
+        /// <summary>The video format of frames when the code has set none: 1920x1080, 25 frames per second.</summary>
+        internal static readonly M_VID_PROPS DefaultVideo = new M_VID_PROPS
+        {
+            eVideoFormat = eMVideoFormat.eMVF_HD1080_25p,
+            fccType = eMFCC.eMFCC_ARGB32,
+            nWidth = 1920,
+            nHeight = 1080,
+            nRowBytes = 1920 * 4,
+            eInterlace = eMInterlace.eMI_Progressive,
+            nAspectX = 16,
+            nAspectY = 9,
+            dblRate = 25.0
+        };
+
+        private static readonly Stopwatch Clock = Stopwatch.StartNew();
+
+        protected readonly object Sync = new object();
+        private readonly List<string> _propNames = new List<string>();
+        private readonly Dictionary<string, string> _props = new Dictionary<string, string>();
+        private readonly Dictionary<eMFormatType, M_VID_PROPS> _videoFormats = new Dictionary<eMFormatType, M_VID_PROPS>();
+        private readonly Dictionary<eMFormatType, M_AUD_PROPS> _audioFormats = new Dictionary<eMFormatType, M_AUD_PROPS>();
+        private readonly Dictionary<string, string[]> _devices = new Dictionary<string, string[]>();
+        private readonly List<object> _plugins = new List<object>();
+        private string _name = string.Empty;
+        private string _virtualSourceName;
+
+        public event IMEvents_OnEventEventHandler OnEvent;
+
+        protected eMState State { get; set; } = eMState.eMS_Closed;
+
+        /// <summary>The source the object was started with (ObjectStart).</summary>
+        protected object Source { get; set; }
+
+        #region Object
+
+        public void ObjectNameSet(string bsName)
+        {
+            _name = bsName ?? string.Empty;
+        }
+
+        public void ObjectNameGet(out string pbsName)
+        {
+            pbsName = _name;
+        }
+
+        public void ObjectStateGet(out eMState peState)
+        {
+            peState = State;
+        }
+
+        public virtual void ObjectStart(object pSource)
+        {
+            Source = pSource;
+            State = eMState.eMS_Running;
+        }
+
+        public virtual void ObjectClose()
+        {
+            State = eMState.eMS_Closed;
+        }
+
+        /// <summary>Offers the object to others as a virtual source under the given name.</summary>
+        public void ObjectVirtualSourceCreate(int nReserved, string bsName, string bsProps)
+        {
+            _virtualSourceName = bsName;
+        }
+
+        protected void RaiseEvent(string bsChannelID, string bsEventName, string bsEventParam, object pEventObject)
+        {
+            OnEvent?.Invoke(bsChannelID, bsEventName, bsEventParam, pEventObject);
+        }
+
+        #endregion
+
+        #region Props
+
+        public void PropsSet(string bsName, string bsValue)
+        {
+            lock (Sync)
+            {
+                if (!_props.ContainsKey(bsName))
+                {
+                    _propNames.Add(bsName);
+                }
+                _props[bsName] = bsValue ?? string.Empty;
+            }
+        }
+
+        public void PropsGet(string bsName, out string pbsValue)
+        {
+            lock (Sync)
+            {
+                pbsValue = _props.TryGetValue(bsName, out string value) ? value : string.Empty;
+            }
+        }
+
+        /// <summary>Number of child nodes of a node of the props tree ("a::b::c"); "" is the root.</summary>
+        public void PropsGetCount(string bsNodeName, out int pnCount)
+        {
+            pnCount = ChildNodes(bsNodeName).Count;
+        }
+
+        public void PropsGetByIndex(string bsNodeName, int nIndex, out string pbsName, out string pbsValue, out int pnChildCount)
+        {
+            List<string> children = ChildNodes(bsNodeName);
+            pbsName = children[nIndex];
+            string fullName = string.IsNullOrEmpty(bsNodeName) ? pbsName : bsNodeName + "::" + pbsName;
+            PropsGet(fullName, out pbsValue);
+            pnChildCount = ChildNodes(fullName).Count;
+        }
+
+        private List<string> ChildNodes(string node)
+        {
+            string prefix = string.IsNullOrEmpty(node) ? string.Empty : node + "::";
+            lock (Sync)
+            {
+                return _propNames.Where(name => name.StartsWith(prefix, StringComparison.Ordinal) && name.Length > prefix.Length)
+                    .Select(name => name.Substring(prefix.Length))
+                    .Select(rest => rest.IndexOf("::", StringComparison.Ordinal) < 0 ? rest : rest.Substring(0, rest.IndexOf("::", StringComparison.Ordinal)))
+                    .Distinct()
+                    .ToList();
+            }
+        }
+
+        /// <summary>Sets the props of a "name=value name='value'" string.</summary>
+        internal void PropsSetFromString(string props)
+        {
+            foreach (Match match in Regex.Matches(props ?? string.Empty, @"([^\s=]+)=(?:'([^']*)'|(\S*))"))
+            {
+                PropsSet(match.Groups[1].Value, match.Groups[2].Success ? match.Groups[2].Value : match.Groups[3].Value);
+            }
+        }
+
+        #endregion
+
+        #region Formats
+
+        public void FormatVideoGet(eMFormatType eType, out M_VID_PROPS pProps, out int pnIndex, out string pbsName)
+        {
+            lock (Sync)
+            {
+                pProps = _videoFormats.TryGetValue(eType, out M_VID_PROPS props) ? props : DefaultVideo;
+            }
+            pnIndex = -1;
+            pbsName = pProps.eVideoFormat.ToString();
+        }
+
+        public void FormatVideoSet(eMFormatType eType, ref M_VID_PROPS pProps)
+        {
+            lock (Sync)
+            {
+                _videoFormats[eType] = pProps;
+            }
+        }
+
+        /// <summary>The formats to choose from: the stand-in has no devices or encoders that would offer any.</summary>
+        public void FormatVideoGetCount(eMFormatType eType, out int pnCount)
+        {
+            pnCount = 0;
+        }
+
+        public void FormatVideoGetByIndex(eMFormatType eType, int nIndex, out M_VID_PROPS pProps, out string pbsName)
+        {
+            throw new ArgumentOutOfRangeException(nameof(nIndex), nIndex, "There are no video formats to choose from.");
+        }
+
+        public void FormatAudioGet(eMFormatType eType, out M_AUD_PROPS pProps, out int pnIndex, out string pbsName)
+        {
+            lock (Sync)
+            {
+                _audioFormats.TryGetValue(eType, out pProps);
+            }
+            pnIndex = -1;
+            pbsName = pProps.nChannels + " ch, " + pProps.nSamplesPerSec + " Hz, " + pProps.nBitsPerSample + " bit";
+        }
+
+        public void FormatAudioSet(eMFormatType eType, ref M_AUD_PROPS pProps)
+        {
+            lock (Sync)
+            {
+                _audioFormats[eType] = pProps;
+            }
+        }
+
+        #endregion
+
+        #region Devices
+
+        /// <summary>The devices of a type ("video", "ext_audio", "renderer", ...) this object can use.</summary>
+        protected virtual string[] DeviceList(string bsDevType)
+        {
+            return new string[0];
+        }
+
+        /// <summary>The devices of a live source: no hardware, so the video input is "&lt;None&gt;" only.</summary>
+        protected static string[] LiveDevices(string bsDevType)
+        {
+            return bsDevType == "video" ? new[] { "<None>" } : new string[0];
+        }
+
+        public void DeviceGetCount(int nReserved, string bsDevType, out int pnCount)
+        {
+            pnCount = DeviceList(bsDevType).Length;
+        }
+
+        public void DeviceGetByIndex(int nReserved, string bsDevType, int nIndex, out string pbsName, out string pbsParam)
+        {
+            pbsName = DeviceList(bsDevType)[nIndex];
+            pbsParam = string.Empty;
+        }
+
+        /// <summary>Chooses a device of a type; "" chooses none. A device not in the list can't be chosen.</summary>
+        public virtual void DeviceSet(string bsDevType, string bsName, string bsParam)
+        {
+            if (!string.IsNullOrEmpty(bsName) && Array.IndexOf(DeviceList(bsDevType), bsName) < 0)
+            {
+                throw new ArgumentException("There is no " + bsDevType + " device '" + bsName + "'.", nameof(bsName));
+            }
+            lock (Sync)
+            {
+                _devices[bsDevType] = new[] { bsName ?? string.Empty, bsParam ?? string.Empty };
+            }
+        }
+
+        public void DeviceGet(string bsDevType, out string pbsName, out string pbsParam, out int pnIndex)
+        {
+            lock (Sync)
+            {
+                string[] device = _devices.TryGetValue(bsDevType, out string[] chosen) ? chosen : new[] { string.Empty, string.Empty };
+                pbsName = device[0];
+                pbsParam = device[1];
+            }
+            pnIndex = Array.IndexOf(DeviceList(bsDevType), pbsName);
+        }
+
+        /// <summary>Would show the property pages of the chosen device; there is no device that has any.</summary>
+        public void DeviceShowProps(string bsDevType, string bsPropsType, long hWnd)
+        {
+            throw new InvalidOperationException("There is no " + bsDevType + " device with property pages.");
+        }
+
+        #endregion
+
+        #region Plugins
+
+        public void PluginsAdd(object pPlugin, int nUsage)
+        {
+            lock (Sync)
+            {
+                _plugins.Add(pPlugin);
+            }
+        }
+
+        public void PluginsRemove(object pPlugin)
+        {
+            lock (Sync)
+            {
+                _plugins.Remove(pPlugin);
+            }
+        }
+
+        #endregion
+
+        #region Frames
+
+        /// <summary>The position (seconds) the frames of this object show.</summary>
+        protected virtual double FramePosition => 0.0;
+
+        /// <summary>The video format of this object's frames: its output (else input) format, blanks filled from the default.</summary>
+        private M_VID_PROPS FrameVideoProps()
+        {
+            M_VID_PROPS props;
+            lock (Sync)
+            {
+                if (!_videoFormats.TryGetValue(eMFormatType.eMFT_Output, out props) && !_videoFormats.TryGetValue(eMFormatType.eMFT_Input, out props))
+                {
+                    props = DefaultVideo;
+                }
+            }
+            if (props.nWidth <= 0 || props.nHeight == 0)
+            {
+                props.nWidth = DefaultVideo.nWidth;
+                props.nHeight = DefaultVideo.nHeight;
+            }
+            if (props.dblRate <= 0)
+            {
+                props.dblRate = DefaultVideo.dblRate;
+            }
+            props.fccType = eMFCC.eMFCC_ARGB32;
+            props.nRowBytes = props.nWidth * 4;
+            return props;
+        }
+
+        /// <summary>A frame of this object showing the given position (seconds).</summary>
+        protected MFrame MakeFrame(double position)
+        {
+            M_AUD_PROPS audio;
+            lock (Sync)
+            {
+                if (!_audioFormats.TryGetValue(eMFormatType.eMFT_Output, out audio))
+                {
+                    _audioFormats.TryGetValue(eMFormatType.eMFT_Input, out audio);
+                }
+            }
+            return new MFrameClass(FrameVideoProps(), audio, position);
+        }
+
+        /// <summary>The frame the object shows now.</summary>
+        public void ObjectFrameGet(out MFrame ppFrame, string bsChannel)
+        {
+            ppFrame = MakeFrame(FramePosition);
+        }
+
+        /// <summary>Waits for the object's next frame (at its frame rate) and hands it out; the cookie numbers the frames.</summary>
+        public void SourceFrameGetEx(ref long pnCookie, int nTimeoutMs, ref MFrame ppFrame, int nFlags)
+        {
+            double period = 1.0 / FrameVideoProps().dblRate;
+            double now = Clock.Elapsed.TotalSeconds;
+            long next = (long)Math.Floor(now / period) + 1;
+            int waitMs = (int)Math.Ceiling((next * period - now) * 1000.0);
+            if (nTimeoutMs >= 0 && waitMs > nTimeoutMs)
+            {
+                Thread.Sleep(nTimeoutMs);
+                throw new TimeoutException("No frame within " + nTimeoutMs + " ms.");
+            }
+            Thread.Sleep(Math.Max(0, waitMs));
+            pnCookie = next;
+            ppFrame = MakeFrame(FramePosition);
+        }
+
+        #endregion
+
+        #region Persistence
+
+        public void PersistSaveToString(string bsNode, out string pbsXml, string bsProps)
+        {
+            pbsXml = Save().ToString();
+        }
+
+        public void PersistSaveToFile(string bsNode, string bsPath, string bsProps)
+        {
+            Save().Save(bsPath);
+        }
+
+        /// <summary>Loads what PersistSaveToString/PersistSaveToFile saved: from XML text or from a file of that name.</summary>
+        public void PersistLoad(string bsNode, string bsXmlOrPath, string bsProps)
+        {
+            if (string.IsNullOrWhiteSpace(bsXmlOrPath))
+            {
+                return;
+            }
+            XElement xml = bsXmlOrPath.TrimStart().StartsWith("<", StringComparison.Ordinal)
+                ? XElement.Parse(bsXmlOrPath)
+                : XElement.Load(bsXmlOrPath);
+            Load(xml);
+        }
+
+        protected virtual XElement Save()
+        {
+            var xml = new XElement(GetType().Name);
+            SaveState(xml);
+            return xml;
+        }
+
+        protected virtual void Load(XElement xml)
+        {
+            LoadState(xml);
+        }
+
+        /// <summary>Writes name, props and chosen devices.</summary>
+        internal void SaveState(XElement xml)
+        {
+            lock (Sync)
+            {
+                xml.SetAttributeValue("name", _name);
+                foreach (string name in _propNames)
+                {
+                    xml.Add(new XElement("prop", new XAttribute("name", name), new XAttribute("value", _props[name])));
+                }
+                foreach (KeyValuePair<string, string[]> device in _devices)
+                {
+                    xml.Add(new XElement("device", new XAttribute("type", device.Key), new XAttribute("name", device.Value[0]), new XAttribute("param", device.Value[1])));
+                }
+            }
+        }
+
+        internal void LoadState(XElement xml)
+        {
+            lock (Sync)
+            {
+                _name = (string)xml.Attribute("name") ?? string.Empty;
+                _propNames.Clear();
+                _props.Clear();
+                _devices.Clear();
+            }
+            foreach (XElement prop in xml.Elements("prop"))
+            {
+                PropsSet((string)prop.Attribute("name"), (string)prop.Attribute("value"));
+            }
+            foreach (XElement device in xml.Elements("device"))
+            {
+                DeviceSet((string)device.Attribute("type"), (string)device.Attribute("name"), (string)device.Attribute("param"));
+            }
+        }
+
+        internal static string ToXmlNumber(double value)
+        {
+            return value.ToString("R", CultureInfo.InvariantCulture);
+        }
+
+        internal static double FromXmlNumber(XAttribute attribute)
+        {
+            return attribute == null ? 0.0 : double.Parse(attribute.Value, CultureInfo.InvariantCulture);
+        }
+
+        #endregion
+    }
+}

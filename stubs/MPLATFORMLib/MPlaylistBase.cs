@@ -1,0 +1,233 @@
+// Stand-in for the playlist side of the Medialooks MPlatform SDK (MPLATFORMLib): a list of items with a
+// current item and a background item, shared by the playlist object and by items that are sub-playlists.
+// Persistence writes and reads the items (a plain XML format of this stand-in).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace MPLATFORMLib
+{
+    public abstract class MPlaylistBase : MFileBase, IMPlaylist
+    {
+        private readonly List<ItemObject> _items = new List<ItemObject>();
+        private ItemObject _background;
+        private int _current;
+
+        /// <summary>A playlist lasts as long as its items play.</summary>
+        protected override double Duration
+        {
+            get
+            {
+                lock (Sync)
+                {
+                    return _items.Sum(item => item.PlayTime);
+                }
+            }
+        }
+
+        /// <summary>A playlist shows its current item at that item's position.</summary>
+        protected override double FramePosition
+        {
+            get
+            {
+                lock (Sync)
+                {
+                    return _current < _items.Count ? _items[_current].Position : base.FramePosition;
+                }
+            }
+        }
+
+        internal int IndexOf(ItemObject item)
+        {
+            lock (Sync)
+            {
+                return _items.IndexOf(item);
+            }
+        }
+
+        /// <summary>Where the item at an index starts in the playlist (seconds).</summary>
+        internal double OffsetOf(int index)
+        {
+            lock (Sync)
+            {
+                return _items.Take(index).Sum(item => item.PlayTime);
+            }
+        }
+
+        /// <summary>Adds an item at an index (-1: at the end) and gives back the index it got.</summary>
+        public void PlaylistAdd(object pSource, string bsPath, string bsProps, ref int pnIndex, out MItem ppItem)
+        {
+            ItemObject item = ItemObject.Create(this, pSource, bsPath, bsProps);
+            lock (Sync)
+            {
+                if (pnIndex < 0 || pnIndex > _items.Count)
+                {
+                    pnIndex = _items.Count;
+                }
+                _items.Insert(pnIndex, item);
+                if (pnIndex <= _current && _items.Count > 1)
+                {
+                    _current++;
+                }
+            }
+            ppItem = item;
+        }
+
+        public void PlaylistGetCount(out int pnCount, out double pdblDuration)
+        {
+            lock (Sync)
+            {
+                pnCount = _items.Count;
+                pdblDuration = Duration;
+            }
+        }
+
+        /// <summary>The item at an index (-1: the current item), where it starts and its path.</summary>
+        public void PlaylistGetByIndex(int nIndex, out double pdblPos, out string pbsName, out MItem ppItem)
+        {
+            lock (Sync)
+            {
+                int index = nIndex < 0 ? _current : nIndex;
+                ItemObject item = _items[index];
+                pdblPos = OffsetOf(index);
+                item.FileNameGet(out pbsName);
+                ppItem = item;
+            }
+        }
+
+        /// <summary>The current item, the next one (-1: none), the position in the item and in the playlist.</summary>
+        public void PlaylistPosGet(out int pnIndex, out int pnNextIndex, out double pdblItemPos, out double pdblPlaylistPos)
+        {
+            lock (Sync)
+            {
+                pnIndex = _current;
+                pnNextIndex = _current + 1 < _items.Count ? _current + 1 : -1;
+                pdblItemPos = 0.0;
+                pdblPlaylistPos = 0.0;
+                if (_current < _items.Count)
+                {
+                    ItemObject item = _items[_current];
+                    item.FilePosGet(out pdblItemPos);
+                    pdblPlaylistPos = OffsetOf(_current) + Math.Max(0.0, pdblItemPos - item.InPoint);
+                }
+            }
+        }
+
+        /// <summary>Makes the item at an index the current one, at a position; raises "switch" "to".</summary>
+        public void PlaylistPosSet(int nIndex, double dblPos, double dblTime)
+        {
+            ItemObject item;
+            lock (Sync)
+            {
+                item = _items[nIndex];
+                _current = nIndex;
+            }
+            item.FilePosSet(dblPos, dblTime);
+            RaiseEvent("MPlaylist", "switch", "to", item);
+        }
+
+        public void PlaylistRemove(MItem pItem)
+        {
+            lock (Sync)
+            {
+                int index = _items.IndexOf(pItem as ItemObject);
+                if (index < 0)
+                {
+                    throw new ArgumentException("The item is not in this playlist.", nameof(pItem));
+                }
+                _items.RemoveAt(index);
+                if (index < _current || _current >= _items.Count)
+                {
+                    _current = Math.Max(0, _current - 1);
+                }
+            }
+        }
+
+        /// <summary>Moves the item at an index by an offset (kept within the list).</summary>
+        public void PlaylistReorder(int nIndex, int nOffset)
+        {
+            lock (Sync)
+            {
+                ItemObject item = _items[nIndex];
+                ItemObject current = _current < _items.Count ? _items[_current] : null;
+                int newIndex = Math.Max(0, Math.Min(_items.Count - 1, nIndex + nOffset));
+                _items.RemoveAt(nIndex);
+                _items.Insert(newIndex, item);
+                if (current != null)
+                {
+                    _current = _items.IndexOf(current);
+                }
+            }
+        }
+
+        /// <summary>Sets the item shown when nothing plays; no source and no path clear it.</summary>
+        public void PlaylistBackgroundSet(object pSource, string bsPath, string bsProps, out MItem ppItem)
+        {
+            ItemObject background = pSource == null && string.IsNullOrEmpty(bsPath)
+                ? null
+                : ItemObject.Create(this, pSource, bsPath, bsProps);
+            lock (Sync)
+            {
+                _background = background;
+            }
+            ppItem = background;
+        }
+
+        public void PlaylistBackgroundGet(out string pbsPath, out MItem ppItem)
+        {
+            ItemObject background;
+            lock (Sync)
+            {
+                background = _background;
+            }
+            pbsPath = string.Empty;
+            background?.FileNameGet(out pbsPath);
+            ppItem = background;
+        }
+
+        protected override XElement Save()
+        {
+            var xml = new XElement(GetType().Name);
+            SaveList(xml);
+            return xml;
+        }
+
+        protected override void Load(XElement xml)
+        {
+            LoadList(xml);
+        }
+
+        /// <summary>Writes the file state, the items, the background and the current index.</summary>
+        internal void SaveList(XElement xml)
+        {
+            SaveFile(xml);
+            lock (Sync)
+            {
+                xml.SetAttributeValue("current", _current);
+                foreach (ItemObject item in _items)
+                {
+                    xml.Add(item.SaveItem("item"));
+                }
+                if (_background != null)
+                {
+                    xml.Add(_background.SaveItem("background"));
+                }
+            }
+        }
+
+        internal void LoadList(XElement xml)
+        {
+            LoadFile(xml);
+            List<ItemObject> items = xml.Elements("item").Select(item => ItemObject.Load(this, item)).ToList();
+            XElement background = xml.Element("background");
+            lock (Sync)
+            {
+                _items.Clear();
+                _items.AddRange(items);
+                _background = background == null ? null : ItemObject.Load(this, background);
+                _current = Math.Max(0, Math.Min(_items.Count - 1, (int?)xml.Attribute("current") ?? 0));
+            }
+        }
+    }
+}
