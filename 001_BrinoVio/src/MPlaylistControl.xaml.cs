@@ -72,7 +72,7 @@ namespace BrinoVio
 
                     TagItem.ItemTypeGet(out ItemType);
 
-                    if (ItemType == eMItemType.MI_COMMAND)
+                    if (ItemType == eMItemType.eMPIT_Command)
                     {
                         TagItem.ItemCommandSet(Name, value, null);
                         _inparams = value;
@@ -336,7 +336,7 @@ namespace BrinoVio
 
                 newItem.Position =  MHelpers.ToString(pcXOffset);
 
-                if (pdwType != eMItemType.MI_COMMAND)
+                if (pdwType != eMItemType.eMPIT_Command)
                 {
                     string name = pbsName.Substring(pbsName.LastIndexOf('\\') + 1);
 
@@ -379,7 +379,7 @@ namespace BrinoVio
             string vDevPath;
             int vVideoPinNum;
 
-            if (devState == eMState.DS_PREPARED)
+            if (devState == eMState.eMS_Running)
             {
                 ((IMDevice)itemLive).DeviceGet("video", out devName, out vDevPath, out vVideoPinNum);
             }
@@ -500,7 +500,7 @@ namespace BrinoVio
 
             switch (type)
             {
-                case eMItemType.MI_FILE:
+                case eMItemType.eMPIT_File:
                 {
                     FormFileName fileWnd = new FormFileName {Owner = GetWindow(this), isSubPlaylist = true};
                     fileWnd.SetControlledObject((MFile)item);
@@ -520,7 +520,7 @@ namespace BrinoVio
                     _subplaylistItems[PlaylistTable.SelectedIndex].TagItem = item;
                 }
                 break;
-                case eMItemType.MI_LIVE:
+                case eMItemType.eMPIT_Live:
                 {
                     FormLive liveWnd = new FormLive {m_pDevice = item, Owner = GetWindow(this)};
                     liveWnd.ShowDialog();
@@ -532,7 +532,7 @@ namespace BrinoVio
                     string vDevPath;
                     int vVideoPinNum;
 
-                    if (devState == eMState.DS_PREPARED)
+                    if (devState == eMState.eMS_Running)
                     {
                         ((IMDevice)(object)item).DeviceGet("video", out devName, out vDevPath, out vVideoPinNum);
                     }
@@ -545,13 +545,13 @@ namespace BrinoVio
                     _subplaylistItems[PlaylistTable.SelectedIndex].TagItem = item;
                 }
                 break;
-                case eMItemType.MI_PLAYLIST:
+                case eMItemType.eMPIT_Playlist:
                     {
                         FormPlaylist playlistWnd = new FormPlaylist { MpPlaylist = (IMPlaylist)item, Owner = GetWindow(this) };
                         playlistWnd.ShowDialog();
                     }
                     break;
-                case eMItemType.MI_COMMAND:
+                case eMItemType.eMPIT_Command:
                 {
                     FormCommand commandWnd = new FormCommand { MPPlaylistItem = item, Owner = GetWindow(this) };
                     commandWnd.ShowDialog();

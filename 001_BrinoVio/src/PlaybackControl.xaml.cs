@@ -207,7 +207,7 @@ namespace BrinoVio
             eMItemType itemType;
             item.ItemTypeGet(out itemType);
             Parameters.Text = BrinoVio.Properties.Resources.PLItemType + " " + MHelpers.TypeToString(itemType)+". ";
-            if (itemType != eMItemType.M_ITEM_TYPE_MAIN_INPUT)
+            if (itemType != eMItemType.eMPIT_Live)
             {
                 double itemInPoint, fileOut, mDuration;
                 item.FileInOutGet(out itemInPoint, out fileOut, out mDuration);
@@ -218,8 +218,8 @@ namespace BrinoVio
                 M_VID_PROPS mVidProps;
                 M_AUD_PROPS mAudProps;
                 string bsLocation;
-                item.FormatVideoGet(eMFormatType.M_FORMAT_TYPE_PRIVATE, out mVidProps, out mainInput, out bsLocation);
-                item.FormatAudioGet(eMFormatType.M_FORMAT_TYPE_PRIVATE, out mAudProps, out mainInput, out bsLocation);
+                item.FormatVideoGet(eMFormatType.eMFT_Input, out mVidProps, out mainInput, out bsLocation);
+                item.FormatAudioGet(eMFormatType.eMFT_Input, out mAudProps, out mainInput, out bsLocation);
                 string mDur;
                 TimeSpan span = TimeSpan.FromSeconds(mDuration);
                 var dateTimeForDuration = new DateTime(span.Ticks);
@@ -489,8 +489,8 @@ namespace BrinoVio
         private void ButtonFwd_Click(object sender, RoutedEventArgs e)
         {
             eMState pState=new eMState();
-            _mainPlaylist.ObjectStateGet(ref pState);
-            if (pState != eMState.M_STATE_PLAY)
+            _mainPlaylist.ObjectStateGet(out pState);
+            if (pState != eMState.eMS_Running)
             {
                 _mainPlaylist.FilePlayStart();
                 _playlistTimer.Start();
@@ -502,8 +502,8 @@ namespace BrinoVio
         private void ButtonRwd_Click(object sender, RoutedEventArgs e)
         {
             eMState pState = new eMState();
-            _mainPlaylist.ObjectStateGet(ref pState);
-            if (pState != eMState.M_STATE_PLAY)
+            _mainPlaylist.ObjectStateGet(out pState);
+            if (pState != eMState.eMS_Running)
             {
                 _mainPlaylist.FilePlayStart();
                 _playlistTimer.Start();
@@ -569,8 +569,8 @@ namespace BrinoVio
         private void ButtonFrameFwd_Click(object sender, RoutedEventArgs e)
         {
             eMState pState = new eMState();
-            _mainPlaylist.ObjectStateGet(ref pState);
-            if (pState == eMState.M_STATE_PLAY)
+            _mainPlaylist.ObjectStateGet(out pState);
+            if (pState == eMState.eMS_Running)
                 _mainPlaylist.FilePlayPause(0);
             _mainPlaylist.FileRateSet(1);
             _mainPlaylist.FilePlayPause(0);
@@ -579,8 +579,8 @@ namespace BrinoVio
         private void ButtonFrameBack_Click(object sender, RoutedEventArgs e)
         {
             eMState pState = new eMState();
-            _mainPlaylist.ObjectStateGet(ref pState);
-            if (pState == eMState.M_STATE_PLAY)
+            _mainPlaylist.ObjectStateGet(out pState);
+            if (pState == eMState.eMS_Running)
                 _mainPlaylist.FilePlayPause(0);
             double speed;
             _mainPlaylist.FileRateGet(out speed);
@@ -615,8 +615,8 @@ namespace BrinoVio
         private void SlowFWDPlayback(object sender, RoutedEventArgs e)
         {
             eMState pState = new eMState();
-            _mainPlaylist.ObjectStateGet(ref pState);
-            if (pState != eMState.M_STATE_PLAY)
+            _mainPlaylist.ObjectStateGet(out pState);
+            if (pState != eMState.eMS_Running)
             {
                 _mainPlaylist.FilePlayStart();
                 _playlistTimer.Start();
@@ -629,8 +629,8 @@ namespace BrinoVio
         private void SlowBackPlayback(object sender, RoutedEventArgs e)
         {
             eMState pState = new eMState();
-            _mainPlaylist.ObjectStateGet(ref pState);
-            if (pState != eMState.M_STATE_PLAY)
+            _mainPlaylist.ObjectStateGet(out pState);
+            if (pState != eMState.eMS_Running)
             {
                 _mainPlaylist.FilePlayStart();
                 _playlistTimer.Start();

@@ -69,17 +69,17 @@ namespace BrinoVio
             if (editerSetting.eScaleType == (eMScaleType)item.Tag)
                 ScaleTypeBox.SelectedItem = item;
 
-            item = new ComboBoxItem { Content = Properties.Resources.Crop, Tag = eMScaleType.eMST_OverScan };
+            item = new ComboBoxItem { Content = Properties.Resources.Crop, Tag = eMScaleType.eMST_Crop };
             ScaleTypeBox.Items.Add(item);
             if (editerSetting.eScaleType == (eMScaleType)item.Tag)
                 ScaleTypeBox.SelectedItem = item;
 
-            item = new ComboBoxItem { Content = Properties.Resources.Letter, Tag = eMScaleType.eMST_UnderScan };
+            item = new ComboBoxItem { Content = Properties.Resources.Letter, Tag = eMScaleType.eMST_LetterBox };
             ScaleTypeBox.Items.Add(item);
             if (editerSetting.eScaleType == (eMScaleType)item.Tag)
                 ScaleTypeBox.SelectedItem = item;
 
-            item = new ComboBoxItem { Content = Properties.Resources.None, Tag = eMScaleType.eMST_Off };
+            item = new ComboBoxItem { Content = Properties.Resources.None, Tag = eMScaleType.eMST_None };
             ScaleTypeBox.Items.Add(item);
             if (editerSetting.eScaleType == (eMScaleType)item.Tag)
                 ScaleTypeBox.SelectedItem = item;

@@ -766,7 +766,7 @@ namespace BrinoVio
 		{
 			RaiseEvent(new RoutedEventArgs(StartCaptureControlEvent));
 			eMState state = default(eMState);
-			_mainWriter.ObjectStateGet(ref state);
+			_mainWriter.ObjectStateGet(out state);
 			if (state == eMState.eMS_Paused)
 			{
 				_mainWriter.ObjectStart(_mainObject);
@@ -904,7 +904,7 @@ namespace BrinoVio
 			{
 				UpdateStatus(_mainWriter);
 				eMState state = default(eMState);
-				_mainWriter.ObjectStateGet(ref state);
+				_mainWriter.ObjectStateGet(out state);
 				switch (state)
 				{
 					case eMState.eMS_Running:
@@ -957,7 +957,7 @@ namespace BrinoVio
 		private void UpdateStatus(MWriterClass pCapture)
 		{
 			eMState state = default(eMState);
-			pCapture.ObjectStateGet(ref state);
+			pCapture.ObjectStateGet(out state);
 			WriterStateLabel.Content = MHelpers.StateToString(state);
 			string text = Properties.Resources.WSState + MHelpers.StateToString(state) + " ";
 			string path;
@@ -1122,7 +1122,7 @@ namespace BrinoVio
 			if (StartTimeDurCheckBox.IsChecked == true)
 			{
 				eMState state = default(eMState);
-				_mainWriter.ObjectStateGet(ref state);
+				_mainWriter.ObjectStateGet(out state);
 				if (state == eMState.eMS_Running)
 				{
 					CustomMessage.Display(Properties.Resources.CapturingIsStarted, Window.GetWindow(this));
@@ -1268,7 +1268,7 @@ namespace BrinoVio
 		public bool CheckWriter()
 		{
 			eMState state = default(eMState);
-			_mainWriter.ObjectStateGet(ref state);
+			_mainWriter.ObjectStateGet(out state);
 			if (state == eMState.eMS_Paused)
 				return false;
 			if (state == eMState.eMS_Running)

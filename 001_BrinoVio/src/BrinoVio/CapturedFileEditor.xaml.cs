@@ -79,7 +79,7 @@ namespace BrinoVio
                         if (frame != null)
                         {
                             M_TIME time = new M_TIME();
-                            frame.FrameTimeGet(ref time);
+                            frame.FrameTimeGet(out time);
 
                             filePreviewElement.Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
                             {
@@ -590,9 +590,9 @@ namespace BrinoVio
         
         private void PlayPause(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
-            eMState state1= eMState.eMState_Idle;
+            eMState state1= eMState.eMS_Paused;
             editedFile.ObjectStateGet(out state1);
-            if (state1 == eMState.eMState_Active)
+            if (state1 == eMState.eMS_Running)
             {
                 PauseClick(null, null);
             }
@@ -775,9 +775,9 @@ namespace BrinoVio
 
         private void SetPreviewDevice(object sender, SelectionChangedEventArgs e)
         {
-            var state = eMState.eMState_Idle;
-            renderer.ObjectStateGet(ref state);
-            if (state == eMState.eMState_Active)
+            var state = eMState.eMS_Paused;
+            renderer.ObjectStateGet(out state);
+            if (state == eMState.eMS_Running)
             {
                 renderer.ObjectClose();
                 Thread.Sleep(500);

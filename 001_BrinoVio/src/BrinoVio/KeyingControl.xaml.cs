@@ -22,7 +22,7 @@ namespace BrinoVio
             MainPlaylist = playlist;
             string description;
             int formatNumber;
-            MainPlaylist.FormatVideoGet(eMFormatType.eMFormat_Renderer, out savedProps, out formatNumber, out description);
+            MainPlaylist.FormatVideoGet(eMFormatType.eMFT_Output, out savedProps, out formatNumber, out description);
 
             if (MainRenderer == null)
             {
@@ -37,7 +37,7 @@ namespace BrinoVio
             int formatNumber;
             if (KeyingBox.SelectedIndex > 0)
             {
-                MainPlaylist.FormatVideoGet(eMFormatType.eMFormat_Renderer, out savedProps, out formatNumber, out description);     
+                MainPlaylist.FormatVideoGet(eMFormatType.eMFT_Output, out savedProps, out formatNumber, out description);     
                     KeyingBox.SelectedIndex = 0;
             }
         }
@@ -78,7 +78,7 @@ namespace BrinoVio
             {
                 M_VID_PROPS nonkeyprops = new M_VID_PROPS();
                 nonkeyprops.fccType = savedProps.fccType;
-                MainPlaylist.FormatVideoSet(eMFormatType.eMFormat_Renderer, ref nonkeyprops);
+                MainPlaylist.FormatVideoSet(eMFormatType.eMFT_Output, ref nonkeyprops);
             }
 
             //Enablee keying
@@ -86,7 +86,7 @@ namespace BrinoVio
             {
                 M_VID_PROPS keypr = new M_VID_PROPS();
                 keypr.fccType = eMFCC.eMFCC_ARGB32;
-                MainPlaylist.FormatVideoSet(eMFormatType.eMFormat_Renderer, ref keypr);
+                MainPlaylist.FormatVideoSet(eMFormatType.eMFT_Output, ref keypr);
             }
 
             MainRenderer.DeviceSet("renderer::keying", KeyingBox.SelectedItem.ToString(), null);

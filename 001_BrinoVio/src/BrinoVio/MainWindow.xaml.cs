@@ -754,7 +754,7 @@ namespace BrinoVio
 									int fmt = Convert.ToInt32(format);
 									M_VID_PROPS vidProps = new M_VID_PROPS();
 									string formatName = string.Empty;
-									live.FormatVideoGetByIndex(eMFormatType.eMFT_Input, fmt, ref vidProps, ref formatName);
+									live.FormatVideoGetByIndex(eMFormatType.eMFT_Input, fmt, out vidProps, out formatName);
 
 									live.FormatVideoSet(eMFormatType.eMFT_Input, ref vidProps);
 								}
@@ -1939,7 +1939,7 @@ namespace BrinoVio
 				try
 				{
 
-					live.FormatVideoGet(eMFormatType.eMFT_Input, ref vidProps, ref formatIndex, ref formatName);
+					live.FormatVideoGet(eMFormatType.eMFT_Input, out vidProps, out formatIndex, out formatName);
 					live.FormatVideoSet(eMFormatType.eMFT_Input, ref vidProps);
 				}
 				catch
@@ -2995,7 +2995,7 @@ namespace BrinoVio
 					result1 += "Device: " + name + Environment.NewLine;
 					string playlistxml = string.Empty;
 					if (st.Playlist != null)
-						st.Playlist.PersistSaveToString("", ref playlistxml, "");
+						st.Playlist.PersistSaveToString("", out playlistxml, "");
 					playlistxml = playlistxml.Replace(Environment.NewLine, "");
 					playlistxml = playlistxml.Replace('\x1F', (char)32);
 					result1 += "Playlist: " + playlistxml;
@@ -3030,7 +3030,7 @@ namespace BrinoVio
 					try
 					{
 						if (st.Live != null)
-							st.Live.FormatVideoGet(eMFormatType.eMFT_Input, ref vidProps, ref index, ref name);
+							st.Live.FormatVideoGet(eMFormatType.eMFT_Input, out vidProps, out index, out name);
 					}
 					catch (Exception)
 					{
@@ -3098,7 +3098,7 @@ namespace BrinoVio
 					try
 					{
 						if (st.Playlist != null)
-							st.Playlist.PersistSaveToString("", ref playlistxml, "");
+							st.Playlist.PersistSaveToString("", out playlistxml, "");
 						playlistxml = playlistxml.Replace(Environment.NewLine, "");
 						playlistxml = playlistxml.Replace('\x1F', (char)32);
 					}

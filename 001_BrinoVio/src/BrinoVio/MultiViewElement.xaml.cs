@@ -200,7 +200,7 @@ namespace BrinoVio
                 MPLATFORMLib.eMState state = new MPLATFORMLib.eMState();
                 try
                 {
-                    pCapture.ObjectStateGet(ref state);
+                    pCapture.ObjectStateGet(out state);
                     string s = " " +
                         Properties.Resources.WSState + MHelpers.StateToString(state)
                         + captureConfiguration;
@@ -226,10 +226,10 @@ namespace BrinoVio
                     StatusLabel.Content = Properties.Resources.WSCapturing + s;
                     switch (state)
                     {
-                        case eMState.M_IDLE:
+                        case eMState.eMS_Paused:
                             ((Path)CaptureStart.Content).Fill = Brushes.Yellow;
                             break;
-                        case eMState.M_WORK:
+                        case eMState.eMS_Running:
                             ((Path)CaptureStart.Content).Fill = Brushes.Red;
                             break;
                         default:
@@ -266,7 +266,7 @@ namespace BrinoVio
                     }
 
                     frame.FrameAVPropsGet(out props);
-                    frame.FrameTimeGet(ref time);
+                    frame.FrameTimeGet(out time);
                     Dispatcher.Invoke(new Action(() =>
                     {
                         AudioMeterrr.UpdateMeters(props, false, true);
@@ -386,7 +386,7 @@ namespace BrinoVio
         {
             eMState state;
             ((IMObject)source).ObjectStateGet(out state);
-            if (state != eMState.M_WORK)
+            if (state != eMState.eMS_Running)
                 ((IMFile)source).FilePlayStart();
             ((IMFile)source).FileRateSet(2);
         }
@@ -395,7 +395,7 @@ namespace BrinoVio
         {
             eMState state;
             ((IMObject)source).ObjectStateGet(out state);
-            if (state != eMState.M_WORK)
+            if (state != eMState.eMS_Running)
                 ((IMFile)source).FilePlayStart();
             ((IMFile)source).FileRateSet(-2);
         }
@@ -403,13 +403,13 @@ namespace BrinoVio
         private void CaptureStart_Click(object sender, RoutedEventArgs e)
         {
             eMState state = new eMState();
-            pCapture.ObjectStateGet(ref state);
-            if (state == eMState.M_IDLE)
+            pCapture.ObjectStateGet(out state);
+            if (state == eMState.eMS_Paused)
             {
                 pCapture.ObjectStart(source);
                 captureConfiguration = GetWriterConfString();
             }
-            else if (state == eMState.M_WORK)
+            else if (state == eMState.eMS_Running)
             {
                 pCapture.WriterNameSet("", "");
             }

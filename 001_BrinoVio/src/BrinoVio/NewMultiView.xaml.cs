@@ -69,7 +69,7 @@ namespace BrinoVio
                     if (structure.Live != null)
                     {
                         structure.Live.ObjectStateGet(out state);
-                        if (state == eMState.eMStarted)
+                        if (state == eMState.eMS_Running)
                         {
                             var newMvElement = new MultiViewElement();
                             if (_elements.Count == 0)
@@ -88,7 +88,7 @@ namespace BrinoVio
                     if (structure.Playlist != null)
                     {
                         structure.Playlist.ObjectStateGet(out state);
-                        if (state != eMState.eMStopped)
+                        if (state != eMState.eMS_Stopped)
                         {
                             var newMvElement = new MultiViewElement();
                             if (_elements.Count == 0)
@@ -148,7 +148,7 @@ namespace BrinoVio
                 var structure = (MainWindow.SendedStructure)tabItem.Tag;
                 eMState state;
                 structure.Live.ObjectStateGet(out state);
-                if (state == eMState.eMStarted)
+                if (state == eMState.eMS_Running)
                 {
                     var newMvElement = new MultiViewElement();
                     if (_elements.Count == 0)
@@ -169,7 +169,7 @@ namespace BrinoVio
                 else
                 {
                     structure.Playlist.ObjectStateGet(out state);
-                    if (state != eMState.eMStopped)
+                    if (state != eMState.eMS_Stopped)
                     {
                         var newMvElement = new MultiViewElement();
                         if (_elements.Count == 0)

@@ -873,7 +873,7 @@ namespace BrinoVio
 		{
 			{
 				renderer.ObjectStateGet(out var state);
-				if (state == MPLATFORMLib.eMState.MS_PLAY)
+				if (state == MPLATFORMLib.eMState.eMS_Running)
 				{
 					renderer.ObjectClose();
 					Thread.Sleep(500);
@@ -1568,7 +1568,7 @@ namespace BrinoVio
 		private void PlayPause(object sender, ExecutedRoutedEventArgs e)
 		{
 			editedFile.ObjectStateGet(out var result);
-			if (result == MPLATFORMLib.eMState.MS_PLAY)
+			if (result == MPLATFORMLib.eMState.eMS_Running)
 			{
 				PauseClick(null, null);
 			}

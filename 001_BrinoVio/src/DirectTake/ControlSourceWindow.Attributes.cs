@@ -37,7 +37,7 @@ namespace BrinoVio
                 {
                     AttributesWindow.MyAttributes.AttributesStringGet(
                         this.Name, 
-                        ref this._value);
+                        out this._value);
                 }
                 catch (Exception)
                 {

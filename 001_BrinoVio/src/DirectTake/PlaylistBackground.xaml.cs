@@ -156,14 +156,14 @@ namespace BrinoVio
             else
             {
                 ((MPLATFORMLib.IMItem)mItem).ItemTypeGet(out mType);
-                if (mType == MPLATFORMLib.eMItemType.EMITYPE_FILE)
+                if (mType == MPLATFORMLib.eMItemType.eMPIT_File)
                 {
                     FormFileName frm = new FormFileName();
                     frm.Owner = Window.GetWindow(this);
                     frm.SetControlledObject((MPLATFORMLib.MFile)mItem);
                     frm.ShowDialog();
                 }
-                else if (mType == MPLATFORMLib.eMItemType.EMITYPE_LIVE)
+                else if (mType == MPLATFORMLib.eMItemType.eMPIT_Live)
                 {
                     try
                     {
@@ -176,7 +176,7 @@ namespace BrinoVio
                     {
                     }
                 }
-                else if (mType == MPLATFORMLib.eMItemType.EMITYPE_PLAYLIST)
+                else if (mType == MPLATFORMLib.eMItemType.eMPIT_Playlist)
                 {
                     try
                     {
@@ -296,7 +296,7 @@ namespace BrinoVio
                         frm.ShowDialog();
                         MPLATFORMLib.eMState eMState;
                         liveObject.ObjectStateGet(out eMState);
-                        if (eMState != MPLATFORMLib.eMState.EMSTATE_RUNNING)
+                        if (eMState != MPLATFORMLib.eMState.eMS_Running)
                         {
                             comboBoxBG.SelectionChanged -= comboBoxBG_SelectionChanged;
                             comboBoxBG.SelectedIndex = previousSelected;

@@ -49,19 +49,19 @@ namespace BrinoVio
 
                 //Получение описания атрибута
                 string help;
-                attributes.AttributesInfoGet(group, MPLATFORMLib.eMInfoType.eMInfoType_Help, out help);
+                attributes.AttributesInfoGet(group, MPLATFORMLib.eMInfoType.eMIT_Help, out help);
 
                 //Получение тип атрибута
                 string attributeType;
-                attributes.AttributesInfoGet(group, MPLATFORMLib.eMInfoType.eMInfoType_Type, out attributeType);
+                attributes.AttributesInfoGet(group, MPLATFORMLib.eMInfoType.eMIT_Type, out attributeType);
 
                 //Получение значения атрибута по умолчанию
                 string defaultValue;
-                attributes.AttributesInfoGet(group, MPLATFORMLib.eMInfoType.eMInfoType_Default, out defaultValue);
+                attributes.AttributesInfoGet(group, MPLATFORMLib.eMInfoType.eMIT_Default, out defaultValue);
 
                 //Получение списка допустимых значений атрибута
                 string options;
-                attributes.AttributesInfoGet(group, MPLATFORMLib.eMInfoType.eMInfoType_Values, out options);
+                attributes.AttributesInfoGet(group, MPLATFORMLib.eMInfoType.eMIT_Values, out options);
 
                 //Если значение атрибута не задано, берем значение по умолчанию
                 if (count == 0)

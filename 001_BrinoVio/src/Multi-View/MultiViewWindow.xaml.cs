@@ -124,7 +124,7 @@ namespace BrinoVio
                         MFrame dFrame;
                         try
                         {
-                            if (frame != null) frame.FrameClone(out dFrame, eMFrameClone.eMFrameClone_Clone, eMFCC.eMFCC_BGRA); else continue;
+                            if (frame != null) frame.FrameClone(out dFrame, eMFrameClone.eMFC_Full, eMFCC.eMFCC_ARGB32); else continue;
                         }
                         catch (Exception)
                         {
@@ -184,7 +184,7 @@ namespace BrinoVio
                     var structure = (MainWindow.SendedStructure)tab.Tag;
                     eMState state;
                     structure.Live.ObjectStateGet(out state);
-                    if (state == eMState.eMState_On)
+                    if (state == eMState.eMS_Running)
                     {
                         string type, id;
                         int comlibInstance;
@@ -204,7 +204,7 @@ namespace BrinoVio
                     {
                         structure.Playlist.ObjectStateGet(out state);
 
-                        if (state != eMState.eMState_Off)
+                        if (state != eMState.eMS_Stopped)
                         {
                             string type, id;
                             int comlibInstance;
@@ -267,8 +267,8 @@ namespace BrinoVio
             M_VID_PROPS vidProps;
             string strID;
 
-            _mainMixer.FormatVideoGetByIndex(eMFormatType.eMFT_Custom, 15, out vidProps, out strID);
-            _mainMixer.FormatVideoSet(eMFormatType.eMFT_Custom, vidProps);
+            _mainMixer.FormatVideoGetByIndex(eMFormatType.eMFT_Convert, 15, out vidProps, out strID);
+            _mainMixer.FormatVideoSet(eMFormatType.eMFT_Convert, ref vidProps);
 
             string sURI;
             foreach (SceneElem elem in _liveList)

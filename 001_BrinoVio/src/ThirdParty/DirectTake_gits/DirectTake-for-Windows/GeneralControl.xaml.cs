@@ -195,7 +195,7 @@ namespace BrinoVio
                 {
                     if (this.previewSource != null)
                     {
-                        this.previewSource.SourceFrameGetEx(ref this.previewCookie, -1, out actFrame, 0);
+                        this.previewSource.SourceFrameGetEx(ref this.previewCookie, -1, ref actFrame, 0);
                     }
                 }
                 catch
@@ -363,7 +363,7 @@ namespace BrinoVio
 
                     MPLATFORMLib.eMState plState;
                     this.MainPlaylist.ObjectStateGet(out plState);
-                    if (plState != eMState.MS_PLAY)
+                    if (plState != eMState.eMS_Running)
                     {
                         this.PlaybackController.Start();
                     }
@@ -510,7 +510,7 @@ namespace BrinoVio
 
             MPLATFORMLib.eMState plState;
             this.MainPlaylist.ObjectStateGet(out plState);
-            if (plState == eMState.MS_EMPTY)
+            if (plState == eMState.eMS_Closed)
             {
                 try
                 {
@@ -708,7 +708,7 @@ namespace BrinoVio
                 var newItem = new PlaylistItem
                 {
                     TagItem = pItem,
-                    IsFile = type == eMItemType.MLPL_TYPE_FILE,
+                    IsFile = type == eMItemType.eMPIT_File,
                     IsInternalSync = true
                 };
 
@@ -722,7 +722,7 @@ namespace BrinoVio
                 pItem.ItemPlayTimeGet(out dDuration2);
                 newItem.Lenght = dDuration2;
 
-                if (type != eMItemType.MLPL_TYPE_COMMAND)
+                if (type != eMItemType.eMPIT_Command)
                 {
                     string tmp = Truncate(name.Substring(name.LastIndexOf('\\') + 1), 45);
                     newItem.Name = tmp;
@@ -840,7 +840,7 @@ namespace BrinoVio
             string name;
             string label;
             int index;
-            if (state == eMState.MS_PLAY)
+            if (state == eMState.eMS_Running)
             {
                 ((IMDevice)pLive).DeviceGet("video", out name, out label, out index);
             }
@@ -1534,7 +1534,7 @@ namespace BrinoVio
 
             MPLATFORMLib.eMState plState;
             this.MainPlaylist.ObjectStateGet(out plState);
-            if (plState != eMState.MS_PLAY)
+            if (plState != eMState.eMS_Running)
             {
                 this.PlaybackController.Start();
             }
@@ -1599,7 +1599,7 @@ namespace BrinoVio
             currItem.ItemTypeGet(out type);
             switch (type)
             {
-                case eMItemType.MLPL_TYPE_FILE:
+                case eMItemType.eMPIT_File:
                     {
                         var form = new FormFileName { Owner = Window.GetWindow(this) };
                         form.SetControlledObject((MFile)currItem);
@@ -1608,14 +1608,14 @@ namespace BrinoVio
                         break;
                     }
 
-                case eMItemType.MLPL_TYPE_DEVICE:
+                case eMItemType.eMPIT_Live:
                     {
                         var form = new FormLive { m_pDevice = currItem, Owner = Window.GetWindow(this) };
                         form.ShowDialog();
                         eMState state;
                         ((IMObject)currItem).ObjectStateGet(out state);
                         string name;
-                        if (state == eMState.MS_PLAY)
+                        if (state == eMState.eMS_Running)
                         {
                             string label;
                             int index;
@@ -1631,14 +1631,14 @@ namespace BrinoVio
                         break;
                     }
 
-                case eMItemType.MLPL_TYPE_PLAYLIST:
+                case eMItemType.eMPIT_Playlist:
                     {
                         var form = new FormPlaylist { MpPlaylist = (IMPlaylist)currItem, Owner = Window.GetWindow(this) };
                         form.ShowDialog();
                         break;
                     }
 
-                case eMItemType.MLPL_TYPE_COMMAND:
+                case eMItemType.eMPIT_Command:
                     {
                         var form = new FormCommand { MPPlaylistItem = currItem, Owner = Window.GetWindow(this) };
                         form.ShowDialog();
@@ -2074,7 +2074,7 @@ namespace BrinoVio
                     {
                         this.MainLiveClass.ObjectStateGet(out state);
                         res += Properties.Resources.LiveSource + ": " + MHelpers.StateToString(state) + Environment.NewLine;
-                        if (state == eMState.MS_PLAY)
+                        if (state == eMState.eMS_Running)
                         {
                             this.MainLiveClass.ObjectFrameGet(out MFrame goodFrame, string.Empty);
                             goodFrame.FrameAVPropsGet(out M_AV_PROPS props);
@@ -2093,7 +2093,7 @@ namespace BrinoVio
                 {
                     this.MainWriter.ObjectStateGet(out state);
                     var capString = string.Empty;
-                    if (state != eMState.MS_CLOSED)
+                    if (state != eMState.eMS_Closed)
                     {
                         this.MainWriter.WriterNameGet(out capString);
                     }
