@@ -102,13 +102,11 @@ namespace MPLATFORMLib
     /// <summary>A file object: its name, in/out points and props.</summary>
     public interface MFile : IMFile, IMObject, IMProps, IMFormat
     {
-        void FileNameSet(string bsPath, string bsProps);
         void FileNameGet(out string pbsPath);
         void FileInOutGet(out double pdblIn, out double pdblOut, out double pdblDuration);
         void FileInOutSet(double dblIn, double dblOut);
         void FilePosGet(out double pdblPos);
         void FilePosSet(double dblPos, double dblTime);
-        void FileRateGet(out double pdblRate);
         void FileFrameGet(double dblPos, double dblTime, out MFrame ppFrame);
     }
 
