@@ -239,7 +239,7 @@ namespace BrinoVio
                     }
                     catch(Exception)
                     {
-                        CustomMessage.Display(Properties.Resources.File + file + Properties.Resources.CantAddToPlaylist, GetWindow(this));
+                        CustomMessage.Display(Properties.Resources.File + file + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
                         continue;
                     }
 
@@ -369,7 +369,7 @@ namespace BrinoVio
             MItem itemLive;
             _subPlaylist.PlaylistAdd(null, "my_live", "live", ref ppDwId, out itemLive);
 
-            FormLive liveWnd = new FormLive { m_pDevice = itemLive, Owner = GetWindow(this) };
+            FormLive liveWnd = new FormLive { m_pDevice = itemLive, Owner = Window.GetWindow(this) };
             liveWnd.ShowDialog();
 
             eMState devState;
@@ -404,7 +404,7 @@ namespace BrinoVio
 
         private void ButtonAddUrl_Click(object sender, RoutedEventArgs e)
         {
-            AddURLForm addURLWnd = new AddURLForm {Owner = GetWindow(this)};
+            AddURLForm addURLWnd = new AddURLForm {Owner = Window.GetWindow(this)};
             bool? ret = addURLWnd.ShowDialog();
 
             if (ret != null && (bool) ret)
@@ -432,7 +432,7 @@ namespace BrinoVio
                 }
                 catch (Exception)
                 {
-                    CustomMessage.Display(Properties.Resources.BadStream, GetWindow(this));
+                    CustomMessage.Display(Properties.Resources.BadStream, Window.GetWindow(this));
                 }
             }
         }
@@ -502,7 +502,7 @@ namespace BrinoVio
             {
                 case eMItemType.MI_FILE:
                 {
-                    FormFileName fileWnd = new FormFileName {Owner = GetWindow(this), isSubPlaylist = true};
+                    FormFileName fileWnd = new FormFileName {Owner = Window.GetWindow(this), isSubPlaylist = true};
                     fileWnd.SetControlledObject((MFile)item);
                     fileWnd.ShowDialog();
 
@@ -522,7 +522,7 @@ namespace BrinoVio
                 break;
                 case eMItemType.MI_LIVE:
                 {
-                    FormLive liveWnd = new FormLive {m_pDevice = item, Owner = GetWindow(this)};
+                    FormLive liveWnd = new FormLive {m_pDevice = item, Owner = Window.GetWindow(this)};
                     liveWnd.ShowDialog();
 
                     eMState devState;
@@ -547,13 +547,13 @@ namespace BrinoVio
                 break;
                 case eMItemType.MI_PLAYLIST:
                     {
-                        FormPlaylist playlistWnd = new FormPlaylist { MpPlaylist = (IMPlaylist)item, Owner = GetWindow(this) };
+                        FormPlaylist playlistWnd = new FormPlaylist { MpPlaylist = (IMPlaylist)item, Owner = Window.GetWindow(this) };
                         playlistWnd.ShowDialog();
                     }
                     break;
                 case eMItemType.MI_COMMAND:
                 {
-                    FormCommand commandWnd = new FormCommand { MPPlaylistItem = item, Owner = GetWindow(this) };
+                    FormCommand commandWnd = new FormCommand { MPPlaylistItem = item, Owner = Window.GetWindow(this) };
                     commandWnd.ShowDialog();
 
                     string command;

@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using GeneralControl;
+using static BrinoVio.GeneralControl;
 using MPLATFORMLib;
 
 namespace BrinoVio

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Threading;
-using GeneralControl;
+using static BrinoVio.GeneralControl;
 using Xceed.Wpf.Toolkit;
 using BrinoVio.Properties;
 
