@@ -240,6 +240,20 @@ namespace BrinoVio
             InitializeComponent();
         }
 
+        public void SetControlledObject(MPlaylistClass playlist)
+        {
+            if (_mainPlaylist != null)
+                _mainPlaylist.OnEvent -= MainPlaylist_OnEvent;
+            _playlistTimer.Stop();
+            _mainPlaylist = playlist;
+            if (_mainPlaylist == null)
+                return;
+
+            _playlistTimer.Interval = TimeSpan.FromMilliseconds(100);
+            _mainPlaylist.OnEvent += MainPlaylist_OnEvent;
+            FormatsControl.SetControlledObject(_mainPlaylist);
+        }
+
         public void Start()
         {
             _mainPlaylist.FilePlayStart();

@@ -116,6 +116,28 @@ namespace BrinoVio
 			InitializeComponent();
 		}
 
+		public void SetControlledObject(object source, MWriterClass writer, ObservableCollection<GeneralControl.CapturedItems> capturedList, bool playlistOnly)
+		{
+			if (_mainWriter != null)
+				_mainWriter.OnEvent -= MainWriter_OnEvent;
+			_writerStatusTimer.Tick -= writerStatusTimer_Tick;
+			_mainObject = source;
+			_mainWriter = writer;
+			if (_mainWriter == null)
+				return;
+
+			_capturedList = capturedList;
+			PlaylistOnly = playlistOnly;
+			_mainWriter.OnEvent += MainWriter_OnEvent;
+			_writerStatusTimer.Interval = TimeSpan.FromMilliseconds(500);
+			_writerStatusTimer.Tick += writerStatusTimer_Tick;
+			LiveFormats.SetControlledObject(source);
+			if (PlaylistOnly)
+				FillWriterPlaylist();
+			else
+				FillWriter();
+		}
+
 		#region Writer
 
 		private void FillWriterPlaylist()

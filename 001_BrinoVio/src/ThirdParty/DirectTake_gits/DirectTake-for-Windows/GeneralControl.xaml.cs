@@ -95,6 +95,134 @@ namespace BrinoVio
             this.InitializeComponent();
         }
 
+        /// <summary>
+        /// Joins the tab to its SDK objects: starts the device, loads the playlist, starts the preview
+        /// and hands the objects to the child controls. Returns false when the device can't be started (busy).
+        /// </summary>
+        public bool SetControlledObject(MLiveClass live, MPlaylistClass playlist, MRendererClass renderer, MWriterClass writer, string tabName, TabControl parentTabControl, bool isRenderer, bool isWinLoad, string playlistConfig)
+        {
+            this.MainLiveClass = live;
+            this.MainPlaylist = playlist;
+            this.MainRenderer = renderer;
+            this.MainWriter = writer;
+            this.ParrenTabControl = parentTabControl;
+            this._isRenderer = isRenderer;
+            this.IsPlaylist = playlist != null;
+            this.IsLiveOnly = playlist == null;
+
+            try
+            {
+                this.MainLiveClass?.ObjectStart(null);
+                if (this.MainPlaylist != null)
+                {
+                    if (!string.IsNullOrEmpty(playlistConfig))
+                    {
+                        this.MainPlaylist.PersistLoad(string.Empty, playlistConfig, string.Empty);
+                    }
+
+                    this.MainPlaylist.ObjectStart(null);
+                }
+
+                this.MainRenderer?.ObjectStart(this.MainPlaylist);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            object mainSource = this.MainPlaylist ?? (object)this.MainLiveClass;
+            try
+            {
+                bool isCC = MainWindow.MainSettings.IsCC == "True";
+                if (this.MainPlaylist != null)
+                {
+                    this.MainPlaylist.PluginsAdd(this.MainCharGen, 0);
+                    this.isPlaylistCG = true;
+                    this.MainPlaylist.PluginsAdd(this._mainColors, 0);
+                    this.isPlaylistColors = true;
+                    if (isCC)
+                    {
+                        this.MainPlaylist.PluginsAdd(this._mainClosedCaptions, 0);
+                        this.isPlaylistCC = true;
+                    }
+                }
+                else if (this.MainLiveClass != null)
+                {
+                    this.MainLiveClass.PluginsAdd(this.MainCharGen, 0);
+                    this.isLiveCG = true;
+                    this.MainLiveClass.PluginsAdd(this._mainColors, 0);
+                    this.isLiveColors = true;
+                    if (isCC)
+                    {
+                        this.MainLiveClass.PluginsAdd(this._mainClosedCaptions, 0);
+                        this.isLiveCC = true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+
+            this.generalPreview = new MPreviewClass();
+            this.MainPreview = this.generalPreview;
+            this.previewSource = (IMSource)mainSource;
+
+            this.Playlist.ItemsSource = this._mainList;
+            this._capturedList = new ObservableCollection<CapturedItems>();
+            this.CapturedDataGrid.ItemsSource = this._capturedList;
+            this.LoadCapturedFiles();
+            if (this.IsLiveOnly)
+            {
+                this.ListBoxName.Content = Properties.Resources.GCCAPTUREDFILES;
+                this.PlaylistSettingsButton.Visibility = Visibility.Collapsed;
+                this.PlaylistGrid.Visibility = Visibility.Collapsed;
+                this.CapturedListGrid.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                this.ListBoxName.Content = Properties.Resources.GCPLAYLIST;
+                this.MainPlaylist.OnEvent += this.mainPlaylist_OnEvent;
+                this.Playlist.Loaded += this.Playlist_Loaded;
+                this.PlaybackController.SetControlledObject(this.MainPlaylist);
+                this.PlaybackController.PlaylisTimeline.SetControlledObject(this.MainPlaylist, this._mainList, this.timelineList);
+                this.BackgoundPlaylist.SetControlledObject(this.MainPlaylist);
+                this.TitleDisplayPart.SetControlledObject(this.MainCharGen, this._mainList, this.Playlist, this.Miscellaneous);
+                this.Miscellaneous.SetControlledObject(this.MainRenderer, this.MainPlaylist);
+                this.GetList();
+            }
+
+            this.CaptureController.SetControlledObject(mainSource, this.MainWriter, this._capturedList, this.MainPlaylist != null);
+
+            if (!isWinLoad)
+            {
+                this.UnMuteMelement();
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Undoes SetControlledObject's joins once AbortThread has stopped and closed the objects.
+        /// </summary>
+        public void ReleaseControls()
+        {
+            if (this.MainPlaylist != null)
+            {
+                this.MainPlaylist.OnEvent -= this.mainPlaylist_OnEvent;
+            }
+
+            this.Playlist.Loaded -= this.Playlist_Loaded;
+            this.PlaybackController.SetControlledObject(null);
+            this.CaptureController.StopTick();
+            this.CaptureController.SetControlledObject(null, null, this._capturedList, false);
+            this.AirspacePopup.IsOpen = false;
+            this.previewSource = null;
+            this.MainPreview = null;
+            this.generalPreview = null;
+            this.isPlaylistCG = this.isPlaylistColors = this.isPlaylistCC = false;
+            this.isLiveCG = this.isLiveColors = this.isLiveCC = false;
+        }
+
         public void ShowRing()
         {
             this.LoadingRing.IsActive = true;
