@@ -240,6 +240,20 @@ namespace BrinoVio
             InitializeComponent();
         }
 
+        public void SetControlledObject(MPlaylistClass playlist)
+        {
+            if (_mainPlaylist != null)
+                _mainPlaylist.OnEvent -= MainPlaylist_OnEvent;
+            _playlistTimer.Stop();
+            _mainPlaylist = playlist;
+            if (_mainPlaylist == null)
+                return;
+
+            _playlistTimer.Interval = TimeSpan.FromMilliseconds(100);
+            _mainPlaylist.OnEvent += MainPlaylist_OnEvent;
+            FormatsControl.SetControlledObject(_mainPlaylist);
+        }
+
         public void Start()
         {
             _mainPlaylist.FilePlayStart();
@@ -312,7 +326,7 @@ namespace BrinoVio
             try
             {
                 _playlistTimer.IsEnabled = false;
-                if (CurrentItem != null) CurrentItem.FilePosSet(newValue, 0);
+                if (CurrentItem != null) CurrentItem.FilePosSet(newValue + _pointIn, 0);
                 _playlistTimer.IsEnabled = true;
             }
             catch (Exception)

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Threading;
-using GeneralControl;
+using static BrinoVio.GeneralControl;
 using Xceed.Wpf.Toolkit;
 using BrinoVio.Properties;
 
@@ -26,6 +26,10 @@ namespace BrinoVio
         public TitleDisplayControl()
         {
             InitializeComponent();
+            for (int i = 0; i < _cgCompositions.Themes.Length; i++)
+            {
+                ThemesBox.Items.Add("Theme " + (i + 1));
+            }
             
         }
 
