@@ -18,7 +18,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using CGEditor;
 using MahApps.Metro.Controls;
-using MahApps.Metro.Controls.Dialogs;
 using MPLATFORMLib;
 using Path = System.Windows.Shapes.Path;
 using RoutedEventArgs = System.Windows.RoutedEventArgs;

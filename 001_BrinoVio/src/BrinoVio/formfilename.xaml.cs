@@ -11,7 +11,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using Xceed.Wpf.Toolkit.Primitives;
 
 namespace BrinoVio
 {

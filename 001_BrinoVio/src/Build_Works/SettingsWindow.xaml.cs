@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
-using MahApps.Metro.Controls.Dialogs;
 using BrinoVio.Properties;
 
 namespace BrinoVio

@@ -18,7 +18,6 @@ namespace BrinoVio
     using System.Windows.Threading;
     using System.Xml;
     using CGEditor;
-    using MahApps.Metro.Controls.Dialogs;
     using MCCDisplayLib;
     using MCOLORSLib;
     using Microsoft.Win32;
