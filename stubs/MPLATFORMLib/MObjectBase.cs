@@ -38,8 +38,15 @@ namespace MPLATFORMLib
         private readonly Dictionary<eMFormatType, M_AUD_PROPS> _audioFormats = new Dictionary<eMFormatType, M_AUD_PROPS>();
         private readonly Dictionary<string, string[]> _devices = new Dictionary<string, string[]>();
         private readonly List<object> _plugins = new List<object>();
-        private string _name = string.Empty;
+        private static int _created;
+        private string _name;
         private string _virtualSourceName;
+
+        /// <summary>Each object gets a name of its own, as "MPlaylist1"; events carry it as their channel.</summary>
+        protected MObjectBase()
+        {
+            _name = GetType().Name.Replace("Class", string.Empty) + Interlocked.Increment(ref _created);
+        }
 
         public event IMEvents_OnEventEventHandler OnEvent;
 
@@ -82,9 +89,9 @@ namespace MPLATFORMLib
             _virtualSourceName = bsName;
         }
 
-        protected void RaiseEvent(string bsChannelID, string bsEventName, string bsEventParam, object pEventObject)
+        protected void RaiseEvent(string bsEventName, string bsEventParam, object pEventObject)
         {
-            OnEvent?.Invoke(bsChannelID, bsEventName, bsEventParam, pEventObject);
+            OnEvent?.Invoke(_name, bsEventName, bsEventParam, pEventObject);
         }
 
         #endregion
@@ -405,7 +412,7 @@ namespace MPLATFORMLib
         {
             lock (Sync)
             {
-                _name = (string)xml.Attribute("name") ?? string.Empty;
+                _name = (string)xml.Attribute("name") ?? _name;
                 _propNames.Clear();
                 _props.Clear();
                 _devices.Clear();

@@ -124,7 +124,7 @@ namespace MPLATFORMLib
                 _current = nIndex;
             }
             item.FilePosSet(dblPos, dblTime);
-            RaiseEvent("MPlaylist", "switch", "to", item);
+            RaiseEvent("switch", "to", item);
         }
 
         public void PlaylistRemove(MItem pItem)

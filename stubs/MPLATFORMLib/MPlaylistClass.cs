@@ -1,5 +1,5 @@
 // Stand-in for MPLATFORMLib.MPlaylistClass, the playlist object of the Medialooks MPlatform SDK:
-// its items, current item, play/pause/stop and the OnEvent events "switch" "to" and "stop" (channel "MPlaylist").
+// its items, current item, play/pause/stop and the OnEvent events "switch" "to" and "stop" (channel: its name, "MPlaylist1" and so on).
 namespace MPLATFORMLib
 {
     public class MPlaylistClass : MPlaylistBase, IMSource
@@ -7,7 +7,7 @@ namespace MPLATFORMLib
         public override void FilePlayStop(double dblTime)
         {
             base.FilePlayStop(dblTime);
-            RaiseEvent("MPlaylist", "stop", string.Empty, null);
+            RaiseEvent("stop", string.Empty, null);
         }
     }
 }
