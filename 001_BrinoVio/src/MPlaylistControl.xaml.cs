@@ -72,7 +72,7 @@ namespace BrinoVio
 
                     TagItem.ItemTypeGet(out ItemType);
 
-                    if (ItemType == eMItemType.MI_COMMAND)
+                    if (ItemType == eMItemType.eMPIT_Command)
                     {
                         TagItem.ItemCommandSet(Name, value, null);
                         _inparams = value;
@@ -239,7 +239,7 @@ namespace BrinoVio
                     }
                     catch(Exception)
                     {
-                        CustomMessage.Display(Properties.Resources.File + file + Properties.Resources.CantAddToPlaylist, GetWindow(this));
+                        CustomMessage.Display(Properties.Resources.File + file + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
                         continue;
                     }
 
@@ -336,7 +336,7 @@ namespace BrinoVio
 
                 newItem.Position =  MHelpers.ToString(pcXOffset);
 
-                if (pdwType != eMItemType.MI_COMMAND)
+                if (pdwType != eMItemType.eMPIT_Command)
                 {
                     string name = pbsName.Substring(pbsName.LastIndexOf('\\') + 1);
 
@@ -369,7 +369,7 @@ namespace BrinoVio
             MItem itemLive;
             _subPlaylist.PlaylistAdd(null, "my_live", "live", ref ppDwId, out itemLive);
 
-            FormLive liveWnd = new FormLive { m_pDevice = itemLive, Owner = GetWindow(this) };
+            FormLive liveWnd = new FormLive { m_pDevice = itemLive, Owner = Window.GetWindow(this) };
             liveWnd.ShowDialog();
 
             eMState devState;
@@ -379,7 +379,7 @@ namespace BrinoVio
             string vDevPath;
             int vVideoPinNum;
 
-            if (devState == eMState.DS_PREPARED)
+            if (devState == eMState.eMS_Running)
             {
                 ((IMDevice)itemLive).DeviceGet("video", out devName, out vDevPath, out vVideoPinNum);
             }
@@ -404,7 +404,7 @@ namespace BrinoVio
 
         private void ButtonAddUrl_Click(object sender, RoutedEventArgs e)
         {
-            AddURLForm addURLWnd = new AddURLForm {Owner = GetWindow(this)};
+            AddURLForm addURLWnd = new AddURLForm {Owner = Window.GetWindow(this)};
             bool? ret = addURLWnd.ShowDialog();
 
             if (ret != null && (bool) ret)
@@ -432,7 +432,7 @@ namespace BrinoVio
                 }
                 catch (Exception)
                 {
-                    CustomMessage.Display(Properties.Resources.BadStream, GetWindow(this));
+                    CustomMessage.Display(Properties.Resources.BadStream, Window.GetWindow(this));
                 }
             }
         }
@@ -500,9 +500,9 @@ namespace BrinoVio
 
             switch (type)
             {
-                case eMItemType.MI_FILE:
+                case eMItemType.eMPIT_File:
                 {
-                    FormFileName fileWnd = new FormFileName {Owner = GetWindow(this), isSubPlaylist = true};
+                    FormFileName fileWnd = new FormFileName {Owner = Window.GetWindow(this), isSubPlaylist = true};
                     fileWnd.SetControlledObject((MFile)item);
                     fileWnd.ShowDialog();
 
@@ -520,9 +520,9 @@ namespace BrinoVio
                     _subplaylistItems[PlaylistTable.SelectedIndex].TagItem = item;
                 }
                 break;
-                case eMItemType.MI_LIVE:
+                case eMItemType.eMPIT_Live:
                 {
-                    FormLive liveWnd = new FormLive {m_pDevice = item, Owner = GetWindow(this)};
+                    FormLive liveWnd = new FormLive {m_pDevice = item, Owner = Window.GetWindow(this)};
                     liveWnd.ShowDialog();
 
                     eMState devState;
@@ -532,7 +532,7 @@ namespace BrinoVio
                     string vDevPath;
                     int vVideoPinNum;
 
-                    if (devState == eMState.DS_PREPARED)
+                    if (devState == eMState.eMS_Running)
                     {
                         ((IMDevice)(object)item).DeviceGet("video", out devName, out vDevPath, out vVideoPinNum);
                     }
@@ -545,15 +545,15 @@ namespace BrinoVio
                     _subplaylistItems[PlaylistTable.SelectedIndex].TagItem = item;
                 }
                 break;
-                case eMItemType.MI_PLAYLIST:
+                case eMItemType.eMPIT_Playlist:
                     {
-                        FormPlaylist playlistWnd = new FormPlaylist { MpPlaylist = (IMPlaylist)item, Owner = GetWindow(this) };
+                        FormPlaylist playlistWnd = new FormPlaylist { MpPlaylist = (IMPlaylist)item, Owner = Window.GetWindow(this) };
                         playlistWnd.ShowDialog();
                     }
                     break;
-                case eMItemType.MI_COMMAND:
+                case eMItemType.eMPIT_Command:
                 {
-                    FormCommand commandWnd = new FormCommand { MPPlaylistItem = item, Owner = GetWindow(this) };
+                    FormCommand commandWnd = new FormCommand { MPPlaylistItem = item, Owner = Window.GetWindow(this) };
                     commandWnd.ShowDialog();
 
                     string command;

@@ -116,6 +116,28 @@ namespace BrinoVio
 			InitializeComponent();
 		}
 
+		public void SetControlledObject(object source, MWriterClass writer, ObservableCollection<GeneralControl.CapturedItems> capturedList, bool playlistOnly)
+		{
+			if (_mainWriter != null)
+				_mainWriter.OnEvent -= MainWriter_OnEvent;
+			_writerStatusTimer.Tick -= writerStatusTimer_Tick;
+			_mainObject = source;
+			_mainWriter = writer;
+			if (_mainWriter == null)
+				return;
+
+			_capturedList = capturedList;
+			PlaylistOnly = playlistOnly;
+			_mainWriter.OnEvent += MainWriter_OnEvent;
+			_writerStatusTimer.Interval = TimeSpan.FromMilliseconds(500);
+			_writerStatusTimer.Tick += writerStatusTimer_Tick;
+			LiveFormats.SetControlledObject(source);
+			if (PlaylistOnly)
+				FillWriterPlaylist();
+			else
+				FillWriter();
+		}
+
 		#region Writer
 
 		private void FillWriterPlaylist()
@@ -766,7 +788,7 @@ namespace BrinoVio
 		{
 			RaiseEvent(new RoutedEventArgs(StartCaptureControlEvent));
 			eMState state = default(eMState);
-			_mainWriter.ObjectStateGet(ref state);
+			_mainWriter.ObjectStateGet(out state);
 			if (state == eMState.eMS_Paused)
 			{
 				_mainWriter.ObjectStart(_mainObject);
@@ -904,7 +926,7 @@ namespace BrinoVio
 			{
 				UpdateStatus(_mainWriter);
 				eMState state = default(eMState);
-				_mainWriter.ObjectStateGet(ref state);
+				_mainWriter.ObjectStateGet(out state);
 				switch (state)
 				{
 					case eMState.eMS_Running:
@@ -957,7 +979,7 @@ namespace BrinoVio
 		private void UpdateStatus(MWriterClass pCapture)
 		{
 			eMState state = default(eMState);
-			pCapture.ObjectStateGet(ref state);
+			pCapture.ObjectStateGet(out state);
 			WriterStateLabel.Content = MHelpers.StateToString(state);
 			string text = Properties.Resources.WSState + MHelpers.StateToString(state) + " ";
 			string path;
@@ -1122,7 +1144,7 @@ namespace BrinoVio
 			if (StartTimeDurCheckBox.IsChecked == true)
 			{
 				eMState state = default(eMState);
-				_mainWriter.ObjectStateGet(ref state);
+				_mainWriter.ObjectStateGet(out state);
 				if (state == eMState.eMS_Running)
 				{
 					CustomMessage.Display(Properties.Resources.CapturingIsStarted, Window.GetWindow(this));
@@ -1268,7 +1290,7 @@ namespace BrinoVio
 		public bool CheckWriter()
 		{
 			eMState state = default(eMState);
-			_mainWriter.ObjectStateGet(ref state);
+			_mainWriter.ObjectStateGet(out state);
 			if (state == eMState.eMS_Paused)
 				return false;
 			if (state == eMState.eMS_Running)

@@ -18,7 +18,6 @@ namespace BrinoVio
     using System.Windows.Threading;
     using System.Xml;
     using CGEditor;
-    using MahApps.Metro.Controls.Dialogs;
     using MCCDisplayLib;
     using MCOLORSLib;
     using Microsoft.Win32;
@@ -93,6 +92,134 @@ namespace BrinoVio
         public GeneralControl()
         {
             this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Joins the tab to its SDK objects: starts the device, loads the playlist, starts the preview
+        /// and hands the objects to the child controls. Returns false when the device can't be started (busy).
+        /// </summary>
+        public bool SetControlledObject(MLiveClass live, MPlaylistClass playlist, MRendererClass renderer, MWriterClass writer, string tabName, TabControl parentTabControl, bool isRenderer, bool isWinLoad, string playlistConfig)
+        {
+            this.MainLiveClass = live;
+            this.MainPlaylist = playlist;
+            this.MainRenderer = renderer;
+            this.MainWriter = writer;
+            this.ParrenTabControl = parentTabControl;
+            this._isRenderer = isRenderer;
+            this.IsPlaylist = playlist != null;
+            this.IsLiveOnly = playlist == null;
+
+            try
+            {
+                this.MainLiveClass?.ObjectStart(null);
+                if (this.MainPlaylist != null)
+                {
+                    if (!string.IsNullOrEmpty(playlistConfig))
+                    {
+                        this.MainPlaylist.PersistLoad(string.Empty, playlistConfig, string.Empty);
+                    }
+
+                    this.MainPlaylist.ObjectStart(null);
+                }
+
+                this.MainRenderer?.ObjectStart(this.MainPlaylist);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            object mainSource = this.MainPlaylist ?? (object)this.MainLiveClass;
+            try
+            {
+                bool isCC = MainWindow.MainSettings.IsCC == "True";
+                if (this.MainPlaylist != null)
+                {
+                    this.MainPlaylist.PluginsAdd(this.MainCharGen, 0);
+                    this.isPlaylistCG = true;
+                    this.MainPlaylist.PluginsAdd(this._mainColors, 0);
+                    this.isPlaylistColors = true;
+                    if (isCC)
+                    {
+                        this.MainPlaylist.PluginsAdd(this._mainClosedCaptions, 0);
+                        this.isPlaylistCC = true;
+                    }
+                }
+                else if (this.MainLiveClass != null)
+                {
+                    this.MainLiveClass.PluginsAdd(this.MainCharGen, 0);
+                    this.isLiveCG = true;
+                    this.MainLiveClass.PluginsAdd(this._mainColors, 0);
+                    this.isLiveColors = true;
+                    if (isCC)
+                    {
+                        this.MainLiveClass.PluginsAdd(this._mainClosedCaptions, 0);
+                        this.isLiveCC = true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+
+            this.generalPreview = new MPreviewClass();
+            this.MainPreview = this.generalPreview;
+            this.previewSource = (IMSource)mainSource;
+
+            this.Playlist.ItemsSource = this._mainList;
+            this._capturedList = new ObservableCollection<CapturedItems>();
+            this.CapturedDataGrid.ItemsSource = this._capturedList;
+            this.LoadCapturedFiles();
+            if (this.IsLiveOnly)
+            {
+                this.ListBoxName.Content = Properties.Resources.GCCAPTUREDFILES;
+                this.PlaylistSettingsButton.Visibility = Visibility.Collapsed;
+                this.PlaylistGrid.Visibility = Visibility.Collapsed;
+                this.CapturedListGrid.Visibility = Visibility.Visible;
+            }
+            else
+            {
+                this.ListBoxName.Content = Properties.Resources.GCPLAYLIST;
+                this.MainPlaylist.OnEvent += this.mainPlaylist_OnEvent;
+                this.Playlist.Loaded += this.Playlist_Loaded;
+                this.PlaybackController.SetControlledObject(this.MainPlaylist);
+                this.PlaybackController.PlaylisTimeline.SetControlledObject(this.MainPlaylist, this._mainList, this.timelineList);
+                this.BackgoundPlaylist.SetControlledObject(this.MainPlaylist);
+                this.TitleDisplayPart.SetControlledObject(this.MainCharGen, this._mainList, this.Playlist, this.Miscellaneous);
+                this.Miscellaneous.SetControlledObject(this.MainRenderer, this.MainPlaylist);
+                this.GetList();
+            }
+
+            this.CaptureController.SetControlledObject(mainSource, this.MainWriter, this._capturedList, this.MainPlaylist != null);
+
+            if (!isWinLoad)
+            {
+                this.UnMuteMelement();
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Undoes SetControlledObject's joins once AbortThread has stopped and closed the objects.
+        /// </summary>
+        public void ReleaseControls()
+        {
+            if (this.MainPlaylist != null)
+            {
+                this.MainPlaylist.OnEvent -= this.mainPlaylist_OnEvent;
+            }
+
+            this.Playlist.Loaded -= this.Playlist_Loaded;
+            this.PlaybackController.SetControlledObject(null);
+            this.CaptureController.StopTick();
+            this.CaptureController.SetControlledObject(null, null, this._capturedList, false);
+            this.AirspacePopup.IsOpen = false;
+            this.previewSource = null;
+            this.MainPreview = null;
+            this.generalPreview = null;
+            this.isPlaylistCG = this.isPlaylistColors = this.isPlaylistCC = false;
+            this.isLiveCG = this.isLiveColors = this.isLiveCC = false;
         }
 
         public void ShowRing()
@@ -195,7 +322,7 @@ namespace BrinoVio
                 {
                     if (this.previewSource != null)
                     {
-                        this.previewSource.SourceFrameGetEx(ref this.previewCookie, -1, out actFrame, 0);
+                        this.previewSource.SourceFrameGetEx(ref this.previewCookie, -1, ref actFrame, 0);
                     }
                 }
                 catch
@@ -363,7 +490,7 @@ namespace BrinoVio
 
                     MPLATFORMLib.eMState plState;
                     this.MainPlaylist.ObjectStateGet(out plState);
-                    if (plState != eMState.MS_PLAY)
+                    if (plState != eMState.eMS_Running)
                     {
                         this.PlaybackController.Start();
                     }
@@ -510,7 +637,7 @@ namespace BrinoVio
 
             MPLATFORMLib.eMState plState;
             this.MainPlaylist.ObjectStateGet(out plState);
-            if (plState == eMState.MS_EMPTY)
+            if (plState == eMState.eMS_Closed)
             {
                 try
                 {
@@ -709,7 +836,7 @@ namespace BrinoVio
                 var newItem = new PlaylistItem
                 {
                     TagItem = pItem,
-                    IsFile = type == eMItemType.MLPL_TYPE_FILE,
+                    IsFile = type == eMItemType.eMPIT_File,
                     IsInternalSync = true
                 };
 
@@ -723,7 +850,7 @@ namespace BrinoVio
                 pItem.ItemPlayTimeGet(out dDuration2);
                 newItem.Lenght = dDuration2;
 
-                if (type != eMItemType.MLPL_TYPE_COMMAND)
+                if (type != eMItemType.eMPIT_Command)
                 {
                     string tmp = Truncate(name.Substring(name.LastIndexOf('\\') + 1), 45);
                     newItem.Name = tmp;
@@ -841,7 +968,7 @@ namespace BrinoVio
             string name;
             string label;
             int index;
-            if (state == eMState.MS_PLAY)
+            if (state == eMState.eMS_Running)
             {
                 ((IMDevice)pLive).DeviceGet("video", out name, out label, out index);
             }
@@ -1535,7 +1662,7 @@ namespace BrinoVio
 
             MPLATFORMLib.eMState plState;
             this.MainPlaylist.ObjectStateGet(out plState);
-            if (plState != eMState.MS_PLAY)
+            if (plState != eMState.eMS_Running)
             {
                 this.PlaybackController.Start();
             }
@@ -1600,7 +1727,7 @@ namespace BrinoVio
             currItem.ItemTypeGet(out type);
             switch (type)
             {
-                case eMItemType.MLPL_TYPE_FILE:
+                case eMItemType.eMPIT_File:
                     {
                         var form = new FormFileName { Owner = Window.GetWindow(this) };
                         form.SetControlledObject((MFile)currItem);
@@ -1609,14 +1736,14 @@ namespace BrinoVio
                         break;
                     }
 
-                case eMItemType.MLPL_TYPE_DEVICE:
+                case eMItemType.eMPIT_Live:
                     {
                         var form = new FormLive { m_pDevice = currItem, Owner = Window.GetWindow(this) };
                         form.ShowDialog();
                         eMState state;
                         ((IMObject)currItem).ObjectStateGet(out state);
                         string name;
-                        if (state == eMState.MS_PLAY)
+                        if (state == eMState.eMS_Running)
                         {
                             string label;
                             int index;
@@ -1632,14 +1759,14 @@ namespace BrinoVio
                         break;
                     }
 
-                case eMItemType.MLPL_TYPE_PLAYLIST:
+                case eMItemType.eMPIT_Playlist:
                     {
                         var form = new FormPlaylist { MpPlaylist = (IMPlaylist)currItem, Owner = Window.GetWindow(this) };
                         form.ShowDialog();
                         break;
                     }
 
-                case eMItemType.MLPL_TYPE_COMMAND:
+                case eMItemType.eMPIT_Command:
                     {
                         var form = new FormCommand { MPPlaylistItem = currItem, Owner = Window.GetWindow(this) };
                         form.ShowDialog();
@@ -2075,7 +2202,7 @@ namespace BrinoVio
                     {
                         this.MainLiveClass.ObjectStateGet(out state);
                         res += Properties.Resources.LiveSource + ": " + MHelpers.StateToString(state) + Environment.NewLine;
-                        if (state == eMState.MS_PLAY)
+                        if (state == eMState.eMS_Running)
                         {
                             this.MainLiveClass.ObjectFrameGet(out MFrame goodFrame, string.Empty);
                             goodFrame.FrameAVPropsGet(out M_AV_PROPS props);
@@ -2094,7 +2221,7 @@ namespace BrinoVio
                 {
                     this.MainWriter.ObjectStateGet(out state);
                     var capString = string.Empty;
-                    if (state != eMState.MS_CLOSED)
+                    if (state != eMState.eMS_Closed)
                     {
                         this.MainWriter.WriterNameGet(out capString);
                     }
