@@ -28,6 +28,9 @@ namespace MPLATFORMLib
         void FormatVideoGetCount(eMFormatType eType, out int pnCount);
         void FormatVideoGetByIndex(eMFormatType eType, int nIndex, out M_VID_PROPS pProps, out string pbsName);
         void FormatAudioGet(eMFormatType eType, out M_AUD_PROPS pProps, out int pnIndex, out string pbsName);
+        void FormatAudioSet(eMFormatType eType, ref M_AUD_PROPS pProps);
+        void FormatAudioGetCount(eMFormatType eType, out int pnCount);
+        void FormatAudioGetByIndex(eMFormatType eType, int nIndex, out M_AUD_PROPS pProps, out string pbsName);
     }
 
     public interface IMAttributes

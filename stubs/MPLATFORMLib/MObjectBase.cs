@@ -206,6 +206,17 @@ namespace MPLATFORMLib
             }
         }
 
+        /// <summary>The audio formats to choose from: none, as for video.</summary>
+        public void FormatAudioGetCount(eMFormatType eType, out int pnCount)
+        {
+            pnCount = 0;
+        }
+
+        public void FormatAudioGetByIndex(eMFormatType eType, int nIndex, out M_AUD_PROPS pProps, out string pbsName)
+        {
+            throw new ArgumentOutOfRangeException(nameof(nIndex), nIndex, "There are no audio formats to choose from.");
+        }
+
         #endregion
 
         #region Devices
