@@ -46,17 +46,17 @@ namespace BrinoVio
         }
 
         /// <summary>
-        /// Saves the source's current frame to an image file.
+        /// Saves the frame the preview shows now (the source's) to an image file.
         /// </summary>
         public void FrameCatch(object sender, RoutedEventArgs e)
         {
-            if (_liveObject == null)
+            if (_preview == null)
                 return;
 
             MFrame frame = null;
             try
             {
-                ((IMObject)_liveObject).ObjectFrameGet(out frame, string.Empty);
+                _preview.ObjectFrameGet(out frame, string.Empty);
             }
             catch (Exception)
             {

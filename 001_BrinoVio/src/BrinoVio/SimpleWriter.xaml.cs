@@ -49,7 +49,7 @@ namespace BrinoVio
         public void UpdateState()
         {
             eMState state = default(eMState);
-            SampleWriter.ObjectStateGet(ref state);
+            SampleWriter.ObjectStateGet(out state);
             string videoTime;
             SampleWriter.PropsGet("stat::video_time", out videoTime);
             StateText.Text = MHelpers.StateToString(state) + " " + Properties.Resources.WSVideoTime + " " +
