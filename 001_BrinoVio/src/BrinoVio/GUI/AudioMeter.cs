@@ -7,7 +7,7 @@ using MPLATFORMLib;
 namespace BrinoVio
 {
     /// <summary>
-    /// Vertical level bars, one per audio channel, from the loudness a frame carries (levels in dBFS, shown from -60 to 0).
+    /// Vertical level bars, one per audio channel, from the loudness a frame carries (amplitudes 0..1, shown in dB from -60 to 0).
     /// </summary>
     public class AudioMeter : FrameworkElement
     {
@@ -50,8 +50,8 @@ namespace BrinoVio
             }
             for (int i = 0; i < channels; i++)
             {
-                _levels[i] = loudness.arrVUMeter[i];
-                _peaks[i] = loudness.arrVUPeaks != null && i < loudness.arrVUPeaks.Length ? loudness.arrVUPeaks[i] : loudness.arrVUMeter[i];
+                _levels[i] = ToDb(loudness.arrVUMeter[i]);
+                _peaks[i] = ToDb(loudness.arrVUPeaks != null && i < loudness.arrVUPeaks.Length ? loudness.arrVUPeaks[i] : loudness.arrVUMeter[i]);
             }
 
             if (_isCompact != isCompact)
@@ -123,6 +123,11 @@ namespace BrinoVio
                     drawingContext.DrawText(text, new Point(x + BarWidth / 2 - text.Width / 2, barsHeight));
                 }
             }
+        }
+
+        private static float ToDb(float amplitude)
+        {
+            return amplitude > 0 ? (float)(20 * Math.Log10(amplitude)) : (float)MinDb;
         }
 
         private static double LevelToY(double db, double height)
