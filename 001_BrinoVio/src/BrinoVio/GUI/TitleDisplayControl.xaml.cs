@@ -26,7 +26,7 @@ namespace BrinoVio
         public TitleDisplayControl()
         {
             InitializeComponent();
-            for (int i = 0; i < _cgCompositions.Themes.Length; i++)
+            for (int i = 0; i < _cgCompositions.Themes.Length && _cgCompositions.Themes[i] != null; i++)
             {
                 ThemesBox.Items.Add("Theme " + (i + 1));
             }
