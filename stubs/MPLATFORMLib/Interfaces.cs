@@ -84,11 +84,9 @@ namespace MPLATFORMLib
         void FileInOutGet(out double pdblIn, out double pdblOut, out double pdblDuration);
     }
 
+    /// <summary>A preview; the program only holds one by this type and calls its members on MPreviewClass.</summary>
     public interface IMPreview
     {
-        void PreviewEnable(string bsChannel, int bAudio, int bVideo);
-        void PreviewWindowSet(string bsChannel, long hWnd);
-        void PreviewAudioVolumeSet(string bsChannel, int nTrack, double dblVolumeDB);
     }
 
     public interface IMFrame

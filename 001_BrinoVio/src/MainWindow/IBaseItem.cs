@@ -1,10 +1,9 @@
 namespace BrinoVio.Logic
 {
     /// <summary>
-    /// An attribute row of the attribute editor (MainViewModel.Items): its attribute name.
+    /// An attribute row of the attribute editor (MainViewModel.Items); the rows' templates bind to the row classes' own members.
     /// </summary>
     public interface IBaseItem
     {
-        string Name { get; }
     }
 }
