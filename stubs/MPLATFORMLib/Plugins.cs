@@ -1,7 +1,7 @@
 // Stand-ins for three plugins of the Medialooks SDK that BrinoVio adds to its playlists and live sources:
 // MLCHARGENLib.CoMLCharGenClass (the character generator for titles), MCOLORSLib.CoMColorsClass (colour
 // correction) and MCCDisplayLib.MCCDisplayClass (closed captions). Nothing is drawn: the character generator
-// keeps the items of the composition it loads and their properties.
+// keeps the items of the composition it loads.
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -11,7 +11,6 @@ namespace MLCHARGENLib
     public class CoMLCharGenClass
     {
         private readonly List<string> _items = new List<string>();
-        private readonly Dictionary<string, string> _properties = new Dictionary<string, string>();
 
         /// <summary>Loads a composition (&lt;ml-chargen&gt; XML); its items are the &lt;cg-item id='..'&gt; elements.</summary>
         public void LoadFromXML(string bsXml, int nReserved)
@@ -39,10 +38,9 @@ namespace MLCHARGENLib
             _items.Remove(bsItemID);
         }
 
-        /// <summary>Sets a property ("img::path", ...) of an item.</summary>
+        /// <summary>Would set a property ("img::path", ...) of an item as it is drawn; nothing is drawn.</summary>
         public void SetItemProperties(string bsItemID, string bsName, string bsValue, string bsProps, double dblTime)
         {
-            _properties[bsItemID + "::" + bsName] = bsValue;
         }
     }
 }
