@@ -17,18 +17,18 @@ namespace MPLATFORMLib
 
         private readonly M_VID_PROPS _video;
         private readonly M_AUD_PROPS _audio;
+        private readonly double _position;
         private readonly M_TIME _time;
 
         internal MFrameClass(M_VID_PROPS video, M_AUD_PROPS audio, double position)
         {
             _video = video;
             _audio = audio;
+            _position = position;
             int framesPerSecond = Math.Max(1, (int)Math.Round(video.dblRate));
             long frame = (long)Math.Round(Math.Max(0.0, position) * video.dblRate);
             _time = new M_TIME
             {
-                rtStartTime = (long)(position * 10000000.0),
-                rtEndTime = (long)((position + 1.0 / video.dblRate) * 10000000.0),
                 tcFrame = new M_TIMECODE
                 {
                     nHours = (int)(frame / framesPerSecond / 3600),
@@ -41,28 +41,14 @@ namespace MPLATFORMLib
 
         private int Size => _video.nRowBytes * Math.Abs(_video.nHeight);
 
-        private static M_AUDIO_LOUDNESS Silence()
-        {
-            return new M_AUDIO_LOUDNESS
-            {
-                arrVUMeter = new float[32],
-                arrVUPeaks = new float[32],
-                arrRMS = new float[32],
-                arrEBUMode_M = new float[32],
-                arrEBUMode_S = new float[32],
-                arrEBUMode_I = new float[32],
-                arrPeaks_QPPM = new float[32],
-                arrPeaks_TPL = new float[32]
-            };
-        }
-
+        /// <summary>Video and audio format, and the levels of the output audio: silence.</summary>
         public void FrameAVPropsGet(out M_AV_PROPS pProps)
         {
             pProps = new M_AV_PROPS
             {
                 vidProps = _video,
                 audProps = _audio,
-                ancData = new M_ANC_DATA { audOriginal = Silence(), audOutput = Silence() }
+                ancData = new M_ANC_DATA { audOutput = new M_AUDIO_LOUDNESS { arrVUMeter = new float[32], arrVUPeaks = new float[32] } }
             };
         }
 
@@ -97,7 +83,7 @@ namespace MPLATFORMLib
 
         public void FrameClone(out MFrame ppFrame, eMFrameClone eClone, eMFCC fccType)
         {
-            ppFrame = new MFrameClass(_video, _audio, _time.rtStartTime / 10000000.0);
+            ppFrame = new MFrameClass(_video, _audio, _position);
         }
 
         /// <summary>Saves the picture as an image file (PNG, JPEG, BMP or TIFF by the extension; else PNG).</summary>
@@ -119,7 +105,6 @@ namespace MPLATFORMLib
                     return ImageFormat.Jpeg;
                 case ".bmp":
                     return ImageFormat.Bmp;
-                case ".tif":
                 case ".tiff":
                     return ImageFormat.Tiff;
                 default:
