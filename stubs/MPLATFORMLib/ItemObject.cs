@@ -21,15 +21,15 @@ namespace MPLATFORMLib
             State = eMState.eMS_Stopped;
         }
 
-        /// <summary>An item for a path: a live source when the source is a live object or the props say "live",
-        /// a sub-playlist when they say "playlist", else a file. Other props are "name=value" pairs.</summary>
-        internal static ItemObject Create(MPlaylistBase owner, object source, string path, string props)
+        /// <summary>An item for a path: a live source when the props say "live", a sub-playlist when they say
+        /// "playlist", else a file. Other props are "name=value" pairs.</summary>
+        internal static ItemObject Create(MPlaylistBase owner, string path, string props)
         {
             string[] words = (props ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            eMItemType type = source is MLiveClass || words.Contains("live")
+            eMItemType type = words.Contains("live")
                 ? eMItemType.eMPIT_Live
                 : words.Contains("playlist") ? eMItemType.eMPIT_Playlist : eMItemType.eMPIT_File;
-            var item = new ItemObject(owner, type) { Source = source };
+            var item = new ItemObject(owner, type);
             item.FileNameSet(path, props);
             return item;
         }
@@ -37,16 +37,6 @@ namespace MPLATFORMLib
         protected override string[] DeviceList(string bsDevType)
         {
             return _type == eMItemType.eMPIT_Live ? LiveDevices(bsDevType) : base.DeviceList(bsDevType);
-        }
-
-        /// <summary>Choosing the video device of a live item opens it (running); choosing none stops it.</summary>
-        public override void DeviceSet(string bsDevType, string bsName, string bsParam)
-        {
-            base.DeviceSet(bsDevType, bsName, bsParam);
-            if (_type == eMItemType.eMPIT_Live && bsDevType == "video")
-            {
-                State = string.IsNullOrEmpty(bsName) ? eMState.eMS_Stopped : eMState.eMS_Running;
-            }
         }
 
         public void ItemTypeGet(out eMItemType peType)

@@ -1,8 +1,8 @@
 // Stand-in for the attribute sets (IMAttributes) of the Medialooks MPlatform SDK (MPLATFORMLib):
-// named string values, as a writer's format or codec and a mixer element have them.
+// named string values, as a writer's format or codec and a mixer element have them (the objects keep their props in one too).
 // Their "info" describes the attributes set so far (plain strings, no help, defaults or option lists).
 using System.Collections.Generic;
-using System.Text;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace MPLATFORMLib
@@ -12,24 +12,37 @@ namespace MPLATFORMLib
         private readonly List<string> _names = new List<string>();
         private readonly Dictionary<string, string> _values = new Dictionary<string, string>();
 
+        /// <summary>The name/value pairs of a "name=value name='value'" string.</summary>
+        internal static IEnumerable<KeyValuePair<string, string>> Pairs(string text)
+        {
+            return Regex.Matches(text ?? string.Empty, @"([^\s=]+)=(?:'([^']*)'|(\S*))").Cast<Match>()
+                .Select(match => new KeyValuePair<string, string>(match.Groups[1].Value, match.Groups[2].Success ? match.Groups[2].Value : match.Groups[3].Value));
+        }
+
         /// <summary>Sets the attributes of a "name=value name='value'" string.</summary>
         internal void SetFromString(string attributes)
         {
-            foreach (Match match in Regex.Matches(attributes ?? string.Empty, @"([^\s=]+)=(?:'([^']*)'|(\S*))"))
+            foreach (KeyValuePair<string, string> pair in Pairs(attributes))
             {
-                AttributesStringSet(match.Groups[1].Value, match.Groups[2].Success ? match.Groups[2].Value : match.Groups[3].Value);
+                AttributesStringSet(pair.Key, pair.Value);
             }
         }
 
-        /// <summary>The attributes as " prefixname='value'" pairs.</summary>
-        internal void AppendTo(StringBuilder text, string prefix)
+        /// <summary>The attributes in the order they were first set.</summary>
+        internal List<KeyValuePair<string, string>> ToList()
         {
             lock (_values)
             {
-                foreach (string name in _names)
-                {
-                    text.Append(' ').Append(prefix).Append(name).Append("='").Append(_values[name]).Append('\'');
-                }
+                return _names.Select(name => new KeyValuePair<string, string>(name, _values[name])).ToList();
+            }
+        }
+
+        internal void Clear()
+        {
+            lock (_values)
+            {
+                _names.Clear();
+                _values.Clear();
             }
         }
 

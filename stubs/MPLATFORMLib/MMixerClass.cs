@@ -67,7 +67,7 @@ namespace MPLATFORMLib
         /// <summary>Adds a stream (an item for a source or path) under an id.</summary>
         public void StreamsAdd(string bsStreamID, object pSource, string bsPath, string bsProps, out MItem ppItem, double dblTime)
         {
-            ItemObject item = ItemObject.Create(null, pSource, bsPath, bsProps);
+            ItemObject item = ItemObject.Create(null, bsPath, bsProps);
             lock (Sync)
             {
                 _streams.Add(new KeyValuePair<string, ItemObject>(bsStreamID, item));

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
 
@@ -32,15 +31,12 @@ namespace MPLATFORMLib
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
 
         protected readonly object Sync = new object();
-        private readonly List<string> _propNames = new List<string>();
-        private readonly Dictionary<string, string> _props = new Dictionary<string, string>();
+        private readonly MAttributes _props = new MAttributes();
         private readonly Dictionary<eMFormatType, M_VID_PROPS> _videoFormats = new Dictionary<eMFormatType, M_VID_PROPS>();
         private readonly Dictionary<eMFormatType, M_AUD_PROPS> _audioFormats = new Dictionary<eMFormatType, M_AUD_PROPS>();
         private readonly Dictionary<string, string[]> _devices = new Dictionary<string, string[]>();
-        private readonly List<object> _plugins = new List<object>();
         private static int _created;
         private string _name;
-        private string _virtualSourceName;
 
         /// <summary>Each object gets a name of its own, as "MPlaylist1"; events carry it as their channel.</summary>
         protected MObjectBase()
@@ -51,9 +47,6 @@ namespace MPLATFORMLib
         public event IMEvents_OnEventEventHandler OnEvent;
 
         protected eMState State { get; set; } = eMState.eMS_Closed;
-
-        /// <summary>The source the object was started with (ObjectStart).</summary>
-        protected object Source { get; set; }
 
         #region Object
 
@@ -74,7 +67,6 @@ namespace MPLATFORMLib
 
         public virtual void ObjectStart(object pSource)
         {
-            Source = pSource;
             State = eMState.eMS_Running;
         }
 
@@ -83,10 +75,9 @@ namespace MPLATFORMLib
             State = eMState.eMS_Closed;
         }
 
-        /// <summary>Offers the object to others as a virtual source under the given name.</summary>
+        /// <summary>Would offer the object to other programs as a virtual source; the stand-in has no such system device.</summary>
         public void ObjectVirtualSourceCreate(int nReserved, string bsName, string bsProps)
         {
-            _virtualSourceName = bsName;
         }
 
         protected void RaiseEvent(string bsEventName, string bsEventParam, object pEventObject)
@@ -100,22 +91,12 @@ namespace MPLATFORMLib
 
         public void PropsSet(string bsName, string bsValue)
         {
-            lock (Sync)
-            {
-                if (!_props.ContainsKey(bsName))
-                {
-                    _propNames.Add(bsName);
-                }
-                _props[bsName] = bsValue ?? string.Empty;
-            }
+            _props.AttributesStringSet(bsName, bsValue);
         }
 
         public void PropsGet(string bsName, out string pbsValue)
         {
-            lock (Sync)
-            {
-                pbsValue = _props.TryGetValue(bsName, out string value) ? value : string.Empty;
-            }
+            _props.AttributesStringGet(bsName, out pbsValue);
         }
 
         /// <summary>Number of child nodes of a node of the props tree ("a::b::c"); "" is the root.</summary>
@@ -136,23 +117,18 @@ namespace MPLATFORMLib
         private List<string> ChildNodes(string node)
         {
             string prefix = string.IsNullOrEmpty(node) ? string.Empty : node + "::";
-            lock (Sync)
-            {
-                return _propNames.Where(name => name.StartsWith(prefix, StringComparison.Ordinal) && name.Length > prefix.Length)
-                    .Select(name => name.Substring(prefix.Length))
-                    .Select(rest => rest.IndexOf("::", StringComparison.Ordinal) < 0 ? rest : rest.Substring(0, rest.IndexOf("::", StringComparison.Ordinal)))
-                    .Distinct()
-                    .ToList();
-            }
+            return _props.ToList().Select(prop => prop.Key)
+                .Where(name => name.StartsWith(prefix, StringComparison.Ordinal) && name.Length > prefix.Length)
+                .Select(name => name.Substring(prefix.Length))
+                .Select(rest => rest.IndexOf("::", StringComparison.Ordinal) < 0 ? rest : rest.Substring(0, rest.IndexOf("::", StringComparison.Ordinal)))
+                .Distinct()
+                .ToList();
         }
 
         /// <summary>Sets the props of a "name=value name='value'" string.</summary>
         internal void PropsSetFromString(string props)
         {
-            foreach (Match match in Regex.Matches(props ?? string.Empty, @"([^\s=]+)=(?:'([^']*)'|(\S*))"))
-            {
-                PropsSet(match.Groups[1].Value, match.Groups[2].Success ? match.Groups[2].Value : match.Groups[3].Value);
-            }
+            _props.SetFromString(props);
         }
 
         #endregion
@@ -245,7 +221,7 @@ namespace MPLATFORMLib
         }
 
         /// <summary>Chooses a device of a type; "" chooses none. A device not in the list can't be chosen.</summary>
-        public virtual void DeviceSet(string bsDevType, string bsName, string bsParam)
+        public void DeviceSet(string bsDevType, string bsName, string bsParam)
         {
             if (!string.IsNullOrEmpty(bsName) && Array.IndexOf(DeviceList(bsDevType), bsName) < 0)
             {
@@ -278,20 +254,13 @@ namespace MPLATFORMLib
 
         #region Plugins
 
+        /// <summary>Would run the plugin on the object's frames; with no video there is nothing for it to do.</summary>
         public void PluginsAdd(object pPlugin, int nUsage)
         {
-            lock (Sync)
-            {
-                _plugins.Add(pPlugin);
-            }
         }
 
         public void PluginsRemove(object pPlugin)
         {
-            lock (Sync)
-            {
-                _plugins.Remove(pPlugin);
-            }
         }
 
         #endregion
@@ -352,13 +321,7 @@ namespace MPLATFORMLib
             double period = 1.0 / FrameVideoProps().dblRate;
             double now = Clock.Elapsed.TotalSeconds;
             long next = (long)Math.Floor(now / period) + 1;
-            int waitMs = (int)Math.Ceiling((next * period - now) * 1000.0);
-            if (nTimeoutMs >= 0 && waitMs > nTimeoutMs)
-            {
-                Thread.Sleep(nTimeoutMs);
-                throw new TimeoutException("No frame within " + nTimeoutMs + " ms.");
-            }
-            Thread.Sleep(Math.Max(0, waitMs));
+            Thread.Sleep(Math.Max(0, (int)Math.Ceiling((next * period - now) * 1000.0)));
             pnCookie = next;
             ppFrame = MakeFrame(FramePosition);
         }
@@ -380,24 +343,25 @@ namespace MPLATFORMLib
         /// <summary>Loads what PersistSaveToString/PersistSaveToFile saved: from XML text or from a file of that name.</summary>
         public void PersistLoad(string bsNode, string bsXmlOrPath, string bsProps)
         {
-            if (string.IsNullOrWhiteSpace(bsXmlOrPath))
-            {
-                return;
-            }
-            XElement xml = bsXmlOrPath.TrimStart().StartsWith("<", StringComparison.Ordinal)
+            Read(bsXmlOrPath.TrimStart().StartsWith("<", StringComparison.Ordinal)
                 ? XElement.Parse(bsXmlOrPath)
-                : XElement.Load(bsXmlOrPath);
-            Load(xml);
+                : XElement.Load(bsXmlOrPath));
         }
 
-        protected virtual XElement Save()
+        private XElement Save()
         {
             var xml = new XElement(GetType().Name);
-            SaveState(xml);
+            Write(xml);
             return xml;
         }
 
-        protected virtual void Load(XElement xml)
+        /// <summary>Writes the object into its element of the saved XML; Read reads it back.</summary>
+        protected virtual void Write(XElement xml)
+        {
+            SaveState(xml);
+        }
+
+        protected virtual void Read(XElement xml)
         {
             LoadState(xml);
         }
@@ -405,13 +369,13 @@ namespace MPLATFORMLib
         /// <summary>Writes name, props and chosen devices.</summary>
         internal void SaveState(XElement xml)
         {
+            xml.SetAttributeValue("name", _name);
+            foreach (KeyValuePair<string, string> prop in _props.ToList())
+            {
+                xml.Add(new XElement("prop", new XAttribute("name", prop.Key), new XAttribute("value", prop.Value)));
+            }
             lock (Sync)
             {
-                xml.SetAttributeValue("name", _name);
-                foreach (string name in _propNames)
-                {
-                    xml.Add(new XElement("prop", new XAttribute("name", name), new XAttribute("value", _props[name])));
-                }
                 foreach (KeyValuePair<string, string[]> device in _devices)
                 {
                     xml.Add(new XElement("device", new XAttribute("type", device.Key), new XAttribute("name", device.Value[0]), new XAttribute("param", device.Value[1])));
@@ -424,10 +388,9 @@ namespace MPLATFORMLib
             lock (Sync)
             {
                 _name = (string)xml.Attribute("name") ?? _name;
-                _propNames.Clear();
-                _props.Clear();
                 _devices.Clear();
             }
+            _props.Clear();
             foreach (XElement prop in xml.Elements("prop"))
             {
                 PropsSet((string)prop.Attribute("name"), (string)prop.Attribute("value"));

@@ -58,7 +58,7 @@ namespace MPLATFORMLib
         /// <summary>Adds an item at an index (-1: at the end) and gives back the index it got.</summary>
         public void PlaylistAdd(object pSource, string bsPath, string bsProps, ref int pnIndex, out MItem ppItem)
         {
-            ItemObject item = ItemObject.Create(this, pSource, bsPath, bsProps);
+            ItemObject item = ItemObject.Create(this, bsPath, bsProps);
             lock (Sync)
             {
                 if (pnIndex < 0 || pnIndex > _items.Count)
@@ -132,10 +132,6 @@ namespace MPLATFORMLib
             lock (Sync)
             {
                 int index = _items.IndexOf(pItem as ItemObject);
-                if (index < 0)
-                {
-                    throw new ArgumentException("The item is not in this playlist.", nameof(pItem));
-                }
                 _items.RemoveAt(index);
                 if (index < _current || _current >= _items.Count)
                 {
@@ -161,12 +157,10 @@ namespace MPLATFORMLib
             }
         }
 
-        /// <summary>Sets the item shown when nothing plays; no source and no path clear it.</summary>
+        /// <summary>Sets the item shown when nothing plays; an empty path clears it.</summary>
         public void PlaylistBackgroundSet(object pSource, string bsPath, string bsProps, out MItem ppItem)
         {
-            ItemObject background = pSource == null && string.IsNullOrEmpty(bsPath)
-                ? null
-                : ItemObject.Create(this, pSource, bsPath, bsProps);
+            ItemObject background = string.IsNullOrEmpty(bsPath) ? null : ItemObject.Create(this, bsPath, bsProps);
             lock (Sync)
             {
                 _background = background;
@@ -186,14 +180,12 @@ namespace MPLATFORMLib
             ppItem = background;
         }
 
-        protected override XElement Save()
+        protected override void Write(XElement xml)
         {
-            var xml = new XElement(GetType().Name);
             SaveList(xml);
-            return xml;
         }
 
-        protected override void Load(XElement xml)
+        protected override void Read(XElement xml)
         {
             LoadList(xml);
         }

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace MPLATFORMLib
@@ -25,10 +24,6 @@ namespace MPLATFORMLib
         private readonly Dictionary<string, MAttributes> _configAttributes = new Dictionary<string, MAttributes>();
         private readonly List<KeyValuePair<DateTime, ItemObject>> _tasks = new List<KeyValuePair<DateTime, ItemObject>>();
         private string _writerName = string.Empty;
-        private bool _skip;
-        private bool _video = true;
-        private bool _audio = true;
-        private bool _ptsGeneration;
         private Timer _scheduler;
 
         #region Name and configuration
@@ -37,10 +32,10 @@ namespace MPLATFORMLib
         public void WriterNameSet(string bsName, string bsConfig)
         {
             _writerName = bsName ?? string.Empty;
-            foreach (Match match in Regex.Matches(bsConfig ?? string.Empty, @"([^\s=]+)=(?:'([^']*)'|(\S*))"))
+            foreach (KeyValuePair<string, string> pair in MAttributes.Pairs(bsConfig))
             {
-                string name = match.Groups[1].Value;
-                string value = match.Groups[2].Success ? match.Groups[2].Value : match.Groups[3].Value;
+                string name = pair.Key;
+                string value = pair.Value;
                 string[] type = ConfigTypes.FirstOrDefault(t => t[1] == name);
                 if (type != null)
                 {
@@ -122,7 +117,10 @@ namespace MPLATFORMLib
                 {
                     text.Append(' ').Append(type[1]).Append("='").Append(value).Append('\'');
                 }
-                Attributes(type[0]).AppendTo(text, type[2]);
+                foreach (KeyValuePair<string, string> attribute in Attributes(type[0]).ToList())
+                {
+                    text.Append(' ').Append(type[2]).Append(attribute.Key).Append("='").Append(attribute.Value).Append('\'');
+                }
             }
             pbsConfig = text.ToString().Trim();
         }
@@ -131,21 +129,20 @@ namespace MPLATFORMLib
 
         #region Writing
 
+        // The writer writes no file, so holding writing back (WriterSkip), leaving out video or audio (EnableAV)
+        // and generating timestamps (EnablePTSGeneration) have nothing to act on.
+
         /// <summary>1: skip (hold) writing, 0: write.</summary>
         public void WriterSkip(int bSkip)
         {
-            _skip = bSkip != 0;
         }
 
         public void EnableAV(int bVideo, int bAudio)
         {
-            _video = bVideo != 0;
-            _audio = bAudio != 0;
         }
 
         public void EnablePTSGeneration(int bEnable)
         {
-            _ptsGeneration = bEnable != 0;
         }
 
         #endregion
