@@ -1,5 +1,5 @@
 // Stand-in for Xceed.Wpf.Toolkit (Extended WPF Toolkit): the up/down editors BrinoVio uses.
-// Each is a text box with up and down buttons that keeps Value within Minimum..Maximum
+// Each is a text box with up and down buttons that keeps Value at or above Minimum
 // and raises ValueChanged when Value changes.
 using System;
 using System.Globalization;
@@ -13,13 +13,10 @@ using System.Windows.Markup;
 
 namespace Xceed.Wpf.Toolkit
 {
+    /// <summary>How a DateTimeUpDown shows its value; BrinoVio uses only LongTime.</summary>
     public enum DateTimeFormat
     {
-        FullDateTime,
-        LongDate,
-        LongTime,
-        ShortDate,
-        ShortTime
+        LongTime
     }
 
     public abstract class UpDownBase<T> : UserControl where T : struct, IComparable<T>
@@ -32,10 +29,7 @@ namespace Xceed.Wpf.Toolkit
                 (d, v) => ((UpDownBase<T>)d).Clamp((T?)v)));
 
         public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register(
-            "Minimum", typeof(T?), typeof(UpDownBase<T>), new PropertyMetadata(null, OnLimitChanged));
-
-        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register(
-            "Maximum", typeof(T?), typeof(UpDownBase<T>), new PropertyMetadata(null, OnLimitChanged));
+            "Minimum", typeof(T?), typeof(UpDownBase<T>), new PropertyMetadata(null, OnMinimumChanged));
 
         public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent(
             "ValueChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<object>), typeof(UpDownBase<T>));
@@ -81,12 +75,6 @@ namespace Xceed.Wpf.Toolkit
             set { SetValue(MinimumProperty, value); }
         }
 
-        public T? Maximum
-        {
-            get { return (T?)GetValue(MaximumProperty); }
-            set { SetValue(MaximumProperty, value); }
-        }
-
         protected abstract T Add(T value, int steps);
 
         protected abstract bool TryParse(string text, out T value);
@@ -102,7 +90,6 @@ namespace Xceed.Wpf.Toolkit
         {
             if (!value.HasValue) return value;
             if (Minimum.HasValue && value.Value.CompareTo(Minimum.Value) < 0) return Minimum;
-            if (Maximum.HasValue && value.Value.CompareTo(Maximum.Value) > 0) return Maximum;
             return value;
         }
 
@@ -126,21 +113,26 @@ namespace Xceed.Wpf.Toolkit
             control.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue, ValueChangedEvent));
         }
 
-        private static void OnLimitChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnMinimumChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             d.CoerceValue(ValueProperty);
         }
     }
 
-    public abstract class NumericUpDown<T> : UpDownBase<T> where T : struct, IComparable<T>, IFormattable
+    /// <summary>A number editor; up and down step it by one.</summary>
+    public abstract class NumericUpDown<T> : UpDownBase<T> where T : struct, IComparable<T>, IFormattable, IConvertible
     {
-        public static readonly DependencyProperty IncrementProperty = DependencyProperty.Register(
-            "Increment", typeof(T?), typeof(NumericUpDown<T>), new PropertyMetadata(null));
-
-        public T? Increment
+        protected override T Add(T value, int steps)
         {
-            get { return (T?)GetValue(IncrementProperty); }
-            set { SetValue(IncrementProperty, value); }
+            return (T)Convert.ChangeType(value.ToDecimal(CultureInfo.CurrentCulture) + steps, typeof(T), CultureInfo.CurrentCulture);
+        }
+
+        protected override bool TryParse(string text, out T value)
+        {
+            decimal number;
+            bool parsed = decimal.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out number);
+            value = parsed ? (T)Convert.ChangeType(number, typeof(T), CultureInfo.CurrentCulture) : default(T);
+            return parsed;
         }
 
         protected override string FormatValue(T value)
@@ -151,80 +143,17 @@ namespace Xceed.Wpf.Toolkit
 
     public class DoubleUpDown : NumericUpDown<double>
     {
-        protected override double Add(double value, int steps)
-        {
-            return value + steps * (Increment ?? 1);
-        }
-
-        protected override bool TryParse(string text, out double value)
-        {
-            return double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out value);
-        }
     }
 
     public class DecimalUpDown : NumericUpDown<decimal>
     {
-        protected override decimal Add(decimal value, int steps)
-        {
-            return value + steps * (Increment ?? 1);
-        }
-
-        protected override bool TryParse(string text, out decimal value)
-        {
-            return decimal.TryParse(text, NumberStyles.Number, CultureInfo.CurrentCulture, out value);
-        }
     }
 
     public class IntegerUpDown : NumericUpDown<int>
     {
-        protected override int Add(int value, int steps)
-        {
-            return value + steps * (Increment ?? 1);
-        }
-
-        protected override bool TryParse(string text, out int value)
-        {
-            return int.TryParse(text, NumberStyles.Integer, CultureInfo.CurrentCulture, out value);
-        }
     }
 
-    /// <summary>Edits a date and time; up and down step it by one second.</summary>
-    public class DateTimeUpDown : UpDownBase<DateTime>
-    {
-        public static readonly DependencyProperty FormatProperty = DependencyProperty.Register(
-            "Format", typeof(DateTimeFormat), typeof(DateTimeUpDown),
-            new PropertyMetadata(DateTimeFormat.FullDateTime, (d, e) => ((DateTimeUpDown)d).ShowValue()));
-
-        public DateTimeFormat Format
-        {
-            get { return (DateTimeFormat)GetValue(FormatProperty); }
-            set { SetValue(FormatProperty, value); }
-        }
-
-        protected override DateTime Add(DateTime value, int steps)
-        {
-            return value.AddSeconds(steps);
-        }
-
-        protected override bool TryParse(string text, out DateTime value)
-        {
-            return DateTime.TryParse(text, CultureInfo.CurrentCulture, DateTimeStyles.None, out value);
-        }
-
-        protected override string FormatValue(DateTime value)
-        {
-            switch (Format)
-            {
-                case DateTimeFormat.LongDate: return value.ToLongDateString();
-                case DateTimeFormat.LongTime: return value.ToLongTimeString();
-                case DateTimeFormat.ShortDate: return value.ToShortDateString();
-                case DateTimeFormat.ShortTime: return value.ToShortTimeString();
-                default: return value.ToString(CultureInfo.CurrentCulture);
-            }
-        }
-    }
-
-    /// <summary>Edits a time of day; up and down step it by one minute.</summary>
+    /// <summary>Edits a time of day, shown as a long time; up and down step it by one minute.</summary>
     public class TimePicker : UpDownBase<DateTime>
     {
         protected override DateTime Add(DateTime value, int steps)
@@ -240,6 +169,19 @@ namespace Xceed.Wpf.Toolkit
         protected override string FormatValue(DateTime value)
         {
             return value.ToLongTimeString();
+        }
+    }
+
+    /// <summary>A date and time editor with a Format; the only format used, LongTime, is how TimePicker shows its value.</summary>
+    public class DateTimeUpDown : TimePicker
+    {
+        public static readonly DependencyProperty FormatProperty = DependencyProperty.Register(
+            "Format", typeof(DateTimeFormat), typeof(DateTimeUpDown), new PropertyMetadata(DateTimeFormat.LongTime));
+
+        public DateTimeFormat Format
+        {
+            get { return (DateTimeFormat)GetValue(FormatProperty); }
+            set { SetValue(FormatProperty, value); }
         }
     }
 }
