@@ -64,18 +64,13 @@ namespace MahApps.Metro.Controls
         }
     }
 
+    /// <summary>A change of a RangeSlider value; its handlers read the new values from the slider.</summary>
     public class RangeParameterChangedEventArgs : RoutedEventArgs
     {
-        public RangeParameterChangedEventArgs(RoutedEvent routedEvent, double oldValue, double newValue)
+        public RangeParameterChangedEventArgs(RoutedEvent routedEvent)
             : base(routedEvent)
         {
-            OldValue = oldValue;
-            NewValue = newValue;
         }
-
-        public double OldValue { get; private set; }
-
-        public double NewValue { get; private set; }
     }
 
     public delegate void RangeParameterChangedEventHandler(object sender, RangeParameterChangedEventArgs e);
@@ -213,14 +208,14 @@ namespace MahApps.Metro.Controls
         {
             var slider = (RangeSlider)d;
             slider.Arrange();
-            slider.RaiseEvent(new RangeParameterChangedEventArgs(LowerValueChangedEvent, (double)e.OldValue, (double)e.NewValue));
+            slider.RaiseEvent(new RangeParameterChangedEventArgs(LowerValueChangedEvent));
         }
 
         private static void OnUpperValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var slider = (RangeSlider)d;
             slider.Arrange();
-            slider.RaiseEvent(new RangeParameterChangedEventArgs(UpperValueChangedEvent, (double)e.OldValue, (double)e.NewValue));
+            slider.RaiseEvent(new RangeParameterChangedEventArgs(UpperValueChangedEvent));
         }
     }
 }
