@@ -32,25 +32,12 @@ namespace BrinoVio
             AudioLabel.Content = Properties.Resources.Audio;
 
             VideoFormatBox.SelectionChanged -= VideoFormatBox_SelectionChanged;
-            VideoFormatBox.Items.Clear();
-            int count;
-            _format.FormatVideoGetCount(eMFormatType.eMFT_Output, out count);
-            for (int i = 0; i < count; i++)
-            {
-                M_VID_PROPS videoProps;
-                string name;
-                _format.FormatVideoGetByIndex(eMFormatType.eMFT_Output, i, out videoProps, out name);
-                VideoFormatBox.Items.Add(name);
-            }
-            M_VID_PROPS currentVideo;
-            int videoIndex;
-            string videoName;
-            _format.FormatVideoGet(eMFormatType.eMFT_Output, out currentVideo, out videoIndex, out videoName);
-            VideoFormatBox.SelectedIndex = videoIndex >= 0 && videoIndex < count ? videoIndex : -1;
+            FillVideoFormats(_format, eMFormatType.eMFT_Output, VideoFormatBox);
             VideoFormatBox.SelectionChanged += VideoFormatBox_SelectionChanged;
 
             AudioFormatBox.SelectionChanged -= AudioFormatBox_SelectionChanged;
             AudioFormatBox.Items.Clear();
+            int count;
             _format.FormatAudioGetCount(eMFormatType.eMFT_Output, out count);
             for (int i = 0; i < count; i++)
             {
@@ -65,6 +52,28 @@ namespace BrinoVio
             _format.FormatAudioGet(eMFormatType.eMFT_Output, out currentAudio, out audioIndex, out audioName);
             AudioFormatBox.SelectedIndex = audioIndex >= 0 && audioIndex < count ? audioIndex : -1;
             AudioFormatBox.SelectionChanged += AudioFormatBox_SelectionChanged;
+        }
+
+        /// <summary>
+        /// Lists the video formats of a type in the box and selects the one in use (none when it is not in the list).
+        /// </summary>
+        internal static void FillVideoFormats(IMFormat format, eMFormatType type, ComboBox box)
+        {
+            box.Items.Clear();
+            int count;
+            format.FormatVideoGetCount(type, out count);
+            for (int i = 0; i < count; i++)
+            {
+                M_VID_PROPS videoProps;
+                string name;
+                format.FormatVideoGetByIndex(type, i, out videoProps, out name);
+                box.Items.Add(name);
+            }
+            M_VID_PROPS currentVideo;
+            int videoIndex;
+            string videoName;
+            format.FormatVideoGet(type, out currentVideo, out videoIndex, out videoName);
+            box.SelectedIndex = videoIndex >= 0 && videoIndex < count ? videoIndex : -1;
         }
 
         private void VideoFormatBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
@@ -50,20 +49,8 @@ namespace BrinoVio
         /// </summary>
         public void FrameCatch(object sender, RoutedEventArgs e)
         {
-            if (_preview == null)
-                return;
-
-            MFrame frame = null;
-            try
-            {
-                _preview.ObjectFrameGet(out frame, string.Empty);
-            }
-            catch (Exception)
-            {
-                frame = null;
-            }
-            if (frame == null)
-                return;
+            MFrame frame;
+            _preview.ObjectFrameGet(out frame, string.Empty);
 
             var saveFileDialog = new SaveFileDialog
             {
@@ -74,16 +61,11 @@ namespace BrinoVio
             {
                 frame.FrameVideoSaveToFile(saveFileDialog.FileName);
             }
-
-            if (Marshal.IsComObject(frame))
-                Marshal.ReleaseComObject(frame);
         }
 
         private void SetObject(object source)
         {
             _liveObject = source;
-            if (_liveObject == null)
-                return;
 
             VideoDeviceBox.SelectionChanged -= VideoDeviceBox_SelectionChanged;
             FillDeviceBox(VideoDeviceBox);
@@ -109,25 +91,8 @@ namespace BrinoVio
             AudioDeviceBox.SelectionChanged += DeviceBox_SelectionChanged;
 
             VideoFormatBox.SelectionChanged -= VideoFormatBox_SelectionChanged;
-            VideoFormatBox.Items.Clear();
-            int count;
-            ((IMFormat)_liveObject).FormatVideoGetCount(eMFormatType.eMFT_Input, out count);
-            for (int i = 0; i < count; i++)
-            {
-                M_VID_PROPS videoProps;
-                string name;
-                ((IMFormat)_liveObject).FormatVideoGetByIndex(eMFormatType.eMFT_Input, i, out videoProps, out name);
-                VideoFormatBox.Items.Add(name);
-            }
-            if (count > 0)
-            {
-                M_VID_PROPS currentProps;
-                int index;
-                string currentName;
-                ((IMFormat)_liveObject).FormatVideoGet(eMFormatType.eMFT_Input, out currentProps, out index, out currentName);
-                VideoFormatBox.SelectedIndex = index >= 0 && index < count ? index : 0;
-            }
-            VideoFormatBox.IsEnabled = count > 0;
+            MFormatsControl.FillVideoFormats((IMFormat)_liveObject, eMFormatType.eMFT_Input, VideoFormatBox);
+            VideoFormatBox.IsEnabled = VideoFormatBox.Items.Count > 0;
             VideoFormatBox.SelectionChanged += VideoFormatBox_SelectionChanged;
         }
 
@@ -148,20 +113,11 @@ namespace BrinoVio
                 box.Items.Add(name);
             }
             box.IsEnabled = count > 0;
-            if (count == 0)
-                return;
 
-            try
-            {
-                string current, param;
-                int index;
-                device.DeviceGet(type, out current, out param, out index);
-                box.SelectedIndex = string.IsNullOrEmpty(current) ? 0 : box.Items.IndexOf(current);
-            }
-            catch (Exception)
-            {
-                box.SelectedIndex = 0;
-            }
+            string current, param;
+            int index;
+            device.DeviceGet(type, out current, out param, out index);
+            box.SelectedIndex = box.Items.IndexOf(current);
         }
 
         private void VideoDeviceBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
