@@ -10,13 +10,13 @@ namespace BrinoVio
     /// <summary>
     /// Drag-reorders the rows of a ListView whose ItemsSource is an ObservableCollection&lt;T&gt;, and shows where
     /// dragged rows or files will land (a gap above the row under the cursor; dropIndex is its index, -1 for the end).
-    /// With SetPlaylistObject, a moved row also moves in the SDK playlist and on the timeline.
+    /// A moved row also moves in the SDK playlist and on the timeline given to SetPlaylistObject.
     /// </summary>
     public class ListViewDragDropManager<T> where T : class
     {
         private const double GapHeight = 20d;
 
-        private ListView _listView;
+        private readonly ListView _listView;
 
         private MPlaylistClass _mainPlaylist;
         private ObservableCollection<GeneralControl.PlaylistItem> _playlistItems;
@@ -32,37 +32,13 @@ namespace BrinoVio
 
         public ListViewDragDropManager(ListView listView)
         {
-            ListView = listView;
-        }
-
-        public ListView ListView
-        {
-            get
-            {
-                return _listView;
-            }
-            set
-            {
-                if (_listView != null)
-                {
-                    _listView.PreviewMouseLeftButtonDown -= ListView_PreviewMouseLeftButtonDown;
-                    _listView.PreviewMouseMove -= ListView_PreviewMouseMove;
-                    _listView.DragOver -= ListView_DragOver;
-                    _listView.DragLeave -= ListView_DragLeave;
-                    _listView.Drop -= ListView_Drop;
-                }
-
-                _listView = value;
-                if (_listView != null)
-                {
-                    _listView.AllowDrop = true;
-                    _listView.PreviewMouseLeftButtonDown += ListView_PreviewMouseLeftButtonDown;
-                    _listView.PreviewMouseMove += ListView_PreviewMouseMove;
-                    _listView.DragOver += ListView_DragOver;
-                    _listView.DragLeave += ListView_DragLeave;
-                    _listView.Drop += ListView_Drop;
-                }
-            }
+            _listView = listView;
+            _listView.AllowDrop = true;
+            _listView.PreviewMouseLeftButtonDown += ListView_PreviewMouseLeftButtonDown;
+            _listView.PreviewMouseMove += ListView_PreviewMouseMove;
+            _listView.DragOver += ListView_DragOver;
+            _listView.DragLeave += ListView_DragLeave;
+            _listView.Drop += ListView_Drop;
         }
 
         public void SetPlaylistObject(MPlaylistClass playlist, ObservableCollection<GeneralControl.PlaylistItem> playlistItems, Timeline timeline, ObservableCollection<TimelineItem> timelineItems)
@@ -106,12 +82,7 @@ namespace BrinoVio
                 return;
             }
 
-            var dataItem = _listView.Items[_indexToDrag] as T;
-            if (dataItem == null)
-            {
-                return;
-            }
-
+            var dataItem = (T)_listView.Items[_indexToDrag];
             _isDragging = true;
             try
             {
@@ -181,30 +152,16 @@ namespace BrinoVio
 
         private void MoveItem(int fromIndex, int toIndex)
         {
-            var dataProvider = _listView.ItemsSource as ObservableCollection<T>;
-            if (dataProvider == null)
-            {
-                throw new Exception("A ListView managed by ListViewDragDropManager must have its ItemsSource set to an ObservableCollection<ItemType>.");
-            }
+            ((ObservableCollection<T>)_listView.ItemsSource).Move(fromIndex, toIndex);
+            _mainPlaylist.PlaylistReorder(fromIndex, toIndex - fromIndex);
 
-            dataProvider.Move(fromIndex, toIndex);
-
-            if (_mainPlaylist != null)
-            {
-                _mainPlaylist.PlaylistReorder(fromIndex, toIndex - fromIndex);
-            }
-
-            if (_timelineItems != null && fromIndex < _timelineItems.Count && toIndex < _timelineItems.Count)
+            if (fromIndex < _timelineItems.Count && toIndex < _timelineItems.Count)
             {
                 _timelineItems.Move(fromIndex, toIndex);
             }
 
-            if (_playlistItems != null)
-            {
-                UpdatePositions();
-            }
-
-            _timeline?.UpdateTimeline();
+            UpdatePositions();
+            _timeline.UpdateTimeline();
         }
 
         private void UpdatePositions()

@@ -15,12 +15,6 @@ namespace BrinoVio
 
         public void SetControlledObject(MRendererClass renderer, MPlaylistClass playlist)
         {
-            if (playlist == null)
-            {
-                IsEnabled = false;
-                return;
-            }
-            IsEnabled = true;
             Keying.SetControlledObject(renderer, playlist);
         }
     }
