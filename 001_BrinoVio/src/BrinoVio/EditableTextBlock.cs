@@ -7,7 +7,7 @@ namespace BrinoVio
 {
     /// <summary>
     /// A text block that turns into a text box while IsInEditMode (the tab name in a tab header).
-    /// Enter, or the owner setting IsInEditMode back to false, keeps the typed text in Text; Escape drops it.
+    /// Enter, or the owner setting IsInEditMode back to false, keeps the typed text in Text.
     /// </summary>
     public class EditableTextBlock : UserControl
     {
@@ -21,7 +21,6 @@ namespace BrinoVio
 
         private readonly TextBlock _textBlock;
         private readonly TextBox _textBox;
-        private bool _isCancelled;
 
         public EditableTextBlock()
         {
@@ -53,7 +52,6 @@ namespace BrinoVio
             var block = (EditableTextBlock)d;
             if ((bool)e.NewValue)
             {
-                block._isCancelled = false;
                 block._textBox.Text = block.Text;
                 block.Content = block._textBox;
                 block.Dispatcher.BeginInvoke(DispatcherPriority.Input, new System.Action(() =>
@@ -64,10 +62,7 @@ namespace BrinoVio
             }
             else
             {
-                if (!block._isCancelled)
-                {
-                    block.Text = block._textBox.Text;
-                }
+                block.Text = block._textBox.Text;
                 block.Content = block._textBlock;
             }
         }
@@ -76,12 +71,6 @@ namespace BrinoVio
         {
             if (e.Key == Key.Enter)
             {
-                IsInEditMode = false;
-                e.Handled = true;
-            }
-            else if (e.Key == Key.Escape)
-            {
-                _isCancelled = true;
                 IsInEditMode = false;
                 e.Handled = true;
             }
