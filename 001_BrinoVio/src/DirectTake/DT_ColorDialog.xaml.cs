@@ -1,20 +1,17 @@
-using System.ComponentModel;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Media;
 using MahApps.Metro.Controls;
 
 namespace BrinoVio
 {
     /// <summary>
-    /// Custom colour choice for a playlist background.
+    /// Custom colour choice for a playlist background, typed as #RRGGBB or a colour name.
     /// colorDesctiption: the colour given in (may be empty or not a colour) and the colour chosen (#RRGGBB);
     /// empty when the dialog is cancelled.
     /// </summary>
     public partial class DT_ColorDialog : MetroWindow
     {
         public string colorDesctiption;
-        private bool _isOk;
 
         public DT_ColorDialog()
         {
@@ -26,56 +23,21 @@ namespace BrinoVio
 
         private void DT_ColorDialog_OnLoaded(object sender, RoutedEventArgs e)
         {
-            Color color = ParseColor(colorDesctiption) ?? Colors.Black;
-            ColorBox.Text = ToDescription(color);
+            ColorBox.Text = ToDescription(ParseColor(colorDesctiption) ?? Colors.Black);
+            colorDesctiption = "";
             ColorBox.SelectAll();
             ColorBox.Focus();
         }
 
-        private void PickButton_Click(object sender, RoutedEventArgs e)
-        {
-            Color color = ParseColor(ColorBox.Text) ?? Colors.Black;
-            using (var dialog = new System.Windows.Forms.ColorDialog
-            {
-                FullOpen = true,
-                Color = System.Drawing.Color.FromArgb(color.R, color.G, color.B)
-            })
-            {
-                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                {
-                    ColorBox.Text = ToDescription(Color.FromRgb(dialog.Color.R, dialog.Color.G, dialog.Color.B));
-                }
-            }
-        }
-
         private void ColorBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            Color? color = ParseColor(ColorBox.Text);
-            ColorPreview.Background = color.HasValue ? new SolidColorBrush(color.Value) : null;
-            OkButton.IsEnabled = color.HasValue;
-        }
-
-        private void ColorBox_KeyDown(object sender, KeyEventArgs e)
-        {
-            if (e.Key == Key.Return && OkButton.IsEnabled)
-            {
-                OkClick(null, null);
-            }
+            OkButton.IsEnabled = ParseColor(ColorBox.Text).HasValue;
         }
 
         private void OkClick(object sender, RoutedEventArgs e)
         {
-            colorDesctiption = ToDescription(ParseColor(ColorBox.Text) ?? Colors.Black);
-            _isOk = true;
+            colorDesctiption = ToDescription(ParseColor(ColorBox.Text).Value);
             Close();
-        }
-
-        private void DT_ColorDialog_OnClosing(object sender, CancelEventArgs e)
-        {
-            if (!_isOk)
-            {
-                colorDesctiption = "";
-            }
         }
 
         private static Color? ParseColor(string text)
