@@ -96,15 +96,11 @@ namespace BrinoVio
 
             if (checkBox != null)
             {
-                if (checkBox.Content == null)
-                {
-                    checkBox.Content = Properties.Resources.NotAgain;
-                }
+                checkBox.Content = Properties.Resources.NotAgain;
                 window.CheckBoxHost.Content = checkBox;
             }
 
             window.ShowDialog();
-            window.CheckBoxHost.Content = null;
             return window.Result;
         }
     }

@@ -1,6 +1,5 @@
 using System.Text.RegularExpressions;
 using System.Windows;
-using System.Windows.Input;
 using MahApps.Metro.Controls;
 
 namespace BrinoVio
@@ -38,14 +37,6 @@ namespace BrinoVio
 
             URL = url;
             DialogResult = true;
-        }
-
-        private void UrlBox_OnKeyDown(object sender, KeyEventArgs e)
-        {
-            if (e.Key == Key.Return)
-            {
-                OkClick(null, null);
-            }
         }
     }
 }
