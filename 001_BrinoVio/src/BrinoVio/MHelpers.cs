@@ -55,9 +55,6 @@ namespace BrinoVio
         /// </summary>
         public static string PosToReadableString(double pos)
         {
-            if (double.IsNaN(pos) || pos < 0)
-                pos = 0;
-
             var span = TimeSpan.FromSeconds(pos);
             if (span.TotalSeconds < 1)
                 return span.Milliseconds + " " + Properties.Resources.ms;

@@ -79,11 +79,11 @@ namespace BrinoVio
         {
             if (ParentWindow.WindowState == WindowState.Minimized)
             {
-                Child?.SetValue(VisibilityProperty, Visibility.Hidden);
+                Child.Visibility = Visibility.Hidden;
             }
             else
             {
-                Child?.SetValue(VisibilityProperty, Visibility.Visible);
+                Child.Visibility = Visibility.Visible;
                 UpdatePosition();
             }
         }
@@ -112,8 +112,6 @@ namespace BrinoVio
 
         private void SetTopmostState(bool isTop)
         {
-            if (Child == null)
-                return;
             var source = PresentationSource.FromVisual(Child) as HwndSource;
             if (source == null)
                 return;

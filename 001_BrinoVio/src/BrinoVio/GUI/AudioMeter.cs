@@ -36,11 +36,8 @@ namespace BrinoVio
         public void UpdateMeters(M_AV_PROPS props, bool showPeaks, bool isCompact = false)
         {
             M_AUDIO_LOUDNESS loudness = props.ancData.audOutput;
-            int channels = loudness.nValidChannels > 0 ? loudness.nValidChannels : props.audProps.nChannels;
-            if (loudness.arrVUMeter == null)
-                channels = 0;
-            else
-                channels = Math.Max(0, Math.Min(channels, loudness.arrVUMeter.Length));
+            // Before the first frame the props are empty (no level arrays): no bars.
+            int channels = loudness.arrVUMeter == null ? 0 : loudness.nValidChannels > 0 ? loudness.nValidChannels : props.audProps.nChannels;
 
             if (_levels.Length != channels)
             {
@@ -51,7 +48,7 @@ namespace BrinoVio
             for (int i = 0; i < channels; i++)
             {
                 _levels[i] = ToDb(loudness.arrVUMeter[i]);
-                _peaks[i] = ToDb(loudness.arrVUPeaks != null && i < loudness.arrVUPeaks.Length ? loudness.arrVUPeaks[i] : loudness.arrVUMeter[i]);
+                _peaks[i] = ToDb(loudness.arrVUPeaks[i]);
             }
 
             if (_isCompact != isCompact)
@@ -132,7 +129,7 @@ namespace BrinoVio
 
         private static double LevelToY(double db, double height)
         {
-            if (double.IsNaN(db) || db < MinDb)
+            if (db < MinDb)
                 db = MinDb;
             if (db > 0)
                 db = 0;
