@@ -34,10 +34,6 @@ namespace MPLATFORMLib
         {
             lock (Sync)
             {
-                if (!_scenes.ContainsKey(bsSceneID))
-                {
-                    throw new ArgumentException("There is no scene '" + bsSceneID + "'.", nameof(bsSceneID));
-                }
                 _activeScene = bsSceneID;
             }
         }
@@ -142,10 +138,6 @@ namespace MPLATFORMLib
         /// <summary>Moves the element by an offset among its siblings (kept within the list).</summary>
         public void ElementReorder(int nOffset)
         {
-            if (_parent == null)
-            {
-                return;
-            }
             lock (_parent._children)
             {
                 List<MElementObject> siblings = _parent._children;
