@@ -118,10 +118,9 @@ namespace BrinoVio
             string format;
             IMAttributes attributes;
             SampleWriter.ConfigGet("format", out format, out attributes);
-            int count = 0;
-            string extensionList = null;
-            if (attributes != null)
-                attributes.AttributesHave("extensions", out count, out extensionList);
+            int count;
+            string extensionList;
+            attributes.AttributesHave("extensions", out count, out extensionList);
 
             if (string.IsNullOrEmpty(extensionList))
             {
