@@ -23,7 +23,7 @@ namespace BrinoVio
         {
             MyAttributes = attributes;
             ObjectName.Text = name;
-            DataContext = attributes != null ? new MainViewModel() : null;
+            DataContext = new MainViewModel();
         }
 
         private void OkClick(object sender, RoutedEventArgs e)
