@@ -79,9 +79,6 @@ namespace BrinoVio
         private void VideoFormatBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             e.Handled = true;
-            if (_format == null || VideoFormatBox.SelectedIndex < 0)
-                return;
-
             M_VID_PROPS videoProps;
             string name;
             _format.FormatVideoGetByIndex(eMFormatType.eMFT_Output, VideoFormatBox.SelectedIndex, out videoProps, out name);
@@ -92,9 +89,6 @@ namespace BrinoVio
         private void AudioFormatBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             e.Handled = true;
-            if (_format == null || AudioFormatBox.SelectedIndex < 0)
-                return;
-
             M_AUD_PROPS audioProps;
             string name;
             _format.FormatAudioGetByIndex(eMFormatType.eMFT_Output, AudioFormatBox.SelectedIndex, out audioProps, out name);

@@ -123,9 +123,6 @@ namespace BrinoVio
         private void VideoDeviceBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             e.Handled = true;
-            if (VideoDeviceBox.SelectedItem == null)
-                return;
-
             string name = VideoDeviceBox.SelectedItem.ToString();
             try
             {
@@ -146,8 +143,6 @@ namespace BrinoVio
         {
             e.Handled = true;
             var box = (ComboBox)sender;
-            if (box.SelectedItem == null)
-                return;
             try
             {
                 ((IMDevice)_liveObject).DeviceSet(box.Tag.ToString(), box.SelectedItem.ToString(), string.Empty);
@@ -161,9 +156,6 @@ namespace BrinoVio
         private void VideoFormatBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             e.Handled = true;
-            if (VideoFormatBox.SelectedIndex < 0)
-                return;
-
             M_VID_PROPS videoProps;
             string name;
             ((IMFormat)_liveObject).FormatVideoGetByIndex(eMFormatType.eMFT_Input, VideoFormatBox.SelectedIndex, out videoProps, out name);
