@@ -111,7 +111,6 @@ namespace BrinoVio
 
             try
             {
-                this.MainLiveClass?.ObjectStart(null);
                 if (this.MainPlaylist != null)
                 {
                     if (!string.IsNullOrEmpty(playlistConfig))
@@ -120,6 +119,10 @@ namespace BrinoVio
                     }
 
                     this.MainPlaylist.ObjectStart(null);
+                }
+                else
+                {
+                    this.MainLiveClass?.ObjectStart(null);
                 }
 
                 this.MainRenderer?.ObjectStart(this.MainPlaylist);
@@ -181,13 +184,20 @@ namespace BrinoVio
             {
                 this.ListBoxName.Content = Properties.Resources.GCPLAYLIST;
                 this.MainPlaylist.OnEvent += this.mainPlaylist_OnEvent;
-                this.Playlist.Loaded += this.Playlist_Loaded;
                 this.PlaybackController.SetControlledObject(this.MainPlaylist);
                 this.PlaybackController.PlaylisTimeline.SetControlledObject(this.MainPlaylist, this._mainList, this.timelineList);
                 this.BackgoundPlaylist.SetControlledObject(this.MainPlaylist);
                 this.TitleDisplayPart.SetControlledObject(this.MainCharGen, this._mainList, this.Playlist, this.Miscellaneous);
                 this.Miscellaneous.SetControlledObject(this.MainRenderer, this.MainPlaylist);
                 this.GetList();
+                if (this.Playlist.IsLoaded)
+                {
+                    this.Playlist_Loaded(this.Playlist, null);
+                }
+                else
+                {
+                    this.Playlist.Loaded += this.Playlist_Loaded;
+                }
             }
 
             this.CaptureController.SetControlledObject(mainSource, this.MainWriter, this._capturedList, this.MainPlaylist != null);
