@@ -245,11 +245,13 @@ namespace BrinoVio
             if (_mainPlaylist != null)
                 _mainPlaylist.OnEvent -= MainPlaylist_OnEvent;
             _playlistTimer.Stop();
+            _playlistTimer.Tick -= playlistTimer_Tick;
             _mainPlaylist = playlist;
             if (_mainPlaylist == null)
                 return;
 
             _playlistTimer.Interval = TimeSpan.FromMilliseconds(100);
+            _playlistTimer.Tick += playlistTimer_Tick;
             _mainPlaylist.OnEvent += MainPlaylist_OnEvent;
             FormatsControl.SetControlledObject(_mainPlaylist);
         }
