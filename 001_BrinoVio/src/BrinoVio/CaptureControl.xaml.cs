@@ -128,6 +128,7 @@ namespace BrinoVio
 
 			_capturedList = capturedList;
 			PlaylistOnly = playlistOnly;
+			DestinationPath.ItemsSource = history;
 			_mainWriter.OnEvent += MainWriter_OnEvent;
 			_writerStatusTimer.Interval = TimeSpan.FromMilliseconds(500);
 			_writerStatusTimer.Tick += writerStatusTimer_Tick;
