@@ -115,7 +115,9 @@ namespace BrinoVio
                 }
                 else 
                 {
+                    comboBoxBG.SelectionChanged -= comboBoxBG_SelectionChanged;
                     comboBoxBG.SelectedIndex = comboBoxBG.Items.Count - 4;
+                    comboBoxBG.SelectionChanged += comboBoxBG_SelectionChanged;
                     MPLATFORMLib.MItem outVar;
                     try
                     {
