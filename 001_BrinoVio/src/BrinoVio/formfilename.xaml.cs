@@ -1580,6 +1580,7 @@ namespace BrinoVio
 		private void GoToInPoint(object sender, ExecutedRoutedEventArgs e)
 		{
 			var inpoint = InOutRange.LowerValue;
+			editedFile.FilePosSet(inpoint, 0);
 			Canvas.SetLeft(thumbPoint, inpoint*pixel);
 		}
 
