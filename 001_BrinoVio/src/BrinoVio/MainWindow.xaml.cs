@@ -151,6 +151,7 @@ namespace BrinoVio
 
 			MainSettings = new CryptedSettings();
 			MainSettings.GoToDefault();
+			SetSettings();
 
 			try
 			{
@@ -161,8 +162,6 @@ namespace BrinoVio
 				MainSettings.Language = "en-US";
 				SetDefaultCulture(new System.Globalization.CultureInfo(MainSettings.Language));
 			}
-
-			SetSettings();
 
 			#endregion
 			//Метод для проверки лицензии
@@ -945,13 +944,14 @@ namespace BrinoVio
 						tmpControl.CloseTabError += tmpControl_CloseTabError;
 						int localCounter = _tabCounter;
 						bool localIsRenderer = isRend;
+						TabItem localTab = _tab;
 						tmpControl.RemoveUnusedTabs(localIsRenderer, activeName);
 						if (localIsRenderer)
 						{
 							if (live != null)
 								live.ObjectClose();
 							MRendererClass localRender = rend;
-							Thread th = new Thread(() => FillControl(_tab, null, localRender, tmpControl, localIsRenderer, (localCounter > 0), PlaylistConfiguration))
+							Thread th = new Thread(() => FillControl(localTab, null, localRender, tmpControl, localIsRenderer, (localCounter > 0), PlaylistConfiguration))
 							{
 								Name = "FillControl"
 							};
@@ -962,7 +962,7 @@ namespace BrinoVio
 							if (rend != null)
 								rend.ObjectClose();
 							MLiveClass localSource = live;
-							Thread th = new Thread(() => FillControl(_tab, localSource, null, tmpControl, localIsRenderer, (localCounter > 0), PlaylistConfiguration))
+							Thread th = new Thread(() => FillControl(localTab, localSource, null, tmpControl, localIsRenderer, (localCounter > 0), PlaylistConfiguration))
 							{
 								Name = "FillControl"
 							};
