@@ -110,11 +110,12 @@ namespace MPLATFORMLib
             }
         }
 
+        /// <summary>The value of a prop; null for a prop never set.</summary>
         public void PropsGet(string bsName, out string pbsValue)
         {
             lock (Sync)
             {
-                pbsValue = _props.TryGetValue(bsName, out string value) ? value : string.Empty;
+                pbsValue = _props.TryGetValue(bsName, out string value) ? value : null;
             }
         }
 
