@@ -94,9 +94,10 @@ namespace MPLATFORMLib
             _props.AttributesStringSet(bsName, bsValue);
         }
 
+        /// <summary>The value of a prop; null for a prop never set.</summary>
         public void PropsGet(string bsName, out string pbsValue)
         {
-            _props.AttributesStringGet(bsName, out pbsValue);
+            _props.TryGet(bsName, out pbsValue);
         }
 
         /// <summary>Number of child nodes of a node of the props tree ("a::b::c"); "" is the root.</summary>
