@@ -112,7 +112,7 @@ namespace BrinoVio
                 }
                 if (mFrame != null)
                 {
-                    Marshal.ReleaseComObject(mFrame);
+                    if (Marshal.IsComObject(mFrame)) Marshal.ReleaseComObject(mFrame);
                 }
             }
         }
@@ -414,7 +414,7 @@ namespace BrinoVio
                 _bSource.Freeze();
             if (mFrame != null)
             {
-                Marshal.ReleaseComObject(mFrame);
+                if (Marshal.IsComObject(mFrame)) Marshal.ReleaseComObject(mFrame);
             }
         }
 

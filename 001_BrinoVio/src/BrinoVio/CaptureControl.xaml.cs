@@ -1319,7 +1319,7 @@ namespace BrinoVio
 			templates.Add(adding.TemplateName +
 			              MainWindow.MainSettings.Splitter +
 			              "captureFormat='"
-			              + CaptureFormat.SelectedValue + "' videoCodec='" + ((ComboBoxItem)VideoCodec.SelectedItem).Tag + "' audioCodec='" + AudioCodec.SelectedValue + "' " +
+			              + CaptureFormat.SelectedValue + "' videoCodec='" + VideoCodec.SelectedValue + "' audioCodec='" + AudioCodec.SelectedValue + "' " +
 			              Configuration.Text);
 			MainWindow.MainSettings.Templates = templates;
 			MainWindow.MainSettings.Save();
@@ -1405,7 +1405,7 @@ namespace BrinoVio
 			foreach (SimpleWriter simpleWriter in StackWriters.Children)
 			{
 				simpleWriter.SampleWriter.ObjectClose();
-				Marshal.ReleaseComObject(simpleWriter.SampleWriter);
+				if (Marshal.IsComObject(simpleWriter.SampleWriter)) Marshal.ReleaseComObject(simpleWriter.SampleWriter);
 			}
 			multiTimer.IsEnabled = false;
 			synchronizer.SyncSetCount(0);
@@ -1433,7 +1433,7 @@ namespace BrinoVio
 			if(StackWriters.Children.Count>0)
 			{
 				((SimpleWriter)StackWriters.Children[StackWriters.Children.Count - 1]).SampleWriter.ObjectClose();
-				Marshal.ReleaseComObject(((SimpleWriter)StackWriters.Children[StackWriters.Children.Count - 1]).SampleWriter);
+				if (Marshal.IsComObject(((SimpleWriter)StackWriters.Children[StackWriters.Children.Count - 1]).SampleWriter)) Marshal.ReleaseComObject(((SimpleWriter)StackWriters.Children[StackWriters.Children.Count - 1]).SampleWriter);
 				StackWriters.Children.RemoveAt(StackWriters.Children.Count-1);
 			}
 		}

@@ -581,7 +581,7 @@ namespace BrinoVio
             {
                 frame.FrameVideoSaveToFile(saveDlg.FileName);
             }
-            Marshal.ReleaseComObject(frame);
+            if (Marshal.IsComObject(frame)) Marshal.ReleaseComObject(frame);
         }
 
 

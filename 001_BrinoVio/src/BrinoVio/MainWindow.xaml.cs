@@ -77,7 +77,7 @@ namespace BrinoVio
 
 		#region Property Objects
 		public static readonly DependencyProperty IsValuePassedProperty = DependencyProperty.RegisterAttached(
-			"IsValuePassed", typeof(BitmapImage), typeof(TabItem), new FrameworkPropertyMetadata(IsValuePassed_Changed));
+			"IsValuePassed", typeof(BitmapImage), typeof(MainWindow), new FrameworkPropertyMetadata(IsValuePassed_Changed));
 
 		public static void SetIsValuePassed(DependencyObject obj, BitmapImage value)
 		{
@@ -94,7 +94,7 @@ namespace BrinoVio
 		}
 
 		public static readonly DependencyProperty DevTypeProperty = DependencyProperty.RegisterAttached(
-			"DevType", typeof(string), typeof(TabItem), new FrameworkPropertyMetadata(DevType_Changed));
+			"DevType", typeof(string), typeof(MainWindow), new FrameworkPropertyMetadata(DevType_Changed));
 
 		public static void SetDevType(DependencyObject obj, string value)
 		{
@@ -1065,6 +1065,7 @@ namespace BrinoVio
 			if (deviceType == "<None>")
 			{
 				deviceType = Properties.Resources.PlaylistOnlyMode;
+				deviceClass = "Playlist";
 			}
 
 			_tab.ToolTip = "";

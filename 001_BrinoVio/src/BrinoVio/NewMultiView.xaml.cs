@@ -158,13 +158,14 @@ namespace BrinoVio
                     newMvElement.SetControlledObject(structure.Live, structure.Writer, tabItem.Header.ToString(), (int)((MenuItem)sender).Tag);
                     newMvElement.OpenTab += elem_OpenTab;
                     newMvElement.RemoveElem += elem_RemoveElem;
-                    _elements.Insert((int)((MenuItem)sender).Tag, newMvElement);
+                    _elements.Insert(Math.Min((int)((MenuItem)sender).Tag, _elements.Count), newMvElement);
                     removedItems.Remove((MenuItem)sender);
-                    _elements[(int)((MenuItem)sender).Tag].Width = smallerRects[(int)((MenuItem)sender).Tag].Width;
-                    _elements[(int)((MenuItem)sender).Tag].Height = smallerRects[(int)((MenuItem)sender).Tag].Height;
-                    FillCanvas.Children.Insert(0, _elements[(int)((MenuItem)sender).Tag]);
-                    var thick = new Thickness(smallerRects[(int)((MenuItem)sender).Tag].Left, smallerRects[(int)((MenuItem)sender).Tag].Top, 0, 0);
-                    _elements[(int)((MenuItem)sender).Tag].Margin = thick;
+                    var rect = smallerRects[Math.Min((int)((MenuItem)sender).Tag, smallerRects.Length - 1)];
+                    newMvElement.Width = rect.Width;
+                    newMvElement.Height = rect.Height;
+                    FillCanvas.Children.Insert(0, newMvElement);
+                    var thick = new Thickness(rect.Left, rect.Top, 0, 0);
+                    newMvElement.Margin = thick;
                 }
                 else
                 {
@@ -180,13 +181,14 @@ namespace BrinoVio
                         newMvElement.SetControlledObject(structure.Playlist, structure.Writer, tabItem.Header.ToString(), (int)((MenuItem)sender).Tag);
                         newMvElement.OpenTab += elem_OpenTab;
                         newMvElement.RemoveElem += elem_RemoveElem;
-                        _elements.Insert((int)((MenuItem)sender).Tag, newMvElement);
+                        _elements.Insert(Math.Min((int)((MenuItem)sender).Tag, _elements.Count), newMvElement);
                         removedItems.Remove((MenuItem)sender);
-                        _elements[(int)((MenuItem)sender).Tag].Width = smallerRects[(int)((MenuItem)sender).Tag].Width;
-                        _elements[(int)((MenuItem)sender).Tag].Height = smallerRects[(int)((MenuItem)sender).Tag].Height;
-                        FillCanvas.Children.Insert(0, _elements[(int)((MenuItem)sender).Tag]);
-                        var thick = new Thickness(smallerRects[(int)((MenuItem)sender).Tag].Left, smallerRects[(int)((MenuItem)sender).Tag].Top, 0, 0);
-                        _elements[(int)((MenuItem)sender).Tag].Margin = thick;
+                        var rect = smallerRects[Math.Min((int)((MenuItem)sender).Tag, smallerRects.Length - 1)];
+                        newMvElement.Width = rect.Width;
+                        newMvElement.Height = rect.Height;
+                        FillCanvas.Children.Insert(0, newMvElement);
+                        var thick = new Thickness(rect.Left, rect.Top, 0, 0);
+                        newMvElement.Margin = thick;
                     }
                 }
             }

@@ -91,6 +91,10 @@ namespace BrinoVio
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
+            StartAtCheckBox(sender, e);
+            StopTimeCheck(sender, e);
+            if (isSyncStart) syncStartTime = _dtStart;
+            if (isSyncStop) syncStopTime = _dtStop;
             DialogResult = true;
         }
     }

@@ -290,7 +290,7 @@ namespace BrinoVio
 				TransitionTime.ValueChanged -= SetTransitionTime;
 				if (string.IsNullOrEmpty(transTime))
 					transTime = "0";
-				TransitionTime.Value = Convert.ToInt32(transTime, CultureInfo.InvariantCulture);
+				TransitionTime.Value = Convert.ToDecimal(transTime, CultureInfo.InvariantCulture);
 				TransitionTime.ValueChanged += SetTransitionTime;
 				
 				VideoTrackBox.ItemsSource = videoTracks;
@@ -1536,7 +1536,7 @@ namespace BrinoVio
 
 		private void SetTransitionTime(object sender, RoutedPropertyChangedEventArgs<object> e)
 		{
-			TransitionTimeProperty = TransitionTime.Value.ToString();
+			TransitionTimeProperty = TransitionTime.Value?.ToString(CultureInfo.InvariantCulture);
 			_isChanged = true;
 		}
 
@@ -1561,7 +1561,7 @@ namespace BrinoVio
 				(source as MPLATFORMLib.IMFrame)?.FrameVideoSaveToFile(dialog.FileName);
 			}
 
-			Marshal.ReleaseComObject(source);
+			if (Marshal.IsComObject(source)) Marshal.ReleaseComObject(source);
 		}
 
 		private void PlayPause(object sender, ExecutedRoutedEventArgs e)
@@ -1788,7 +1788,7 @@ namespace BrinoVio
 
 				_draggedElement = null;
 
-				var hitTest = InputHitTest(e.GetPosition(this));
+				var hitTest = e.OriginalSource;
 
 				var hit = hitTest as DependencyObject;
 
@@ -1973,7 +1973,7 @@ namespace BrinoVio
 				}
 				else
 				{
-					var hitTest = InputHitTest(e.GetPosition(this));
+					var hitTest = e.OriginalSource;
 					var hit = hitTest as DependencyObject;
 					var item = StaticClass.FindParent<CropResizer>(hit);
 

@@ -149,6 +149,10 @@ namespace BrinoVio
                     break;
                 }
             }
+            if (GuiLanguage.SelectedItem == null)
+            {
+                GuiLanguage.SelectedIndex = 0;
+            }
             GuiLanguage.SelectionChanged += GuiLanguage_OnSelectionChanged;
         }
 

@@ -390,7 +390,7 @@ namespace BrinoVio
 
         private void OkClick(object sender, RoutedEventArgs e)
         {
-            TemplateConfig = "captureFormat='" + CaptureFormat.SelectedValue + "' videoCodec='" + ((ComboBoxItem)VideoCodec.SelectedItem).Tag +
+            TemplateConfig = "captureFormat='" + CaptureFormat.SelectedValue + "' videoCodec='" + VideoCodec.SelectedValue +
                              "' audioCodec='" + AudioCodec.SelectedValue + "' " + Configuration.Text;
             result = true;
             Close();

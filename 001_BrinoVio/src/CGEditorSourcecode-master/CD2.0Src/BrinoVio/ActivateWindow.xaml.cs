@@ -189,6 +189,7 @@ namespace BrinoVio
                 string mail = this.EmailTextBox.Text.Trim();
                 string company = this.CompanyTextBox.Text.Trim();
                 string land = ((ComboBoxItem)this.CountryComboBox.SelectedItem).Tag.ToString();
+                string country = ((ComboBoxItem)this.CountryComboBox.SelectedItem).Content.ToString();
                 string city = this.CityTextBox.Text.Trim();
 
                 BrinoVio.Properties.Settings.Default.ActivateUser = name;
@@ -201,7 +202,7 @@ namespace BrinoVio
                 this.WaitingGrid.Visibility = Visibility.Visible;
                 Thread activatingTh = new Thread(() =>
                 {
-                    this.ActivationBody(serialNumber, name, mail, company, land, city, isSubscribe);
+                    this.ActivationBody(serialNumber, name, mail, company, country, city, isSubscribe);
                 })
                 {
                     Name = "Activation"

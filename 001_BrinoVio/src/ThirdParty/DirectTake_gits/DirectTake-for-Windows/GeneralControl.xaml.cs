@@ -1842,7 +1842,7 @@ namespace BrinoVio
 
             if (lastProcFrame != null)
             {
-                Marshal.ReleaseComObject(lastProcFrame);
+                if (Marshal.IsComObject(lastProcFrame)) Marshal.ReleaseComObject(lastProcFrame);
             }
         }
 
@@ -2205,7 +2205,7 @@ namespace BrinoVio
                             var height = Math.Abs(props.vidProps.nHeight);
 
                             picSour = BitmapSource.Create(width, height, 96, 96, System.Windows.Media.PixelFormats.Bgr32, null, new IntPtr(pBits), pSize, props.vidProps.nRowBytes);
-                            Marshal.ReleaseComObject(goodFrame);
+                            if (Marshal.IsComObject(goodFrame)) Marshal.ReleaseComObject(goodFrame);
                         }
                     }
                     else
@@ -2222,7 +2222,7 @@ namespace BrinoVio
 
                             picSour = BitmapSource.Create(width, height, 96, 96, System.Windows.Media.PixelFormats.Bgr32, null, new IntPtr(pBits), pSize, props.vidProps.nRowBytes);
 
-                            Marshal.ReleaseComObject(goodFrame);
+                            if (Marshal.IsComObject(goodFrame)) Marshal.ReleaseComObject(goodFrame);
                         }
                     }
                 }
@@ -2269,7 +2269,7 @@ namespace BrinoVio
                     var height = Math.Abs(props.vidProps.nHeight);
 
                     picSour = BitmapSource.Create(width, height, 96, 96, System.Windows.Media.PixelFormats.Bgr32, null, new IntPtr(pBits), pSize, props.vidProps.nRowBytes);
-                    Marshal.ReleaseComObject(goodFrame);
+                    if (Marshal.IsComObject(goodFrame)) Marshal.ReleaseComObject(goodFrame);
                 }
 
                 if (this.MainRenderer != null)
