@@ -355,15 +355,24 @@ namespace BrinoVio
 
         private void PositionSlider_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            
+            Point mouse = e.GetPosition(PositionSlider);
+            int currInterval = (int)Math.Round(Math.Max(0, Math.Min(1, mouse.X / PositionSlider.ActualWidth)) * 10);
+            _bSource = popupImages[currInterval];
+            if (_bSource == null) FillPopup(currInterval);
+            PopupRectangle.Fill = _bSource != null ? new ImageBrush(_bSource) : (Brush)Brushes.Black;
+            FloatPopup.HorizontalOffset = mouse.X - FloatPopup.Width / 2;
+            FloatPopup.VerticalOffset = -FloatPopup.Height;
+            FloatPopup.IsOpen = true;
         }
 
         private void PositionSlider_MouseLeave(object sender, MouseEventArgs e)
         {
+            FloatPopup.IsOpen = false;
         }
 
         private void PositionSlider_MouseEnter(object sender, MouseEventArgs e)
         {
+            Popuper();
         }
 
         private void FillPopup(int currInterval)

@@ -970,6 +970,7 @@ namespace BrinoVio
 				        }
 						break;
 				}
+				RaiseEvent(new RoutedEventArgs(UpdateTabColorEvent, ((System.Windows.Shapes.Path)CaptureStart.Content).Fill));
 			}
 			catch
 			{

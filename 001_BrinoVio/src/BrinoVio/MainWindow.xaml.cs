@@ -1691,6 +1691,8 @@ namespace BrinoVio
 				return;
 			}
 
+			if (MainSettings.IsPausePlaylistOnSwitch == "True" && _previousTab != mdl)
+				(_previousTab?.Content as GeneralControl)?.MainPlaylist?.FilePlayPause(0);
 			_previousTab = (TabItem)tabDynamic.SelectedItem;
 
 

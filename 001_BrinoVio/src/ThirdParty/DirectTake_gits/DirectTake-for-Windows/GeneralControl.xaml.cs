@@ -168,6 +168,11 @@ namespace BrinoVio
             this.generalPreview = new MPreviewClass();
             this.MainPreview = this.generalPreview;
             this.previewSource = (IMSource)mainSource;
+            if (MainWindow.MainSettings.IsMuted == "True")
+            {
+                this.MuteUnmuteButton.IsChecked = true;
+                this.MuteUnmuteButton_Click(null, null);
+            }
 
             this.Playlist.ItemsSource = this._mainList;
             this._capturedList = new ObservableCollection<CapturedItems>();
