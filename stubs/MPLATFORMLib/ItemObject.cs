@@ -22,7 +22,7 @@ namespace MPLATFORMLib
         }
 
         /// <summary>An item for a path: a live source when the props say "live", a sub-playlist when they say
-        /// "playlist", else a file. Other props are "name=value" pairs.</summary>
+        /// "playlist" (the path is its first file), else a file. Other props are "name=value" pairs.</summary>
         internal static ItemObject Create(MPlaylistBase owner, string path, string props)
         {
             string[] words = (props ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -31,6 +31,11 @@ namespace MPLATFORMLib
                 : words.Contains("playlist") ? eMItemType.eMPIT_Playlist : eMItemType.eMPIT_File;
             var item = new ItemObject(owner, type);
             item.FileNameSet(path, props);
+            if (type == eMItemType.eMPIT_Playlist)
+            {
+                int first = 0;
+                item.PlaylistAdd(null, path, string.Empty, ref first, out MItem _);
+            }
             return item;
         }
 

@@ -367,10 +367,9 @@ namespace MPLATFORMLib
             LoadState(xml);
         }
 
-        /// <summary>Writes name, props and chosen devices.</summary>
+        /// <summary>Writes props and chosen devices; the object keeps its own name when it loads them.</summary>
         internal void SaveState(XElement xml)
         {
-            xml.SetAttributeValue("name", _name);
             foreach (KeyValuePair<string, string> prop in _props.ToList())
             {
                 xml.Add(new XElement("prop", new XAttribute("name", prop.Key), new XAttribute("value", prop.Value)));
@@ -388,7 +387,6 @@ namespace MPLATFORMLib
         {
             lock (Sync)
             {
-                _name = (string)xml.Attribute("name") ?? _name;
                 _devices.Clear();
             }
             _props.Clear();
