@@ -1,7 +1,7 @@
 // Stand-in for what all Medialooks MPlatform objects (MPLATFORMLib) have in common: object name and state,
 // props, video/audio formats, devices, plugins, the OnEvent event, frames and persistence.
 // No video is decoded, captured or shown: frames are black frames of the object's video format,
-// handed out at its frame rate. There is no hardware: the only video input is "<None>".
+// handed out at its frame rate. There is no hardware: besides "<None>" a live source has one stand-in video input.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -27,6 +27,27 @@ namespace MPLATFORMLib
             nAspectY = 9,
             dblRate = 25.0
         };
+
+        /// <summary>The formats the stand-in video input offers: 1080p at 25 and 720p at 50 frames per second.</summary>
+        private static readonly M_VID_PROPS[] InputFormats =
+        {
+            DefaultVideo,
+            new M_VID_PROPS
+            {
+                eVideoFormat = eMVideoFormat.eMVF_HD720_50p,
+                fccType = eMFCC.eMFCC_ARGB32,
+                nWidth = 1280,
+                nHeight = 720,
+                nRowBytes = 1280 * 4,
+                eInterlace = eMInterlace.eMI_Progressive,
+                nAspectX = 16,
+                nAspectY = 9,
+                dblRate = 50.0
+            }
+        };
+
+        /// <summary>The one video input of the stand-in (besides "&lt;None&gt;"): no hardware behind it, its frames are black.</summary>
+        internal const string StandInInput = "Stand-in video input";
 
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
 
@@ -142,7 +163,7 @@ namespace MPLATFORMLib
             {
                 pProps = _videoFormats.TryGetValue(eType, out M_VID_PROPS props) ? props : DefaultVideo;
             }
-            pnIndex = -1;
+            pnIndex = Array.IndexOf(VideoFormats(eType), pProps);
             pbsName = pProps.eVideoFormat.ToString();
         }
 
@@ -154,15 +175,22 @@ namespace MPLATFORMLib
             }
         }
 
-        /// <summary>The formats to choose from: the stand-in has no devices or encoders that would offer any.</summary>
+        /// <summary>The formats to choose from: the input formats of the stand-in video input when it is chosen; no encoder offers any.</summary>
+        private M_VID_PROPS[] VideoFormats(eMFormatType eType)
+        {
+            DeviceGet("video", out string input, out string _, out int _);
+            return eType == eMFormatType.eMFT_Input && input == StandInInput ? InputFormats : new M_VID_PROPS[0];
+        }
+
         public void FormatVideoGetCount(eMFormatType eType, out int pnCount)
         {
-            pnCount = 0;
+            pnCount = VideoFormats(eType).Length;
         }
 
         public void FormatVideoGetByIndex(eMFormatType eType, int nIndex, out M_VID_PROPS pProps, out string pbsName)
         {
-            throw new ArgumentOutOfRangeException(nameof(nIndex), nIndex, "There are no video formats to choose from.");
+            pProps = VideoFormats(eType)[nIndex];
+            pbsName = pProps.eVideoFormat.ToString();
         }
 
         public void FormatAudioGet(eMFormatType eType, out M_AUD_PROPS pProps, out int pnIndex, out string pbsName)
@@ -204,10 +232,16 @@ namespace MPLATFORMLib
             return new string[0];
         }
 
-        /// <summary>The devices of a live source: no hardware, so the video input is "&lt;None&gt;" only.</summary>
-        protected static string[] LiveDevices(string bsDevType)
+        /// <summary>The devices of a live source: video input "&lt;None&gt;" or the stand-in input, which has the lines "SDI" and "HDMI".
+        /// It gives no dev_class param, so the program shows it with its DirectShow icon.</summary>
+        protected string[] LiveDevices(string bsDevType)
         {
-            return bsDevType == "video" ? new[] { "<None>" } : new string[0];
+            if (bsDevType == "video")
+            {
+                return new[] { "<None>", StandInInput };
+            }
+            DeviceGet("video", out string input, out string _, out int _);
+            return bsDevType == "video::line-in" && input == StandInInput ? new[] { "SDI", "HDMI" } : new string[0];
         }
 
         public void DeviceGetCount(int nReserved, string bsDevType, out int pnCount)
