@@ -44,6 +44,12 @@ namespace MPLATFORMLib
             return _type == eMItemType.eMPIT_Live ? LiveDevices(bsDevType) : base.DeviceList(bsDevType);
         }
 
+        /// <summary>An item's position moves on with its playlist's: working it out works out the playlist's.</summary>
+        internal override void Advance()
+        {
+            _owner?.Advance();
+        }
+
         public void ItemTypeGet(out eMItemType peType)
         {
             peType = _type;

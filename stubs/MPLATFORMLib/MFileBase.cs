@@ -1,6 +1,8 @@
 // Stand-in for the file side of the Medialooks MPlatform objects (MPLATFORMLib) that play media:
 // the file name, in/out points, position, rate and play/pause/stop. No media is decoded, so the
-// duration of a file is unknown (0) and the position stays where the code sets it.
+// duration of a file is unknown (0); while the object runs, its position moves on with the clock at its rate
+// (worked out when it is asked for; no thread of its own).
+using System;
 using System.Xml.Linq;
 
 namespace MPLATFORMLib
@@ -12,13 +14,48 @@ namespace MPLATFORMLib
         private double _out;
         private double _pos;
         private double _rate = 1.0;
+        private double _since;
 
         /// <summary>Length of the media in seconds; 0 when unknown.</summary>
         protected virtual double Duration => 0.0;
 
-        protected override double FramePosition => _pos;
+        protected override double FramePosition => PositionNow;
 
-        internal double Position => _pos;
+        /// <summary>The position as last worked out (seconds).</summary>
+        internal double Position
+        {
+            get => _pos;
+            set => _pos = value;
+        }
+
+        /// <summary>Seconds of media played since the position was last worked out: the clock time while running, times the rate.</summary>
+        protected double Played => State == eMState.eMS_Running ? (Clock.Elapsed.TotalSeconds - _since) * _rate : 0.0;
+
+        /// <summary>The position now, kept within the file (from 0 to its end, when that is known).</summary>
+        private double PositionNow
+        {
+            get
+            {
+                double pos = Math.Max(0.0, _pos + Played);
+                return PlayTime > 0 ? Math.Min(pos, _in + PlayTime) : pos;
+            }
+        }
+
+        /// <summary>Works out the position now and counts the time played from here on.</summary>
+        internal virtual void Advance()
+        {
+            lock (Sync)
+            {
+                _pos = PositionNow;
+                Restart();
+            }
+        }
+
+        /// <summary>Counts the time played from now on.</summary>
+        protected void Restart()
+        {
+            _since = Clock.Elapsed.TotalSeconds;
+        }
 
         internal double InPoint => _in;
 
@@ -53,16 +90,19 @@ namespace MPLATFORMLib
 
         public void FilePosSet(double dblPos, double dblTime)
         {
+            Advance();
             _pos = dblPos;
         }
 
         public void FilePosGet(out double pdblPos)
         {
+            Advance();
             pdblPos = _pos;
         }
 
         public void FileRateSet(double dblRate)
         {
+            Advance();
             _rate = dblRate;
         }
 
@@ -71,18 +111,29 @@ namespace MPLATFORMLib
             pdblRate = _rate;
         }
 
+        /// <summary>Starts the object: it plays on from where it is.</summary>
+        public override void ObjectStart(object pSource)
+        {
+            Advance();
+            base.ObjectStart(pSource);
+        }
+
         public void FilePlayStart()
         {
+            Advance();
             State = eMState.eMS_Running;
         }
 
+        /// <summary>Pauses: the position holds where it is.</summary>
         public void FilePlayPause(double dblTime)
         {
+            Advance();
             State = eMState.eMS_Paused;
         }
 
         public virtual void FilePlayStop(double dblTime)
         {
+            Advance();
             State = eMState.eMS_Stopped;
         }
 

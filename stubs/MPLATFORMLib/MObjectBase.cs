@@ -49,7 +49,10 @@ namespace MPLATFORMLib
         /// <summary>The one video input of the stand-in (besides "&lt;None&gt;"): no hardware behind it, its frames are black.</summary>
         internal const string StandInInput = "Stand-in video input";
 
-        private static readonly Stopwatch Clock = Stopwatch.StartNew();
+        /// <summary>The audio format of frames when the code has set none: two channels, 48 kHz, 16 bits (silent).</summary>
+        private static readonly M_AUD_PROPS DefaultAudio = new M_AUD_PROPS { nChannels = 2, nSamplesPerSec = 48000, nBitsPerSample = 16 };
+
+        protected static readonly Stopwatch Clock = Stopwatch.StartNew();
 
         protected readonly object Sync = new object();
         private readonly MAttributes _props = new MAttributes();
@@ -336,9 +339,9 @@ namespace MPLATFORMLib
             M_AUD_PROPS audio;
             lock (Sync)
             {
-                if (!_audioFormats.TryGetValue(eMFormatType.eMFT_Output, out audio))
+                if (!_audioFormats.TryGetValue(eMFormatType.eMFT_Output, out audio) && !_audioFormats.TryGetValue(eMFormatType.eMFT_Input, out audio))
                 {
-                    _audioFormats.TryGetValue(eMFormatType.eMFT_Input, out audio);
+                    audio = DefaultAudio;
                 }
             }
             return new MFrameClass(FrameVideoProps(), audio, position);

@@ -1,5 +1,6 @@
 // Stand-in for the playlist side of the Medialooks MPlatform SDK (MPLATFORMLib): a list of items with a
 // current item and a background item, shared by the playlist object and by items that are sub-playlists.
+// While a playlist runs, its position moves on with the clock from item to item (worked out when it is asked for).
 // Persistence writes and reads the items (a plain XML format of this stand-in).
 using System;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ namespace MPLATFORMLib
     {
         private readonly List<ItemObject> _items = new List<ItemObject>();
         private ItemObject _background;
+        private ItemObject _playing;
         private int _current;
 
         /// <summary>A playlist lasts as long as its items play.</summary>
@@ -26,15 +28,66 @@ namespace MPLATFORMLib
             }
         }
 
-        /// <summary>A playlist shows its current item at that item's position.</summary>
+        /// <summary>A playlist shows its current item at that item's position now.</summary>
         protected override double FramePosition
         {
             get
             {
                 lock (Sync)
                 {
-                    return _current < _items.Count ? _items[_current].Position : base.FramePosition;
+                    double pos = Position;
+                    if (_current < _items.Count)
+                    {
+                        Now(out pos);
+                    }
+                    return pos;
                 }
+            }
+        }
+
+        /// <summary>Where the playlist is now: the index of its item and the position in it. While it runs, the current item's
+        /// position moves on with the clock at the playlist's rate, from its in point; at the item's end the next item plays from
+        /// its in point. An item of unknown length (0) plays on; after the last item the position holds at its end.</summary>
+        private int Now(out double itemPos)
+        {
+            int index = _current;
+            ItemObject item = _items[index];
+            itemPos = Math.Max(item.InPoint, item.Position + Played);
+            while (item.PlayTime > 0 && itemPos >= item.InPoint + item.PlayTime)
+            {
+                if (index + 1 == _items.Count)
+                {
+                    itemPos = item.InPoint + item.PlayTime;
+                    break;
+                }
+                itemPos -= item.InPoint + item.PlayTime;
+                item = _items[++index];
+                itemPos += item.InPoint;
+            }
+            return index;
+        }
+
+        /// <summary>Keeps where the playlist is now; while it runs, raises "switch" "to" when it plays another item than the one
+        /// it last raised it for (so also for the first item it plays).</summary>
+        internal override void Advance()
+        {
+            ItemObject switchedTo = null;
+            lock (Sync)
+            {
+                if (_current < _items.Count)
+                {
+                    _current = Now(out double pos);
+                    _items[_current].Position = pos;
+                    if (State == eMState.eMS_Running && _items[_current] != _playing)
+                    {
+                        switchedTo = _playing = _items[_current];
+                    }
+                }
+                Restart();
+            }
+            if (switchedTo != null)
+            {
+                RaiseEvent("switch", "to", switchedTo);
             }
         }
 
@@ -55,12 +108,17 @@ namespace MPLATFORMLib
             }
         }
 
-        /// <summary>Adds an item at an index (-1: at the end) and gives back the index it got.</summary>
+        /// <summary>Adds an item at an index (-1: at the end) and gives back the index it got; the first item of an empty list
+        /// plays from when it is added.</summary>
         public void PlaylistAdd(object pSource, string bsPath, string bsProps, ref int pnIndex, out MItem ppItem)
         {
             ItemObject item = ItemObject.Create(this, bsPath, bsProps);
             lock (Sync)
             {
+                if (_items.Count == 0)
+                {
+                    Restart();
+                }
                 if (pnIndex < 0 || pnIndex > _items.Count)
                 {
                     pnIndex = _items.Count;
@@ -99,6 +157,7 @@ namespace MPLATFORMLib
         /// <summary>The current item, the next one (-1: none), the position in the item and in the playlist.</summary>
         public void PlaylistPosGet(out int pnIndex, out int pnNextIndex, out double pdblItemPos, out double pdblPlaylistPos)
         {
+            Advance();
             lock (Sync)
             {
                 pnIndex = _current;
@@ -108,13 +167,13 @@ namespace MPLATFORMLib
                 if (_current < _items.Count)
                 {
                     ItemObject item = _items[_current];
-                    item.FilePosGet(out pdblItemPos);
+                    pdblItemPos = item.Position;
                     pdblPlaylistPos = OffsetOf(_current) + Math.Max(0.0, pdblItemPos - item.InPoint);
                 }
             }
         }
 
-        /// <summary>Makes the item at an index the current one, at a position; raises "switch" "to".</summary>
+        /// <summary>Makes the item at an index the current one, at a position it plays on from; raises "switch" "to".</summary>
         public void PlaylistPosSet(int nIndex, double dblPos, double dblTime)
         {
             ItemObject item;
@@ -122,8 +181,10 @@ namespace MPLATFORMLib
             {
                 item = _items[nIndex];
                 _current = nIndex;
+                _playing = item;
+                item.Position = dblPos;
+                Restart();
             }
-            item.FilePosSet(dblPos, dblTime);
             RaiseEvent("switch", "to", item);
         }
 
@@ -187,6 +248,7 @@ namespace MPLATFORMLib
 
         protected override void Read(XElement xml)
         {
+            Restart();
             LoadList(xml);
         }
 
