@@ -28,24 +28,6 @@ namespace MPLATFORMLib
             dblRate = 25.0
         };
 
-        /// <summary>The formats the stand-in video input offers: 1080p at 25 and 720p at 50 frames per second.</summary>
-        private static readonly M_VID_PROPS[] InputFormats =
-        {
-            DefaultVideo,
-            new M_VID_PROPS
-            {
-                eVideoFormat = eMVideoFormat.eMVF_HD720_50p,
-                fccType = eMFCC.eMFCC_ARGB32,
-                nWidth = 1280,
-                nHeight = 720,
-                nRowBytes = 1280 * 4,
-                eInterlace = eMInterlace.eMI_Progressive,
-                nAspectX = 16,
-                nAspectY = 9,
-                dblRate = 50.0
-            }
-        };
-
         /// <summary>The one video input of the stand-in (besides "&lt;None&gt;"): no hardware behind it, its frames are black.</summary>
         internal const string StandInInput = "Stand-in video input";
 
@@ -178,11 +160,12 @@ namespace MPLATFORMLib
             }
         }
 
-        /// <summary>The formats to choose from: the input formats of the stand-in video input when it is chosen; no encoder offers any.</summary>
+        /// <summary>The formats to choose from: the stand-in video input, when it is chosen, offers 1080p25 as its input format;
+        /// no encoder offers any.</summary>
         private M_VID_PROPS[] VideoFormats(eMFormatType eType)
         {
             DeviceGet("video", out string input, out string _, out int _);
-            return eType == eMFormatType.eMFT_Input && input == StandInInput ? InputFormats : new M_VID_PROPS[0];
+            return eType == eMFormatType.eMFT_Input && input == StandInInput ? new[] { DefaultVideo } : new M_VID_PROPS[0];
         }
 
         public void FormatVideoGetCount(eMFormatType eType, out int pnCount)
