@@ -22,7 +22,7 @@ namespace MPLATFORMLib
         }
 
         /// <summary>An item for a path: a live source when the props say "live", a sub-playlist when they say
-        /// "playlist", else a file. Other props are "name=value" pairs.</summary>
+        /// "playlist" (the path is its first file), else a file. Other props are "name=value" pairs.</summary>
         internal static ItemObject Create(MPlaylistBase owner, string path, string props)
         {
             string[] words = (props ?? string.Empty).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -31,12 +31,23 @@ namespace MPLATFORMLib
                 : words.Contains("playlist") ? eMItemType.eMPIT_Playlist : eMItemType.eMPIT_File;
             var item = new ItemObject(owner, type);
             item.FileNameSet(path, props);
+            if (type == eMItemType.eMPIT_Playlist)
+            {
+                int first = 0;
+                item.PlaylistAdd(null, path, string.Empty, ref first, out MItem _);
+            }
             return item;
         }
 
         protected override string[] DeviceList(string bsDevType)
         {
             return _type == eMItemType.eMPIT_Live ? LiveDevices(bsDevType) : base.DeviceList(bsDevType);
+        }
+
+        /// <summary>An item's position moves on with its playlist's: working it out works out the playlist's.</summary>
+        internal override void Advance()
+        {
+            _owner?.Advance();
         }
 
         public void ItemTypeGet(out eMItemType peType)

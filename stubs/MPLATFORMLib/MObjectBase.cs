@@ -1,7 +1,7 @@
 // Stand-in for what all Medialooks MPlatform objects (MPLATFORMLib) have in common: object name and state,
 // props, video/audio formats, devices, plugins, the OnEvent event, frames and persistence.
 // No video is decoded, captured or shown: frames are black frames of the object's video format,
-// handed out at its frame rate. There is no hardware: the only video input is "<None>".
+// handed out at its frame rate. There is no hardware: besides "<None>" a live source has one stand-in video input.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -28,7 +28,13 @@ namespace MPLATFORMLib
             dblRate = 25.0
         };
 
-        private static readonly Stopwatch Clock = Stopwatch.StartNew();
+        /// <summary>The one video input of the stand-in (besides "&lt;None&gt;"): no hardware behind it, its frames are black.</summary>
+        internal const string StandInInput = "Stand-in video input";
+
+        /// <summary>The audio format of frames when the code has set none: two channels, 48 kHz, 16 bits (silent).</summary>
+        private static readonly M_AUD_PROPS DefaultAudio = new M_AUD_PROPS { nChannels = 2, nSamplesPerSec = 48000, nBitsPerSample = 16 };
+
+        protected static readonly Stopwatch Clock = Stopwatch.StartNew();
 
         protected readonly object Sync = new object();
         private readonly MAttributes _props = new MAttributes();
@@ -142,7 +148,7 @@ namespace MPLATFORMLib
             {
                 pProps = _videoFormats.TryGetValue(eType, out M_VID_PROPS props) ? props : DefaultVideo;
             }
-            pnIndex = -1;
+            pnIndex = Array.IndexOf(VideoFormats(eType), pProps);
             pbsName = pProps.eVideoFormat.ToString();
         }
 
@@ -154,15 +160,23 @@ namespace MPLATFORMLib
             }
         }
 
-        /// <summary>The formats to choose from: the stand-in has no devices or encoders that would offer any.</summary>
+        /// <summary>The formats to choose from: the stand-in video input, when it is chosen, offers 1080p25 as its input format;
+        /// no encoder offers any.</summary>
+        private M_VID_PROPS[] VideoFormats(eMFormatType eType)
+        {
+            DeviceGet("video", out string input, out string _, out int _);
+            return eType == eMFormatType.eMFT_Input && input == StandInInput ? new[] { DefaultVideo } : new M_VID_PROPS[0];
+        }
+
         public void FormatVideoGetCount(eMFormatType eType, out int pnCount)
         {
-            pnCount = 0;
+            pnCount = VideoFormats(eType).Length;
         }
 
         public void FormatVideoGetByIndex(eMFormatType eType, int nIndex, out M_VID_PROPS pProps, out string pbsName)
         {
-            throw new ArgumentOutOfRangeException(nameof(nIndex), nIndex, "There are no video formats to choose from.");
+            pProps = VideoFormats(eType)[nIndex];
+            pbsName = pProps.eVideoFormat.ToString();
         }
 
         public void FormatAudioGet(eMFormatType eType, out M_AUD_PROPS pProps, out int pnIndex, out string pbsName)
@@ -204,10 +218,16 @@ namespace MPLATFORMLib
             return new string[0];
         }
 
-        /// <summary>The devices of a live source: no hardware, so the video input is "&lt;None&gt;" only.</summary>
-        protected static string[] LiveDevices(string bsDevType)
+        /// <summary>The devices of a live source: video input "&lt;None&gt;" or the stand-in input, which has the lines "SDI" and "HDMI".
+        /// It gives no dev_class param, so the program shows it with its DirectShow icon.</summary>
+        protected string[] LiveDevices(string bsDevType)
         {
-            return bsDevType == "video" ? new[] { "<None>" } : new string[0];
+            if (bsDevType == "video")
+            {
+                return new[] { "<None>", StandInInput };
+            }
+            DeviceGet("video", out string input, out string _, out int _);
+            return bsDevType == "video::line-in" && input == StandInInput ? new[] { "SDI", "HDMI" } : new string[0];
         }
 
         public void DeviceGetCount(int nReserved, string bsDevType, out int pnCount)
@@ -302,9 +322,9 @@ namespace MPLATFORMLib
             M_AUD_PROPS audio;
             lock (Sync)
             {
-                if (!_audioFormats.TryGetValue(eMFormatType.eMFT_Output, out audio))
+                if (!_audioFormats.TryGetValue(eMFormatType.eMFT_Output, out audio) && !_audioFormats.TryGetValue(eMFormatType.eMFT_Input, out audio))
                 {
-                    _audioFormats.TryGetValue(eMFormatType.eMFT_Input, out audio);
+                    audio = DefaultAudio;
                 }
             }
             return new MFrameClass(FrameVideoProps(), audio, position);
@@ -367,10 +387,9 @@ namespace MPLATFORMLib
             LoadState(xml);
         }
 
-        /// <summary>Writes name, props and chosen devices.</summary>
+        /// <summary>Writes props and chosen devices; the object keeps its own name when it loads them.</summary>
         internal void SaveState(XElement xml)
         {
-            xml.SetAttributeValue("name", _name);
             foreach (KeyValuePair<string, string> prop in _props.ToList())
             {
                 xml.Add(new XElement("prop", new XAttribute("name", prop.Key), new XAttribute("value", prop.Value)));
@@ -388,7 +407,6 @@ namespace MPLATFORMLib
         {
             lock (Sync)
             {
-                _name = (string)xml.Attribute("name") ?? _name;
                 _devices.Clear();
             }
             _props.Clear();
