@@ -34,6 +34,11 @@ namespace MPLATFORMLib
             return item;
         }
 
+        /// <summary>Only a file item plays a file; a sub-playlist lasts as long as its items.</summary>
+        protected override bool PlaysFile => _type == eMItemType.eMPIT_File;
+
+        protected override double Duration => PlaysFile ? FileDuration : base.Duration;
+
         protected override string[] DeviceList(string bsDevType)
         {
             return _type == eMItemType.eMPIT_Live ? LiveDevices(bsDevType) : base.DeviceList(bsDevType);

@@ -1,6 +1,6 @@
 // Stand-in for the attribute sets (IMAttributes) of the Medialooks MPlatform SDK (MPLATFORMLib):
 // named string values, as a writer's format or codec and a mixer element have them (the objects keep their props in one too).
-// Their "info" describes the attributes set so far (plain strings, no help, defaults or option lists).
+// Their "info" names the attributes set so far (plain strings: no type, help, defaults or option lists).
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -103,10 +103,10 @@ namespace MPLATFORMLib
             }
         }
 
-        /// <summary>What is known of an attribute: its type is a plain string; no help, default or list of values.</summary>
+        /// <summary>What is known of an attribute: nothing, as attributes here are plain strings with no type, help, default or list of values.</summary>
         public void AttributesInfoGet(string bsName, eMInfoType eInfo, out string pbsInfo)
         {
-            pbsInfo = eInfo == eMInfoType.eMIT_Type ? "string" : string.Empty;
+            pbsInfo = string.Empty;
         }
     }
 }

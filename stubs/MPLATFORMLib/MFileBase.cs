@@ -1,6 +1,7 @@
 // Stand-in for the file side of the Medialooks MPlatform objects (MPLATFORMLib) that play media:
-// the file name, in/out points, position, rate and play/pause/stop. No media is decoded, so the
-// duration of a file is unknown (0) and the position stays where the code sets it.
+// the file name, in/out points, position, rate and play/pause/stop. No media is decoded: the duration,
+// video size and audio format of a file are read from it with TagLib, and the position stays where the code sets it.
+using System;
 using System.Xml.Linq;
 
 namespace MPLATFORMLib
@@ -14,7 +15,13 @@ namespace MPLATFORMLib
         private double _rate = 1.0;
 
         /// <summary>Length of the media in seconds; 0 when unknown.</summary>
-        protected virtual double Duration => 0.0;
+        protected virtual double Duration => FileDuration;
+
+        /// <summary>Length of the file in seconds as read from it; 0 when nothing was read.</summary>
+        protected double FileDuration { get; private set; }
+
+        /// <summary>Whether the object plays one media file (not a playlist or a live source), which ReadFile reads.</summary>
+        protected virtual bool PlaysFile => true;
 
         protected override double FramePosition => _pos;
 
@@ -31,6 +38,37 @@ namespace MPLATFORMLib
             _path = bsPath ?? string.Empty;
             PropsSetFromString(bsProps);
             State = eMState.eMS_Stopped;
+            ReadFile();
+        }
+
+        /// <summary>Reads the file's duration, video size and audio format (its input formats) with TagLib;
+        /// nothing (0, empty formats) when TagLib can't read it.</summary>
+        private void ReadFile()
+        {
+            if (!PlaysFile)
+            {
+                return;
+            }
+            var video = new M_VID_PROPS();
+            var audio = new M_AUD_PROPS();
+            try
+            {
+                using (TagLib.File file = TagLib.File.Create(_path))
+                {
+                    FileDuration = file.Properties.Duration.TotalSeconds;
+                    video.nWidth = file.Properties.VideoWidth;
+                    video.nHeight = file.Properties.VideoHeight;
+                    audio.nChannels = file.Properties.AudioChannels;
+                    audio.nSamplesPerSec = file.Properties.AudioSampleRate;
+                    audio.nBitsPerSample = file.Properties.BitsPerSample;
+                }
+            }
+            catch (Exception)
+            {
+                FileDuration = 0.0;
+            }
+            FormatVideoSet(eMFormatType.eMFT_Input, ref video);
+            FormatAudioSet(eMFormatType.eMFT_Input, ref audio);
         }
 
         public void FileNameGet(out string pbsPath)
@@ -109,6 +147,7 @@ namespace MPLATFORMLib
             _in = FromXmlNumber(xml.Attribute("in"));
             _out = FromXmlNumber(xml.Attribute("out"));
             _pos = FromXmlNumber(xml.Attribute("pos"));
+            ReadFile();
         }
     }
 }

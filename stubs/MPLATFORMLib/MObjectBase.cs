@@ -172,7 +172,7 @@ namespace MPLATFORMLib
                 _audioFormats.TryGetValue(eType, out pProps);
             }
             pnIndex = -1;
-            pbsName = pProps.nChannels + " ch, " + pProps.nSamplesPerSec + " Hz, " + pProps.nBitsPerSample + " bit";
+            pbsName = pProps.Equals(default(M_AUD_PROPS)) ? string.Empty : pProps.nChannels + " ch, " + pProps.nSamplesPerSec + " Hz, " + pProps.nBitsPerSample + " bit";
         }
 
         public void FormatAudioSet(eMFormatType eType, ref M_AUD_PROPS pProps)

@@ -38,6 +38,8 @@ namespace MPLATFORMLib
             }
         }
 
+        protected override bool PlaysFile => false;
+
         internal int IndexOf(ItemObject item)
         {
             lock (Sync)
