@@ -1,6 +1,7 @@
 // Stand-in for the file side of the Medialooks MPlatform objects (MPLATFORMLib) that play media:
 // the file name, in/out points, position, rate and play/pause/stop. No media is decoded: the duration,
-// video size and audio format of a file are read from it with TagLib, and the position stays where the code sets it.
+// video size and audio format of a file are read from it with TagLib (or the seconds of
+// a writer's record), and the position stays where the code sets it.
 using System;
 using System.Xml.Linq;
 
@@ -41,8 +42,8 @@ namespace MPLATFORMLib
             ReadFile();
         }
 
-        /// <summary>Reads the file's duration, video size and audio format (its input formats) with TagLib;
-        /// nothing (0, empty formats) when TagLib can't read it.</summary>
+        /// <summary>Reads the file's duration, video size and audio format (its input formats) with TagLib; when
+        /// TagLib can't read it, the seconds of a writer's record (MWriterClass) and empty formats, else nothing (0).</summary>
         private void ReadFile()
         {
             if (!PlaysFile)
@@ -65,7 +66,7 @@ namespace MPLATFORMLib
             }
             catch (Exception)
             {
-                FileDuration = 0.0;
+                FileDuration = MWriterClass.RecordSeconds(_path);
             }
             FormatVideoSet(eMFormatType.eMFT_Input, ref video);
             FormatAudioSet(eMFormatType.eMFT_Input, ref audio);

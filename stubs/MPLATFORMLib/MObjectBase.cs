@@ -60,7 +60,7 @@ namespace MPLATFORMLib
             pbsName = _name;
         }
 
-        public void ObjectStateGet(out eMState peState)
+        public virtual void ObjectStateGet(out eMState peState)
         {
             peState = State;
         }

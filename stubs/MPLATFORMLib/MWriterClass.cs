@@ -1,24 +1,32 @@
 // Stand-in for MPLATFORMLib.MWriterClass, the writer (capture/encoder) object of the Medialooks MPlatform SDK.
 // It keeps its destination name and configuration (format, video codec, audio codec and their attributes)
-// and runs its scheduler ("start"/"stop" at a date and time). It has no encoders, so it offers no formats
-// or codecs to choose from and writes no file.
+// and runs its scheduler ("start"/"stop" at a date and time). It has no encoders: it offers one format with
+// one video and one audio codec, the stand-in's record, and writes to its file, instead of encoded media, a
+// record of what it would have encoded (<writer-record config="..." seconds="..."/>), which file objects read back.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 
 namespace MPLATFORMLib
 {
     public class MWriterClass : MObjectBase
     {
-        /// <summary>The config types and the prefix of their entries in a configuration string.</summary>
+        /// <summary>The config types, the prefix of their entries in a configuration string and the one entry offered.</summary>
         private static readonly string[][] ConfigTypes =
         {
-            new[] { "format", "format", "" },
-            new[] { "format::video", "video::codec", "video::" },
-            new[] { "format::audio", "audio::codec", "audio::" }
+            new[] { "format", "format", "", "record" },
+            new[] { "format::video", "video::codec", "video::", "record_video" },
+            new[] { "format::audio", "audio::codec", "audio::", "record_audio" }
         };
+
+        /// <summary>Time the writer has run, pauses left out; the current file began at _fileStart of it.</summary>
+        private readonly Stopwatch _written = new Stopwatch();
+        private double _fileStart;
 
         private readonly Dictionary<string, string> _configValues = new Dictionary<string, string>();
         private readonly Dictionary<string, MAttributes> _configAttributes = new Dictionary<string, MAttributes>();
@@ -28,9 +36,11 @@ namespace MPLATFORMLib
 
         #region Name and configuration
 
-        /// <summary>Sets the destination and, unless empty, the configuration ("format='..' video::codec='..' name='..' ...").</summary>
+        /// <summary>Sets the destination and, unless empty, the configuration ("format='..' video::codec='..' name='..' ...").
+        /// A writer that runs closes its file and goes on with the new one ("": with none).</summary>
         public void WriterNameSet(string bsName, string bsConfig)
         {
+            CloseFile();
             _writerName = bsName ?? string.Empty;
             foreach (KeyValuePair<string, string> pair in MAttributes.Pairs(bsConfig))
             {
@@ -46,6 +56,10 @@ namespace MPLATFORMLib
                     type = ConfigTypes.Last(t => name.StartsWith(t[2], StringComparison.Ordinal));
                     Attributes(type[0]).AttributesStringSet(name.Substring(type[2].Length), value);
                 }
+            }
+            if (Writing)
+            {
+                OpenFile();
             }
         }
 
@@ -91,15 +105,15 @@ namespace MPLATFORMLib
             ppAttributes = Attributes(bsType);
         }
 
-        /// <summary>The formats (or codecs) to choose from: there are no encoders, so none.</summary>
+        /// <summary>The formats (or codecs) to choose from: the one of the record.</summary>
         public void ConfigGetCount(string bsType, out int pnCount)
         {
-            pnCount = 0;
+            pnCount = 1;
         }
 
         public void ConfigGetByIndex(string bsType, int nIndex, ref string pbsValue)
         {
-            throw new ArgumentOutOfRangeException(nameof(nIndex), nIndex, "There are no " + bsType + " entries to choose from.");
+            pbsValue = ConfigTypes.First(type => type[0] == bsType)[3];
         }
 
         /// <summary>The whole configuration as a string that WriterNameSet takes back.</summary>
@@ -129,12 +143,98 @@ namespace MPLATFORMLib
 
         #region Writing
 
-        // The writer writes no file, so holding writing back (WriterSkip), leaving out video or audio (EnableAV)
-        // and generating timestamps (EnablePTSGeneration) have nothing to act on.
+        // The writer encodes nothing, so leaving out video or audio (EnableAV) and generating timestamps
+        // (EnablePTSGeneration) have nothing to act on.
 
-        /// <summary>1: skip (hold) writing, 0: write.</summary>
+        /// <summary>Seconds written to the current file: the time it has run, pauses left out.</summary>
+        private double Seconds => _written.Elapsed.TotalSeconds - _fileStart;
+
+        /// <summary>Whether the writer writes: it runs or is paused.</summary>
+        private bool Writing => State == eMState.eMS_Running || State == eMState.eMS_Paused;
+
+        /// <summary>Starts writing the source to the file WriterNameSet gave, or goes on after a pause.</summary>
+        public override void ObjectStart(object pSource)
+        {
+            if (!Writing)
+            {
+                OpenFile();
+            }
+            _written.Start();
+            base.ObjectStart(pSource);
+        }
+
+        /// <summary>Pauses a running writer (the program's pause button calls it with 0); ObjectStart goes on.</summary>
         public void WriterSkip(int bSkip)
         {
+            if (State == eMState.eMS_Running)
+            {
+                _written.Stop();
+                State = eMState.eMS_Paused;
+            }
+        }
+
+        /// <summary>Stops writing and closes the file.</summary>
+        public override void ObjectClose()
+        {
+            CloseFile();
+            _written.Stop();
+            base.ObjectClose();
+        }
+
+        /// <summary>The state; a running writer that has reached its "max_duration" (seconds, as the program writes them; 0: none) closes first.</summary>
+        public override void ObjectStateGet(out eMState peState)
+        {
+            PropsGet("max_duration", out string max);
+            if (State == eMState.eMS_Running && double.TryParse(max, out double seconds) && seconds > 0 && Seconds >= seconds)
+            {
+                _fileStart += Seconds - seconds; // the file ends at the limit
+                ObjectClose();
+            }
+            base.ObjectStateGet(out peState);
+        }
+
+        /// <summary>Begins a file: it is written at once, as the record of no seconds.</summary>
+        private void OpenFile()
+        {
+            _fileStart = _written.Elapsed.TotalSeconds;
+            WriteRecord();
+        }
+
+        /// <summary>Closes the file being written, if any: writes its record and raises "file-close-info" with its name and seconds.</summary>
+        private void CloseFile()
+        {
+            string seconds = Writing ? WriteRecord() : null;
+            if (seconds != null)
+            {
+                RaiseEvent("file-close-info", "file='" + _writerName + "' video_time='" + seconds + "'", null);
+            }
+        }
+
+        /// <summary>Writes to the file, if there is one, the record of what an encoder would have written to it:
+        /// the configuration and the seconds written. Gives those seconds; null with no file.</summary>
+        private string WriteRecord()
+        {
+            if (_writerName.Length == 0)
+            {
+                return null;
+            }
+            string seconds = Seconds.ToString("0.###", CultureInfo.InvariantCulture);
+            ConfigGetAll(0, out string config);
+            new XElement("writer-record", new XAttribute("config", config), new XAttribute("seconds", seconds)).Save(_writerName);
+            return seconds;
+        }
+
+        /// <summary>The seconds of a writer's record; 0 for a file that is none.</summary>
+        internal static double RecordSeconds(string path)
+        {
+            try
+            {
+                return (double?)XElement.Load(path).Attribute("seconds") ?? 0.0;
+            }
+            catch (Exception)
+            {
+                return 0.0;
+            }
         }
 
         public void EnableAV(int bVideo, int bAudio)
@@ -215,13 +315,20 @@ namespace MPLATFORMLib
             foreach (ItemObject task in due)
             {
                 task.ItemCommandGet(out string command, out string _, out object target);
-                if (command == "start")
+                try
                 {
-                    ObjectStart(target);
+                    if (command == "start")
+                    {
+                        ObjectStart(target);
+                    }
+                    else if (command == "stop")
+                    {
+                        ObjectClose();
+                    }
                 }
-                else if (command == "stop")
+                catch (Exception)
                 {
-                    ObjectClose();
+                    State = eMState.eMS_Error; // the file could not be written; on this thread no caller would catch it
                 }
             }
         }
