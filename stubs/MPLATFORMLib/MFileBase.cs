@@ -1,7 +1,8 @@
 // Stand-in for the file side of the Medialooks MPlatform objects (MPLATFORMLib) that play media:
-// the file name, in/out points, position, rate and play/pause/stop. No media is decoded, so the
-// duration of a file is unknown (0); while the object runs, its position moves on with the clock at its rate
-// (worked out when it is asked for; no thread of its own).
+// the file name, in/out points, position, rate and play/pause/stop. No media is decoded: the duration,
+// video size and audio format of a file are read from it with TagLib (or the seconds of a writer's record);
+// while the object runs, its position moves on with the clock at its rate (worked out when it is asked for;
+// no thread of its own).
 using System;
 using System.Xml.Linq;
 
@@ -17,7 +18,13 @@ namespace MPLATFORMLib
         private double _since;
 
         /// <summary>Length of the media in seconds; 0 when unknown.</summary>
-        protected virtual double Duration => 0.0;
+        protected virtual double Duration => FileDuration;
+
+        /// <summary>Length of the file in seconds as read from it; 0 when nothing was read.</summary>
+        protected double FileDuration { get; private set; }
+
+        /// <summary>Whether the object plays one media file (not a playlist or a live source), which ReadFile reads.</summary>
+        protected virtual bool PlaysFile => true;
 
         protected override double FramePosition => PositionNow;
 
@@ -68,6 +75,37 @@ namespace MPLATFORMLib
             _path = bsPath ?? string.Empty;
             PropsSetFromString(bsProps);
             State = eMState.eMS_Stopped;
+            ReadFile();
+        }
+
+        /// <summary>Reads the file's duration, video size and audio format (its input formats) with TagLib; when
+        /// TagLib can't read it, the seconds of a writer's record (MWriterClass) and empty formats, else nothing (0).</summary>
+        private void ReadFile()
+        {
+            if (!PlaysFile)
+            {
+                return;
+            }
+            var video = new M_VID_PROPS();
+            var audio = new M_AUD_PROPS();
+            try
+            {
+                using (TagLib.File file = TagLib.File.Create(_path))
+                {
+                    FileDuration = file.Properties.Duration.TotalSeconds;
+                    video.nWidth = file.Properties.VideoWidth;
+                    video.nHeight = file.Properties.VideoHeight;
+                    audio.nChannels = file.Properties.AudioChannels;
+                    audio.nSamplesPerSec = file.Properties.AudioSampleRate;
+                    audio.nBitsPerSample = file.Properties.BitsPerSample;
+                }
+            }
+            catch (Exception)
+            {
+                FileDuration = MWriterClass.RecordSeconds(_path);
+            }
+            FormatVideoSet(eMFormatType.eMFT_Input, ref video);
+            FormatAudioSet(eMFormatType.eMFT_Input, ref audio);
         }
 
         public void FileNameGet(out string pbsPath)
@@ -160,6 +198,7 @@ namespace MPLATFORMLib
             _in = FromXmlNumber(xml.Attribute("in"));
             _out = FromXmlNumber(xml.Attribute("out"));
             _pos = FromXmlNumber(xml.Attribute("pos"));
+            ReadFile();
         }
     }
 }
