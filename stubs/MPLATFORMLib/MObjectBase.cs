@@ -50,7 +50,32 @@ namespace MPLATFORMLib
             _name = GetType().Name.Replace("Class", string.Empty) + Interlocked.Increment(ref _created);
         }
 
-        public event IMEvents_OnEventEventHandler OnEvent;
+        private readonly List<KeyValuePair<IMEvents_OnEventEventHandler, SynchronizationContext>> _handlers =
+            new List<KeyValuePair<IMEvents_OnEventEventHandler, SynchronizationContext>>();
+
+        /// <summary>Each handler gets the events on the thread it subscribed from (a window's thread), as COM hands an
+        /// object's events to its subscriber's apartment, whichever thread of the object raises them.</summary>
+        public event IMEvents_OnEventEventHandler OnEvent
+        {
+            add
+            {
+                lock (_handlers)
+                {
+                    _handlers.Add(new KeyValuePair<IMEvents_OnEventEventHandler, SynchronizationContext>(value, SynchronizationContext.Current));
+                }
+            }
+            remove
+            {
+                lock (_handlers)
+                {
+                    int index = _handlers.FindLastIndex(handler => handler.Key == value);
+                    if (index >= 0)
+                    {
+                        _handlers.RemoveAt(index);
+                    }
+                }
+            }
+        }
 
         protected eMState State { get; set; } = eMState.eMS_Closed;
 
@@ -88,7 +113,22 @@ namespace MPLATFORMLib
 
         protected void RaiseEvent(string bsEventName, string bsEventParam, object pEventObject)
         {
-            OnEvent?.Invoke(_name, bsEventName, bsEventParam, pEventObject);
+            List<KeyValuePair<IMEvents_OnEventEventHandler, SynchronizationContext>> handlers;
+            lock (_handlers)
+            {
+                handlers = _handlers.ToList();
+            }
+            foreach (KeyValuePair<IMEvents_OnEventEventHandler, SynchronizationContext> handler in handlers)
+            {
+                if (handler.Value == null)
+                {
+                    handler.Key(_name, bsEventName, bsEventParam, pEventObject);
+                }
+                else
+                {
+                    handler.Value.Send(_ => handler.Key(_name, bsEventName, bsEventParam, pEventObject), null);
+                }
+            }
         }
 
         #endregion
