@@ -293,7 +293,7 @@ namespace BrinoVio
 				}
 			}
 			IsDefaultFormat = false;
-			if (selectedIndex > 0)
+			if (selectedIndex >= 0)
 			{
 				CaptureFormat.SelectedIndex = selectedIndex;
 			}
@@ -1111,6 +1111,7 @@ namespace BrinoVio
 			if (MaxDurCheckBox.IsChecked == true)
 			{
 				MaxFileDur.IsEnabled = true;
+				MaxFileDur_ValueChanged(null, null);
 			}
 			else
 			{
@@ -1329,7 +1330,8 @@ namespace BrinoVio
 
 		public void UpdateConfigList()
 		{
-			FillWriter();
+			if (_mainWriter != null)
+				FillWriter();
 		}
 
 		private void EditTemplatesClick(object sender, RoutedEventArgs e)

@@ -2080,6 +2080,11 @@ namespace BrinoVio
 					try
 					{
 						mv.Owner = null;
+						mv.Closed += (s, a) =>
+						{
+							if (((NewMultiView)s).Number >= 0)
+								tabDynamic.SelectedIndex = ((NewMultiView)s).Number;
+						};
 
 						mv.Show();
 					}

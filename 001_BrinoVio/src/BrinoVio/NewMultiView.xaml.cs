@@ -166,6 +166,7 @@ namespace BrinoVio
                     FillCanvas.Children.Insert(0, newMvElement);
                     var thick = new Thickness(rect.Left, rect.Top, 0, 0);
                     newMvElement.Margin = thick;
+                    newMvElement.UpdateSize();
                 }
                 else
                 {
@@ -189,6 +190,7 @@ namespace BrinoVio
                         FillCanvas.Children.Insert(0, newMvElement);
                         var thick = new Thickness(rect.Left, rect.Top, 0, 0);
                         newMvElement.Margin = thick;
+                        newMvElement.UpdateSize();
                     }
                 }
             }

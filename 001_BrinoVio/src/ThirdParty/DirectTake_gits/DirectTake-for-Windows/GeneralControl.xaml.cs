@@ -117,8 +117,6 @@ namespace BrinoVio
                     {
                         this.MainPlaylist.PersistLoad(string.Empty, playlistConfig, string.Empty);
                     }
-
-                    this.MainPlaylist.ObjectStart(null);
                 }
                 else
                 {
@@ -1454,7 +1452,7 @@ namespace BrinoVio
                 {
                     multiselector[i] = new MenuItem
                     {
-                        Tag = i.ToString(CultureInfo.InvariantCulture),
+                        Tag = (i - 1).ToString(CultureInfo.InvariantCulture),
                         Header = Properties.Resources.VideoTrack + " " + i,
                         IsCheckable = true
                     };
@@ -1533,7 +1531,7 @@ namespace BrinoVio
                 {
                     multiselector[i] = new MenuItem
                     {
-                        Tag = i.ToString(CultureInfo.InvariantCulture),
+                        Tag = (i - 1).ToString(CultureInfo.InvariantCulture),
                         Header = Properties.Resources.AudioTrack + " " + i,
                         IsCheckable = true
                     };
