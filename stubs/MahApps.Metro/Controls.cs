@@ -75,7 +75,9 @@ namespace MahApps.Metro.Controls
 
     public delegate void RangeParameterChangedEventHandler(object sender, RangeParameterChangedEventArgs e);
 
-    /// <summary>A slider with a lower and an upper thumb and a central thumb that moves both.</summary>
+    /// <summary>A slider with a lower and an upper thumb and a central thumb that moves both. Each value is kept within
+    /// the range and on its side of the other, and comes back to the value set once they allow it; the change events
+    /// are raised once the slider is initialized (not for the values its XAML sets).</summary>
     public class RangeSlider : UserControl
     {
         private const double ThumbWidth = 9;
@@ -207,15 +209,17 @@ namespace MahApps.Metro.Controls
         private static void OnLowerValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var slider = (RangeSlider)d;
+            slider.CoerceValue(UpperValueProperty);
             slider.Arrange();
-            slider.RaiseEvent(new RangeParameterChangedEventArgs(LowerValueChangedEvent));
+            if (slider.IsInitialized) slider.RaiseEvent(new RangeParameterChangedEventArgs(LowerValueChangedEvent));
         }
 
         private static void OnUpperValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var slider = (RangeSlider)d;
+            slider.CoerceValue(LowerValueProperty);
             slider.Arrange();
-            slider.RaiseEvent(new RangeParameterChangedEventArgs(UpperValueChangedEvent));
+            if (slider.IsInitialized) slider.RaiseEvent(new RangeParameterChangedEventArgs(UpperValueChangedEvent));
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Xceed.Wpf.Toolkit (Extended WPF Toolkit): the up/down editors BrinoVio uses.
 // Each is a text box with up and down buttons that keeps Value at or above Minimum
-// and raises ValueChanged when Value changes.
+// and raises ValueChanged when Value changes once it is initialized (not for the values its XAML sets).
 using System;
 using System.Globalization;
 using System.Windows;
@@ -110,7 +110,7 @@ namespace Xceed.Wpf.Toolkit
         {
             var control = (UpDownBase<T>)d;
             control.ShowValue();
-            control.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue, ValueChangedEvent));
+            if (control.IsInitialized) control.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue, ValueChangedEvent));
         }
 
         private static void OnMinimumChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
