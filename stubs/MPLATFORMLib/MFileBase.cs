@@ -1,9 +1,11 @@
 // Stand-in for the file side of the Medialooks MPlatform objects (MPLATFORMLib) that play media:
 // the file name, in/out points, position, rate and play/pause/stop. No media is decoded: the duration,
-// video size and audio format of a file are read from it with TagLib (or the seconds of a writer's record);
-// while the object runs, its position moves on with the clock at its rate (worked out when it is asked for;
-// no thread of its own).
+// video size, audio format and numbers of video and audio tracks of a file are read from it with TagLib (or the
+// seconds of a writer's record); while the object runs, its position moves on with the clock at its rate (worked
+// out when it is asked for; no thread of its own).
 using System;
+using System.Globalization;
+using System.Linq;
 using System.Xml.Linq;
 
 namespace MPLATFORMLib
@@ -78,8 +80,9 @@ namespace MPLATFORMLib
             ReadFile();
         }
 
-        /// <summary>Reads the file's duration, video size and audio format (its input formats) with TagLib; when
-        /// TagLib can't read it, the seconds of a writer's record (MWriterClass) and empty formats, else nothing (0).</summary>
+        /// <summary>Reads the file's duration, video size and audio format (its input formats) and the props
+        /// file::info::video_tracks and file::info::audio_tracks (its streams) with TagLib; when TagLib can't read it,
+        /// the seconds of a writer's record (MWriterClass) and empty formats, else nothing (0).</summary>
         private void ReadFile()
         {
             if (!PlaysFile)
@@ -98,6 +101,8 @@ namespace MPLATFORMLib
                     audio.nChannels = file.Properties.AudioChannels;
                     audio.nSamplesPerSec = file.Properties.AudioSampleRate;
                     audio.nBitsPerSample = file.Properties.BitsPerSample;
+                    PropsSet("file::info::video_tracks", Streams(file, TagLib.MediaTypes.Video));
+                    PropsSet("file::info::audio_tracks", Streams(file, TagLib.MediaTypes.Audio));
                 }
             }
             catch (Exception)
@@ -106,6 +111,12 @@ namespace MPLATFORMLib
             }
             FormatVideoSet(eMFormatType.eMFT_Input, ref video);
             FormatAudioSet(eMFormatType.eMFT_Input, ref audio);
+        }
+
+        /// <summary>The number of the file's streams of a media type.</summary>
+        private static string Streams(TagLib.File file, TagLib.MediaTypes type)
+        {
+            return file.Properties.Codecs.Count(codec => codec != null && (codec.MediaTypes & type) != 0).ToString(CultureInfo.InvariantCulture);
         }
 
         public void FileNameGet(out string pbsPath)
