@@ -148,14 +148,21 @@ namespace BrinoVio
                 var structure = (MainWindow.SendedStructure)tabItem.Tag;
                 eMState state = eMState.eMS_Stopped;
                 structure.Live?.ObjectStateGet(out state);
-                if (state == eMState.eMS_Running)
+                object source = structure.Live;
+                if (state != eMState.eMS_Running)
+                {
+                    state = eMState.eMS_Stopped;
+                    structure.Playlist?.ObjectStateGet(out state);
+                    source = state != eMState.eMS_Stopped ? structure.Playlist : null;
+                }
+                if (source != null)
                 {
                     var newMvElement = new MultiViewElement();
                     if (_elements.Count == 0)
                     {
                         newMvElement.Master = true;
                     }
-                    newMvElement.SetControlledObject(structure.Live, structure.Writer, tabItem.Header.ToString(), (int)((MenuItem)sender).Tag);
+                    newMvElement.SetControlledObject(source, structure.Writer, tabItem.Header.ToString(), (int)((MenuItem)sender).Tag);
                     newMvElement.OpenTab += elem_OpenTab;
                     newMvElement.RemoveElem += elem_RemoveElem;
                     _elements.Insert(Math.Min((int)((MenuItem)sender).Tag, _elements.Count), newMvElement);
@@ -167,31 +174,6 @@ namespace BrinoVio
                     var thick = new Thickness(rect.Left, rect.Top, 0, 0);
                     newMvElement.Margin = thick;
                     newMvElement.UpdateSize();
-                }
-                else
-                {
-                    state = eMState.eMS_Stopped;
-                    structure.Playlist?.ObjectStateGet(out state);
-                    if (state != eMState.eMS_Stopped)
-                    {
-                        var newMvElement = new MultiViewElement();
-                        if (_elements.Count == 0)
-                        {
-                            newMvElement.Master = true;
-                        }
-                        newMvElement.SetControlledObject(structure.Playlist, structure.Writer, tabItem.Header.ToString(), (int)((MenuItem)sender).Tag);
-                        newMvElement.OpenTab += elem_OpenTab;
-                        newMvElement.RemoveElem += elem_RemoveElem;
-                        _elements.Insert(Math.Min((int)((MenuItem)sender).Tag, _elements.Count), newMvElement);
-                        removedItems.Remove((MenuItem)sender);
-                        var rect = smallerRects[Math.Min((int)((MenuItem)sender).Tag, smallerRects.Length - 1)];
-                        newMvElement.Width = rect.Width;
-                        newMvElement.Height = rect.Height;
-                        FillCanvas.Children.Insert(0, newMvElement);
-                        var thick = new Thickness(rect.Left, rect.Top, 0, 0);
-                        newMvElement.Margin = thick;
-                        newMvElement.UpdateSize();
-                    }
                 }
             }
         }
