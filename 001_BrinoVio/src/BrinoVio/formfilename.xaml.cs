@@ -364,7 +364,10 @@ namespace BrinoVio
 					_settingFile.PropsGet(((ComboBoxItem)BehaviorBox.Items[i]).Tag.ToString(), out buf);
 
 					if (buf == "true" || buf == "1")
+					{
 						BehaviorBox.SelectedIndex = i;
+						BehaviorProperty = ((ComboBoxItem)BehaviorBox.Items[i]).Tag.ToString();
+					}
 				}
 			}));
 
