@@ -81,7 +81,7 @@ namespace MPLATFORMLib
         }
 
         /// <summary>Reads the file's duration, video size and audio format (its input formats) and the props
-        /// file::info::video_tracks and file::info::audio_tracks (its streams) with TagLib; when TagLib can't read it,
+        /// file::info::duration (seconds), file::info::video_tracks and file::info::audio_tracks (its streams) with TagLib; when TagLib can't read it,
         /// the seconds of a writer's record (MWriterClass) and empty formats, else nothing (0).</summary>
         private void ReadFile()
         {
@@ -101,6 +101,7 @@ namespace MPLATFORMLib
                     audio.nChannels = file.Properties.AudioChannels;
                     audio.nSamplesPerSec = file.Properties.AudioSampleRate;
                     audio.nBitsPerSample = file.Properties.BitsPerSample;
+                    PropsSet("file::info::duration", FileDuration.ToString(CultureInfo.InvariantCulture));
                     PropsSet("file::info::video_tracks", Streams(file, TagLib.MediaTypes.Video));
                     PropsSet("file::info::audio_tracks", Streams(file, TagLib.MediaTypes.Audio));
                 }
