@@ -54,7 +54,8 @@ namespace MPLATFORMLib
             new List<KeyValuePair<IMEvents_OnEventEventHandler, SynchronizationContext>>();
 
         /// <summary>Each handler gets the events on the thread it subscribed from (a window's thread), as COM hands an
-        /// object's events to its subscriber's apartment, whichever thread of the object raises them.</summary>
+        /// object's events to its subscriber's apartment, whichever thread of the object raises them: queued there, so an
+        /// event worked out during a call of that thread (as "switch" while it asks for the position) comes after the call.</summary>
         public event IMEvents_OnEventEventHandler OnEvent
         {
             add
@@ -126,7 +127,7 @@ namespace MPLATFORMLib
                 }
                 else
                 {
-                    handler.Value.Send(_ => handler.Key(_name, bsEventName, bsEventParam, pEventObject), null);
+                    handler.Value.Post(_ => handler.Key(_name, bsEventName, bsEventParam, pEventObject), null);
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace MPLATFORMLib
                     double pos = Position;
                     if (_current < _items.Count)
                     {
-                        Now(out pos);
+                        Now(out pos, null);
                     }
                     return pos;
                 }
@@ -46,46 +46,75 @@ namespace MPLATFORMLib
         }
 
         /// <summary>Where the playlist is now: the index of its item and the position in it. While it runs, the current item's
-        /// position moves on with the clock at the playlist's rate, from its in point; at the item's end the next item plays from
-        /// its in point. An item of unknown length (0) plays on; after the last item the position holds at its end.</summary>
-        private int Now(out double itemPos)
+        /// position moves on with the clock at the playlist's rate, from its in point; at the item's end it plays again from its
+        /// in point when it loops, else the next item plays from its in point. An item of unknown length (0) plays on; after the
+        /// last item a looping playlist goes back to its first item, else the position holds at its end. Each item that ends
+        /// adds "EOF" to the events (when they are asked for), and the end of the list "EOL".</summary>
+        private int Now(out double itemPos, List<KeyValuePair<string, object>> events)
         {
             int index = _current;
             ItemObject item = _items[index];
             itemPos = Math.Max(item.InPoint, item.Position + Played);
             while (item.PlayTime > 0 && itemPos >= item.InPoint + item.PlayTime)
             {
-                if (index + 1 == _items.Count)
+                if (Loops(item))
                 {
+                    itemPos = item.InPoint + (itemPos - item.InPoint) % item.PlayTime;
+                    break;
+                }
+                bool last = index + 1 == _items.Count;
+                if (last && !Loops(this))
+                {
+                    if (index != _current || item.Position < item.InPoint + item.PlayTime)
+                    {
+                        events?.Add(new KeyValuePair<string, object>("EOF", item));
+                        events?.Add(new KeyValuePair<string, object>("EOL", null));
+                    }
                     itemPos = item.InPoint + item.PlayTime;
                     break;
                 }
+                events?.Add(new KeyValuePair<string, object>("EOF", item));
                 itemPos -= item.InPoint + item.PlayTime;
-                item = _items[++index];
+                index = last ? 0 : index + 1;
+                item = _items[index];
                 itemPos += item.InPoint;
             }
             return index;
         }
 
-        /// <summary>Keeps where the playlist is now; while it runs, raises "switch" "to" when it plays another item than the one
-        /// it last raised it for (so also for the first item it plays).</summary>
+        /// <summary>Whether an item or playlist plays again at its end: its "loop" prop is set, and not "false" or "0".</summary>
+        private static bool Loops(MObjectBase source)
+        {
+            source.PropsGet("loop", out string loop);
+            return !string.IsNullOrEmpty(loop) && loop != "false" && loop != "0";
+        }
+
+        /// <summary>Keeps where the playlist is now; while it runs, raises "EOF" for each item that ended and "EOL" at the end of
+        /// the list, then "switch" "to" when it plays another item than the one it last raised it for (so also for the first item
+        /// it plays), unless an "EOF" handler has played another item meanwhile.</summary>
         internal override void Advance()
         {
+            var events = new List<KeyValuePair<string, object>>();
             ItemObject switchedTo = null;
             lock (Sync)
             {
                 if (_current < _items.Count)
                 {
-                    _current = Now(out double pos);
+                    bool running = State == eMState.eMS_Running;
+                    _current = Now(out double pos, running ? events : null);
                     _items[_current].Position = pos;
-                    if (State == eMState.eMS_Running && _items[_current] != _playing)
+                    if (running && _items[_current] != _playing)
                     {
                         switchedTo = _playing = _items[_current];
                     }
                 }
                 Restart();
             }
-            if (switchedTo != null)
+            foreach (KeyValuePair<string, object> ended in events)
+            {
+                RaiseEvent(ended.Key, string.Empty, ended.Value);
+            }
+            if (switchedTo != null && switchedTo == _playing)
             {
                 RaiseEvent("switch", "to", switchedTo);
             }
@@ -175,19 +204,25 @@ namespace MPLATFORMLib
             }
         }
 
-        /// <summary>Makes the item at an index the current one, at a position it plays on from; raises "switch" "to".</summary>
+        /// <summary>Makes the item at an index the current one, at a position it plays on from; raises "switch" "to", except on a
+        /// playlist still closed, which raises it once it plays.</summary>
         public void PlaylistPosSet(int nIndex, double dblPos, double dblTime)
         {
             ItemObject item;
+            bool closed;
             lock (Sync)
             {
                 item = _items[nIndex];
                 _current = nIndex;
-                _playing = item;
+                closed = State == eMState.eMS_Closed;
+                _playing = closed ? null : item;
                 item.Position = dblPos;
                 Restart();
             }
-            RaiseEvent("switch", "to", item);
+            if (!closed)
+            {
+                RaiseEvent("switch", "to", item);
+            }
         }
 
         public void PlaylistRemove(MItem pItem)
