@@ -57,6 +57,7 @@ namespace MPLATFORMLib
             itemPos = Math.Max(item.InPoint, item.Position + Played);
             while (item.PlayTime > 0 && itemPos >= item.InPoint + item.PlayTime)
             {
+                double end = item.InPoint + item.PlayTime;
                 if (Loops(item))
                 {
                     itemPos = item.InPoint + (itemPos - item.InPoint) % item.PlayTime;
@@ -65,16 +66,16 @@ namespace MPLATFORMLib
                 bool last = index + 1 == _items.Count;
                 if (last && !Loops(this))
                 {
-                    if (index != _current || item.Position < item.InPoint + item.PlayTime)
+                    if (index != _current || item.Position < end)
                     {
                         events?.Add(new KeyValuePair<string, object>("EOF", item));
                         events?.Add(new KeyValuePair<string, object>("EOL", null));
                     }
-                    itemPos = item.InPoint + item.PlayTime;
+                    itemPos = end;
                     break;
                 }
                 events?.Add(new KeyValuePair<string, object>("EOF", item));
-                itemPos -= item.InPoint + item.PlayTime;
+                itemPos -= end;
                 index = last ? 0 : index + 1;
                 item = _items[index];
                 itemPos += item.InPoint;
