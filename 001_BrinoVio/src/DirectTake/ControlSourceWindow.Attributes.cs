@@ -21,6 +21,7 @@ namespace BrinoVio
         {
             this.ToolTip = ttip;
             this.Values = values;
+            this.IsNew = isNew;
         }
 
         public IEnumerable<string> Values { get; private set; }

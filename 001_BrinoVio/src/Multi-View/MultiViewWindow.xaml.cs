@@ -104,7 +104,7 @@ namespace BrinoVio
         private void WpfPreview()
         {
             MFrame frame = null;
-            while (true)
+            while (IsThread)
             {
                 if (IsThread)
                 {
@@ -640,9 +640,10 @@ namespace BrinoVio
                 for (int i = 0; i < count; i++)
                 {
                     MElement elem;
-                    viewElement.ElementsGetByIndex(i, out elem);
+                    rootElement.ElementsGetByIndex(i, out elem);
                     string id;
                     elem.AttributesStringGet("id", out id);
+                    viewElement.ElementsGetByIndex(i, out elem);
                     elem.AttributesStringSet("target_id", "foreground::" + id);
                 }
             }
@@ -668,7 +669,7 @@ namespace BrinoVio
         private void MultiViewWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
             timer = new DispatcherTimer();
-            timer.Interval = new TimeSpan(1000);
+            timer.Interval = new TimeSpan(0,0,0,1);
             timer.Tick += timer_Tick;
             timer.Start();
 

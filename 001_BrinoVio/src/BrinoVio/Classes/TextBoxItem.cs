@@ -11,6 +11,7 @@ namespace BrinoVio
         public TextBoxItem(string name, string value, string ttip, bool isNew)
             : base(name)
         {
+            IsNew = isNew;
             Value = value;
             ToolTip = ttip;
         }
