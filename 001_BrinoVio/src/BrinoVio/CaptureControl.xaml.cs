@@ -173,7 +173,7 @@ namespace BrinoVio
 						break;
 				}
 			}
-			if (selectedIndex > 0)
+			if (selectedIndex > 0 && (string)CaptureFormat.Items[selectedIndex] == configFormat)
 			{
 				try
 				{
@@ -197,7 +197,8 @@ namespace BrinoVio
 					CaptureFormat.Items.Add(temp);
 				}
 			}
-			CaptureFormat.SelectedIndex = 0;
+			if (CaptureFormat.SelectedIndex < 0)
+				CaptureFormat.SelectedIndex = 0;
 		}
 
 		public void Stop()
@@ -293,7 +294,7 @@ namespace BrinoVio
 				}
 			}
 			IsDefaultFormat = false;
-			if (selectedIndex >= 0)
+			if (selectedIndex >= 0 && (string)CaptureFormat.Items[selectedIndex] == configFormat)
 			{
 				CaptureFormat.SelectedIndex = selectedIndex;
 			}
@@ -330,7 +331,7 @@ namespace BrinoVio
 				int selectedTemp = CaptureFormat.SelectedIndex - _formatsCount;
 				string template = MainWindow.MainSettings.Templates[selectedTemp];
 
-				string newTemplate = template.Replace(CaptureFormat.SelectedItem + MainWindow.MainSettings.Splitter, "" );
+				string newTemplate = template.Substring(template.IndexOf(MainWindow.MainSettings.Splitter, StringComparison.Ordinal) + MainWindow.MainSettings.Splitter.Length);
 				Regex regVideoPattern = new Regex("video::(.+?)'(.+?)'");
 				MatchCollection videoMatches = regVideoPattern.Matches(newTemplate);
 
@@ -342,17 +343,17 @@ namespace BrinoVio
 
 				Regex formatPattern = new Regex("captureFormat='(.+?)'");
 				Match formatMatch = formatPattern.Match(newTemplate);
-				string format = formatMatch.Value.Substring(15);
+				string format = formatMatch.Success ? formatMatch.Value.Substring(15) : string.Empty;
 				format = format.Replace("'", "");
 
 				Regex videoPattern = new Regex("videoCodec='(.+?)'");
 				Match videoMatch2 = videoPattern.Match(newTemplate);
-				string videoCod = videoMatch2.Value.Substring(12);
+				string videoCod = videoMatch2.Success ? videoMatch2.Value.Substring(12) : string.Empty;
 				videoCod = videoCod.Replace("'", "");
 
 				Regex audioPattern = new Regex("audioCodec='(.+?)'");
 				Match audioMatch2 = audioPattern.Match(newTemplate);
-				string audioCod = audioMatch2.Value.Substring(12);
+				string audioCod = audioMatch2.Success ? audioMatch2.Value.Substring(12) : string.Empty;
 				audioCod = audioCod.Replace("'", "");
 
 				if (string.IsNullOrEmpty(format) || string.IsNullOrEmpty(videoCod) || string.IsNullOrEmpty(audioCod))
@@ -939,19 +940,25 @@ namespace BrinoVio
 				            if (FastTranscodingBox.IsChecked == true)
 				            {
 				                _writerStatusTimer.Tick -= writerStatusTimer_Tick;
-				                string writerName;
-				                _mainWriter.WriterNameGet(out writerName);
-				                string config;
-				                _mainWriter.ConfigGetAll(1, out config);
-				                _mainWriter.ObjectClose();
-				                CheckConfiguration(config);
-				                _mainWriter.WriterNameSet(writerName, config);
-				                ((IMProps)_mainObject).PropsSet("active_frc", "false");
-				                ((IMProps)_mainObject).PropsSet("preview.drop_frames", "true");
-				                _mainWriter.PropsSet("rate_control", "true");
-				                _mainWriter.PropsSet("pull_mode", "false");
-				                _mainWriter.ObjectStart(_mainObject);
-				                _writerStatusTimer.Tick += writerStatusTimer_Tick;
+				                try
+				                {
+				                    string writerName;
+				                    _mainWriter.WriterNameGet(out writerName);
+				                    string config;
+				                    _mainWriter.ConfigGetAll(1, out config);
+				                    _mainWriter.ObjectClose();
+				                    CheckConfiguration(config);
+				                    _mainWriter.WriterNameSet(writerName, config);
+				                    ((IMProps)_mainObject).PropsSet("active_frc", "false");
+				                    ((IMProps)_mainObject).PropsSet("preview.drop_frames", "true");
+				                    _mainWriter.PropsSet("rate_control", "true");
+				                    _mainWriter.PropsSet("pull_mode", "false");
+				                    _mainWriter.ObjectStart(_mainObject);
+				                }
+				                finally
+				                {
+				                    _writerStatusTimer.Tick += writerStatusTimer_Tick;
+				                }
 				            }
 				            isStarted = true;
 				        }
@@ -1045,7 +1052,7 @@ namespace BrinoVio
 			pCapture.PropsGet("stat::last::video_time", out result);
 			result = string.IsNullOrEmpty(result) ? "0" : result;
 			WriterLastVideoTimeLabel.Content = Properties.Resources.WSVideoTime + " " + DblStrTrim(result, 3);
-			pCapture.PropsGet("stat::breaks", out result);
+			pCapture.PropsGet("stat::last::breaks", out result);
 			result = string.IsNullOrEmpty(result) ? "0" : result;
 			WriterLastBreaksLabel.Content = Properties.Resources.WSBreaks + " " + result;
 			pCapture.PropsGet("stat::last::samples", out result);
@@ -1489,22 +1496,29 @@ namespace BrinoVio
 			Cursor preCursor = null;
 			Dispatcher.Invoke(new Action(() => { preCursor = Cursor; Cursor = Cursors.Wait;}));
 
-			MWriterClass newWriterClass = new MWriterClass();
-			newWriterClass.EnablePTSGeneration(0);
-			newWriterClass.PropsSet("fileMaxRetryCount", "30");
-			newWriterClass.PropsSet("fileRetryDelay", "6");
-			newWriterClass.PropsSet("jumpMaxRetryCount", "120");
-			newWriterClass.PropsSet("jumpRetryDelay", "6");
-			newWriterClass.EnableAV(1, 1);
-			newWriterClass.PluginsAdd(synchronizer, 0);
-
-			SimpleWriter newSimpleWriter = null;
-			Dispatcher.Invoke(new Action(() =>
+			try
 			{
-				newSimpleWriter = new SimpleWriter {Width = 280, Margin = new Thickness(2)};
-				newSimpleWriter.SetControlledObject(newWriterClass);
-				StackWriters.Children.Add(newSimpleWriter);
-			}));
+				MWriterClass newWriterClass = new MWriterClass();
+				newWriterClass.EnablePTSGeneration(0);
+				newWriterClass.PropsSet("fileMaxRetryCount", "30");
+				newWriterClass.PropsSet("fileRetryDelay", "6");
+				newWriterClass.PropsSet("jumpMaxRetryCount", "120");
+				newWriterClass.PropsSet("jumpRetryDelay", "6");
+				newWriterClass.EnableAV(1, 1);
+				newWriterClass.PluginsAdd(synchronizer, 0);
+
+				SimpleWriter newSimpleWriter = null;
+				Dispatcher.Invoke(new Action(() =>
+				{
+					newSimpleWriter = new SimpleWriter {Width = 280, Margin = new Thickness(2)};
+					newSimpleWriter.SetControlledObject(newWriterClass);
+					StackWriters.Children.Add(newSimpleWriter);
+				}));
+			}
+			catch (Exception)
+			{
+				Dispatcher.Invoke(new Action(() => { CustomMessage.Display(Properties.Resources.CantNewWriter, Window.GetWindow(this)); }));
+			}
 			Dispatcher.Invoke(new Action(() => { Cursor = preCursor; }));
 
 		}
