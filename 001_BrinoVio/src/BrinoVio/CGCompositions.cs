@@ -21,7 +21,7 @@ namespace BrinoVio
   "\t\t                        </video-output>\r\n" +
   "\t\t                        <cg-items>\r\n" +
   "\t\t\t                        <cg-item id='logo' pos-x='5.0000000000000003e-002' pos-y='4.9382716049382713e-002' size-x='0.125' size-y='0.16666666666666666'>\r\n" +
-  "\t\t\t\t                        <img path='"+ PathToLogo +"'/>\r\n"+
+  "\t\t\t\t                        <img path='"+ System.Security.SecurityElement.Escape(PathToLogo) +"'/>\r\n"+
   "\t\t\t\t                        <cg-props pos-x='36' pos-y='24' show='no' move-type='accel-both' alpha='255' bg-color='Black(0)' pixel-ar='0.' play-mode='loop' interlace='auto' scale='fit-ar' align='top-left' width='90' height='81' pause='no' edges-smooth='0'>\r\n" +
   "\t\t\t\t\t                        <indent left='0' right='0' top='0' bottom='0' use-for-bg='no'/>\r\n" +
   "\t\t\t\t\t                        <group-indent left='0' right='0' top='0' bottom='0'/>\r\n" +
@@ -93,7 +93,7 @@ namespace BrinoVio
   "\t\t                        </video-output>\r\n" +
   "\t\t                        <cg-items>\r\n" +
   "\t\t\t                        <cg-item id='logo' pos-x='5.0000000000000003e-002' pos-y='4.9382716049382713e-002' size-x='0.125' size-y='0.16666666666666666'>\r\n" +
-  "\t\t\t\t                        <img path='"+ PathToLogo +"'/>\r\n" +
+  "\t\t\t\t                        <img path='"+ System.Security.SecurityElement.Escape(PathToLogo) +"'/>\r\n" +
   "\t\t\t\t                        <cg-props pos-x='36' pos-y='24' show='no' move-type='accel-both' alpha='255' bg-color='Black(0)' pixel-ar='0.' play-mode='loop' interlace='auto' scale='fit-ar' align='top-left' width='90' height='81' pause='no' edges-smooth='0'>\r\n" +
   "\t\t\t\t\t                        <indent left='0' right='0' top='0' bottom='0' use-for-bg='no'/>\r\n" +
   "\t\t\t\t\t                        <group-indent left='0' right='0' top='0' bottom='0'/>\r\n" +
@@ -164,7 +164,7 @@ namespace BrinoVio
   "\t\t</video-output>\r\n" +
   "\t\t<cg-items>\r\n" +
   "\t\t\t<cg-item id='logo' pos-x='5.0000000000000003e-002' pos-y='4.9382716049382713e-002' size-x='0.125' size-y='0.16666666666666666'>\r\n" +
-  "\t\t\t\t<img path='"+ PathToLogo +"'/>\r\n" +
+  "\t\t\t\t<img path='"+ System.Security.SecurityElement.Escape(PathToLogo) +"'/>\r\n" +
   "\t\t\t\t<cg-props pos-x='36' pos-y='24' show='no' move-type='accel-both' alpha='255' bg-color='Black(0)' pixel-ar='0.' play-mode='loop' interlace='auto' scale='fit-ar' align='top-left' width='90' height='81' pause='no' edges-smooth='0'>\r\n" +
   "\t\t\t\t\t<indent left='0' right='0' top='0' bottom='0' use-for-bg='no'/>\r\n" +
   "\t\t\t\t\t<group-indent left='0' right='0' top='0' bottom='0'/>\r\n" +

@@ -41,7 +41,7 @@ namespace BrinoVio
         {
             TemplateContent.TextChanged -= TemplateContent_TextChanged;
             TemplateNameLabel.Content = template.Substring(0, template.IndexOf(MainWindow.MainSettings.Splitter, StringComparison.Ordinal));
-            TemplateContent.Text = template.Replace(TemplateNameLabel.Content + MainWindow.MainSettings.Splitter, "");
+            TemplateContent.Text = template.Substring(template.IndexOf(MainWindow.MainSettings.Splitter, StringComparison.Ordinal) + MainWindow.MainSettings.Splitter.Length);
             TemplateContent.TextChanged += TemplateContent_TextChanged;
         }
 

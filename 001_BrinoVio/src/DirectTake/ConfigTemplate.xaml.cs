@@ -36,7 +36,7 @@ namespace BrinoVio
                 bool isError = false;
                 foreach (string templateStr in MainWindow.MainSettings.Templates)
                 {
-                    if (templateStr.Contains(this.TemplateNameBox.Text + MainWindow.MainSettings.Splitter))
+                    if (templateStr.StartsWith(this.TemplateNameBox.Text + MainWindow.MainSettings.Splitter, StringComparison.Ordinal))
                     {
                         isError = true;
                     }

@@ -52,7 +52,7 @@ namespace BrinoVio
             // config template code into format config string
 
             string tTemplateConfig = TemplateConfig;
-            string tTemplateConfigWithoutFormat = tTemplateConfig.Replace(CaptureFormat.SelectedItem + MainWindow.MainSettings.Splitter, "");
+            string tTemplateConfigWithoutFormat = CaptureFormat.SelectedItem == null ? tTemplateConfig : tTemplateConfig.Replace(CaptureFormat.SelectedItem + MainWindow.MainSettings.Splitter, "");
 
             Regex videoReg = new Regex("video::(.+?)'(.+?)'"); //get all video configs
             MatchCollection matchesVideo = videoReg.Matches(tTemplateConfigWithoutFormat);
@@ -218,7 +218,7 @@ namespace BrinoVio
                 }
             }
 
-            if (i2 >= 0)
+            if (i2 >= 0 && (string)CaptureFormat.Items[i2] == captureFormatCurrentItem)
             {
                     CaptureFormat.SelectedIndex = i2;
             }
@@ -285,7 +285,7 @@ namespace BrinoVio
                 }
             }
 
-            VideoCodec.SelectedIndex = i2 >= 0 ? i2 : 0;
+            VideoCodec.SelectedIndex = i2 >= 0 && ((ComboBoxItem)VideoCodec.Items[i2]).Tag.ToString() == videoCodec ? i2 : 0;
 
             //Audio codecs 
             
@@ -319,7 +319,7 @@ namespace BrinoVio
                 }
             }
 
-            AudioCodec.SelectedIndex = i2 >= 0 ? i2 : 0;
+            AudioCodec.SelectedIndex = i2 >= 0 && (string)AudioCodec.Items[i2] == audioCodec ? i2 : 0;
         }
 
         private void VideoCodec_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -39,6 +39,7 @@ namespace BrinoVio
         {
             TemplateItem item = (TemplateItem)sender;
             sourceList.Remove(item);
+            _isChanged = true;
             TemplateListView.ItemsSource = null;
             TemplateListView.ItemsSource = sourceList;
             TemplateListView.UpdateLayout();
