@@ -631,7 +631,7 @@ namespace BrinoVio
         {
             double dDuration;
             int index;
-            foreach (PlaylistItem item in this._mainList)
+            foreach (PlaylistItem item in this._mainList.ToList())
             {
                 item.TagItem.ItemPosGet(out dDuration, out index);
                 var time = TimeSpan.FromSeconds(dDuration);
@@ -1869,7 +1869,7 @@ namespace BrinoVio
             {
             }
 
-            while (!this.realClose)
+            while (!this.realClose && this.threadPreview.IsAlive)
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
             }
@@ -1905,7 +1905,7 @@ namespace BrinoVio
             {
             }
 
-            while (!this.realClose)
+            while (!this.realClose && this.threadPreview.IsAlive)
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
             }
@@ -2006,7 +2006,7 @@ namespace BrinoVio
             {
             }
 
-            while (!this.realClose)
+            while (!this.realClose && this.threadPreview.IsAlive)
             {
                 Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
             }
