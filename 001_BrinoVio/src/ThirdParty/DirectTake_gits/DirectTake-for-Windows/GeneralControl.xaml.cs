@@ -408,7 +408,10 @@ namespace BrinoVio
             double dB = -90;
             try
             {
-                dB = 20 * Math.Log10(Coef);
+                if (Coef > 0)
+                {
+                    dB = 20 * Math.Log10(Coef);
+                }
             }
             catch
             {
@@ -436,7 +439,10 @@ namespace BrinoVio
                 double dB = -90;
                 try
                 {
-                    dB = 20 * Math.Log10(Coef);
+                    if (Coef > 0)
+                    {
+                        dB = 20 * Math.Log10(Coef);
+                    }
                 }
                 catch
                 {
@@ -1600,7 +1606,10 @@ namespace BrinoVio
             double dB = -90;
             try
             {
-                dB = 20 * Math.Log10(coefficient);
+                if (coefficient > 0)
+                {
+                    dB = 20 * Math.Log10(coefficient);
+                }
             }
             catch (Exception ex)
             {
@@ -1619,7 +1628,10 @@ namespace BrinoVio
                 double dB = -90;
                 try
                 {
-                    dB = 20 * Math.Log10(this.VolumeBar.Value / 100);
+                    if (this.VolumeBar.Value / 100 > 0)
+                    {
+                        dB = 20 * Math.Log10(this.VolumeBar.Value / 100);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -2607,14 +2619,19 @@ namespace BrinoVio
                                     try
                                     {
                                         var newFile = new MFileClass();
-                                        newFile.FileNameSet(item.FullPath, string.Empty);
-                                        newFile.ObjectStart(null);
-                                        newFile.FileInOutGet(out double d, out d, out double dur);
+                                        try
+                                        {
+                                            newFile.FileNameSet(item.FullPath, string.Empty);
+                                            newFile.ObjectStart(null);
+                                            newFile.FileInOutGet(out double d, out d, out double dur);
 
-                                        item.Duration = MHelpers.PosToReadableString(dur);
-                                        item.Lenght = dur;
-
-                                        newFile.ObjectClose();
+                                            item.Duration = MHelpers.PosToReadableString(dur);
+                                            item.Lenght = dur;
+                                        }
+                                        finally
+                                        {
+                                            newFile.ObjectClose();
+                                        }
                                     }
                                     catch (Exception ex)
                                     {
@@ -2636,7 +2653,7 @@ namespace BrinoVio
                 return;
             }
 
-            if (this._capturedList.Count > 0)
+            if (this._capturedList.Count > 0 || !string.IsNullOrEmpty(Properties.Settings.Default.SavedCapturedLists))
             {
                 string savedPath = Properties.Settings.Default.SavedCapturedLists;
                 if (string.IsNullOrEmpty(savedPath))
@@ -2699,6 +2716,14 @@ namespace BrinoVio
                                 }
 
                                 isFoundDevice = true;
+                                foreach (XmlNode childDevice in device.ChildNodes.Cast<XmlNode>().ToList())
+                                {
+                                    if (childDevice.Attributes != null && File.Exists(childDevice.Attributes[1].Value) && this._capturedList.All(c => c.FullPath != childDevice.Attributes[1].Value))
+                                    {
+                                        device.RemoveChild(childDevice);
+                                    }
+                                }
+
                                 foreach (CapturedItems curItem in this._capturedList)
                                 {
                                     var isFoundInXml = false;
@@ -2758,6 +2783,9 @@ namespace BrinoVio
                                         XmlAttribute newChildNodeAttr3 = doc.CreateAttribute("Duration");
                                         newChildNodeAttr3.Value = curItem.Duration;
                                         newChildNode.Attributes.Append(newChildNodeAttr3);
+                                        XmlAttribute newChildNodeAttr4 = doc.CreateAttribute("Lenght");
+                                        newChildNodeAttr4.Value = curItem.Lenght.ToString(CultureInfo.InvariantCulture);
+                                        newChildNode.Attributes.Append(newChildNodeAttr4);
                                     }
 
                                     device.AppendChild(newChildNode);
@@ -2822,7 +2850,7 @@ namespace BrinoVio
             {
                 try
                 {
-                    IList tmp = this.CapturedDataGrid.SelectedItems;
+                    IList tmp = this.CapturedDataGrid.SelectedItems.Cast<object>().ToList();
                     foreach (var item in tmp)
                     {
                         this._capturedList.Remove((CapturedItems)item);
