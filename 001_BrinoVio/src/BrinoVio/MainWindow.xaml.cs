@@ -84,9 +84,9 @@ namespace BrinoVio
 			obj.SetValue(IsValuePassedProperty, value);
 		}
 
-		public static bool GetIsValuePassed(DependencyObject obj)
+		public static BitmapImage GetIsValuePassed(DependencyObject obj)
 		{
-			return (bool) obj.GetValue(IsValuePassedProperty);
+			return (BitmapImage) obj.GetValue(IsValuePassedProperty);
 		}
 
 		public static void IsValuePassed_Changed(DependencyObject obj, DependencyPropertyChangedEventArgs e)
@@ -1355,6 +1355,7 @@ namespace BrinoVio
 					}
 
 					CustomMessage.Display(Properties.Resources.Device + name + Properties.Resources.DeviceBusy, Window.GetWindow(this));
+					CloseContentObjects(tmp);
 					_tabItems.Remove(tabs);
 					licenseTimer_Tick(null, null);
 					ReCalculateWidth();
@@ -1508,6 +1509,10 @@ namespace BrinoVio
 
 						CustomMessage.Display(deviceType + Properties.Resources.AlreadyInUse,
 							Window.GetWindow(this));
+						try { if (dlg.MPDevice != null) dlg.MPDevice.ObjectClose(); }
+						catch { }
+						try { if (dlg.Renderer != null) dlg.Renderer.ObjectClose(); }
+						catch { }
 						tabDynamic.SelectedItem = _previousTab;
 						return;
 					}
