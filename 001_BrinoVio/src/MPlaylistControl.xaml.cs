@@ -159,7 +159,7 @@ namespace BrinoVio
             }
             catch
             {
-                
+                return false;
             }
             return posBounds.Contains(mousePos);
         }
@@ -216,6 +216,7 @@ namespace BrinoVio
             {
                 PlaylistTable.SelectedItem = selectedItem;
             }
+            _prevRowIndex = -1;
         }
 
         private void Playlist_Drop(object sender, DragEventArgs e)
@@ -472,7 +473,15 @@ namespace BrinoVio
                     int ppDwId = -1;
                     MItem poItem;
 
-                    _subPlaylist.PlaylistAdd(null, path, "", ref ppDwId, out poItem);
+                    try
+                    {
+                        _subPlaylist.PlaylistAdd(null, path, "", ref ppDwId, out poItem);
+                    }
+                    catch(Exception)
+                    {
+                        CustomMessage.Display(Properties.Resources.File + path + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
+                        continue;
+                    }
 
                     PlaylistItem newItem = new PlaylistItem { Name = path.Substring(path.LastIndexOf("\\", StringComparison.Ordinal) + 1), TagItem = poItem };
 
@@ -493,6 +502,9 @@ namespace BrinoVio
 
         private void ButtonSetting_Click(object sender, RoutedEventArgs e)
         {
+            if (PlaylistTable.SelectedIndex < 0)
+                return;
+
             MItem item = _subplaylistItems[PlaylistTable.SelectedIndex].TagItem;
 
             eMItemType type;
@@ -560,7 +572,7 @@ namespace BrinoVio
                     string parameters;
                     object attrType;
                     item.ItemCommandGet(out command, out parameters, out attrType);
-                    _subplaylistItems[PlaylistTable.SelectedIndex].Name = command + " " + parameters;
+                    _subplaylistItems[PlaylistTable.SelectedIndex].Name = command;
                     _subplaylistItems[PlaylistTable.SelectedIndex].TagItem = item;
                 }
                 break;

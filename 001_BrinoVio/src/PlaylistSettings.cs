@@ -167,10 +167,8 @@ namespace BrinoVio
 
         private void SetPlaylistScaleType(object sender, SelectionChangedEventArgs e)
         {
-            M_VID_PROPS vid = new M_VID_PROPS
-            {
-                eScaleType = (eMScaleType)((ComboBoxItem)ScaleTypeBox.SelectedItem).Tag
-            };
+            _settingsPlaylist.FormatVideoGet(eMFormatType.eMFT_Output, out M_VID_PROPS vid, out _, out _);
+            vid.eScaleType = (eMScaleType)((ComboBoxItem)ScaleTypeBox.SelectedItem).Tag;
             _settingsPlaylist.FormatVideoSet(eMFormatType.eMFT_Output, ref vid);
             RaiseEvent(new PlaybackEventArgs(UpdatePreviewEvent, sender));
         }

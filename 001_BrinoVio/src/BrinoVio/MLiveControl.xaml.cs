@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
@@ -61,6 +62,7 @@ namespace BrinoVio
             {
                 frame.FrameVideoSaveToFile(saveFileDialog.FileName);
             }
+            if (Marshal.IsComObject(frame)) Marshal.ReleaseComObject(frame);
         }
 
         private void SetObject(object source)
@@ -72,6 +74,7 @@ namespace BrinoVio
             VideoDeviceBox.SelectionChanged += VideoDeviceBox_SelectionChanged;
             FillSettings();
 
+            DisableAudio();
             _preview = new MPreviewClass();
             _preview.PreviewWindowSet(string.Empty, PreviewPanel.Handle.ToInt32());
             _preview.PreviewEnable(string.Empty, 1, 1);
