@@ -1,3 +1,5 @@
+using System;
+using System.Windows;
 using System.Windows.Controls;
 using MPLATFORMLib;
 
@@ -37,7 +39,9 @@ namespace BrinoVio
             int formatNumber;
             if (KeyingBox.SelectedIndex > 0)
             {
+                eMFCC savedFcc = savedProps.fccType;
                 MainPlaylist.FormatVideoGet(eMFormatType.eMFT_Output, out savedProps, out formatNumber, out description);     
+                savedProps.fccType = savedFcc;
                     KeyingBox.SelectedIndex = 0;
             }
         }
@@ -76,7 +80,8 @@ namespace BrinoVio
             //Disable keying
             if (KeyingBox.SelectedIndex == 0)
             {
-                M_VID_PROPS nonkeyprops = new M_VID_PROPS();
+                M_VID_PROPS nonkeyprops;
+                MainPlaylist.FormatVideoGet(eMFormatType.eMFT_Output, out nonkeyprops, out _, out _);
                 nonkeyprops.fccType = savedProps.fccType;
                 MainPlaylist.FormatVideoSet(eMFormatType.eMFT_Output, ref nonkeyprops);
             }
@@ -84,7 +89,8 @@ namespace BrinoVio
             //Enablee keying
             if (KeyingBox.SelectedIndex > 0)
             {
-                M_VID_PROPS keypr = new M_VID_PROPS();
+                M_VID_PROPS keypr;
+                MainPlaylist.FormatVideoGet(eMFormatType.eMFT_Output, out keypr, out _, out _);
                 keypr.fccType = eMFCC.eMFCC_ARGB32;
                 MainPlaylist.FormatVideoSet(eMFormatType.eMFT_Output, ref keypr);
             }
@@ -131,7 +137,10 @@ namespace BrinoVio
             {
                 MainRenderer.DeviceSet("renderer::line-in", LineInBox.SelectedItem.ToString(), "");
             }
-            catch { }
+            catch (Exception)
+            {
+                CustomMessage.Display(Properties.Resources.DeviceSetError, Window.GetWindow(this));
+            }
         }
 
         private void SetLineOut(object sender, SelectionChangedEventArgs e)
@@ -140,7 +149,10 @@ namespace BrinoVio
             {
                 MainRenderer.DeviceSet("renderer::line-out", LineOutBox.SelectedItem.ToString(), "");
             }
-            catch { }
+            catch (Exception)
+            {
+                CustomMessage.Display(Properties.Resources.DeviceSetError, Window.GetWindow(this));
+            }
         }
 
     }
