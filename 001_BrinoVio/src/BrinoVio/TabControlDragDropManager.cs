@@ -142,7 +142,7 @@ namespace BrinoVio
                         draggedTab.Margin = new Thickness(0, 0, 0, 0);
                         draggedTab = null;
                         captureGuard = 0;
-                        MoveTab(originalIndex, slideIndex - 1);
+                        if (slideIntervals != null) MoveTab(originalIndex, slideIndex - 1);
                     };
                 Reanimate(draggedTab, stickTo, 0.01, finished);
             }

@@ -56,9 +56,9 @@ namespace BrinoVio
                 Top = 0;
             }
 
-            if (Left + Width >= SystemParameters.VirtualScreenWidth)
+            if (Left + Width >= SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth)
             {
-                Left = SystemParameters.VirtualScreenWidth - Width;
+                Left = SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - Width;
             }
 
             if (Top + Height >= SystemParameters.VirtualScreenHeight)

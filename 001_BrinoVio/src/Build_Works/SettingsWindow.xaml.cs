@@ -24,7 +24,7 @@ namespace BrinoVio
             DefaultOutputBox.ItemsSource = MainWindow.OutpuRenderersList;
             try
             {
-                DefaultOutputBox.SelectedIndex = MainWindow.OutpuRenderersList.IndexOf(MainWindow.MainSettings.DefaultRenderer);
+                DefaultOutputBox.SelectedIndex = Math.Max(0, MainWindow.OutpuRenderersList.IndexOf(MainWindow.MainSettings.DefaultRenderer));
             }
             catch (Exception e)
             {
