@@ -83,7 +83,7 @@ namespace BrinoVio
         private void ThemesBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             e.Handled = true;
-            if (MainCharGen != null)
+            if (MainCharGen != null && enabler)
             {
                 MainCharGen.LoadFromXML(_cgCompositions.Themes[ThemesBox.SelectedIndex], -1);
             }
@@ -96,6 +96,7 @@ namespace BrinoVio
             }
 
             string _value;
+            int _number;
 
             //Logo
             _mainList[Playlist.SelectedIndex].TagItem.PropsGet("cg::logo::cg-show", out _value);
@@ -104,17 +105,17 @@ namespace BrinoVio
 
             //Title
             _mainList[Playlist.SelectedIndex].TagItem.PropsGet("cg::title::cg-time-in", out _value);
-            InTime.Value = _value != null ? Convert.ToInt32(_value, CultureInfo.InvariantCulture) : 00;
+            InTime.Value = int.TryParse(_value, NumberStyles.Integer, CultureInfo.InvariantCulture, out _number) ? _number : 00;
 
             _mainList[Playlist.SelectedIndex].TagItem.PropsGet("cg::title::cg-time-show", out _value);
-            ShowInTime.Value = _value != null ? Convert.ToInt32(_value, CultureInfo.InvariantCulture) : 00;
+            ShowInTime.Value = int.TryParse(_value, NumberStyles.Integer, CultureInfo.InvariantCulture, out _number) ? _number : 00;
 
             _mainList[Playlist.SelectedIndex].TagItem.PropsGet("cg::titlenex::cg-time-show", out _value);
-            ShowOutTime.Value = _value != null ? Convert.ToInt32(_value, CultureInfo.InvariantCulture) : 00;
+            ShowOutTime.Value = int.TryParse(_value, NumberStyles.Integer, CultureInfo.InvariantCulture, out _number) ? _number : 00;
 
             
             _mainList[Playlist.SelectedIndex].TagItem.PropsGet("cg::titlenex::cg-time-in", out _value);
-            OutTime.Value = _value != null ? Math.Abs(Convert.ToInt32(_value, CultureInfo.InvariantCulture)) : 00;
+            OutTime.Value = int.TryParse(_value, NumberStyles.Integer, CultureInfo.InvariantCulture, out _number) ? Math.Abs(_number) : 00;
 
             _mainList[Playlist.SelectedIndex].TagItem.PropsGet("title", out _value);
             if (_value  != null)
@@ -298,8 +299,11 @@ namespace BrinoVio
                 }
                 else
                 {
-                        itr.TagItem.PropsSet("cg::exittitle::cg-show", "yes");
-                        itr.TagItem.PropsSet("cg::titlenex::cg-show", "yes");
+                        if (OutTime.Value != 0)
+                        {
+                            itr.TagItem.PropsSet("cg::exittitle::cg-show", "yes");
+                            itr.TagItem.PropsSet("cg::titlenex::cg-show", "yes");
+                        }
 
                         itr.TagItem.PropsSet("cg::exittitle::cg-time-show", this.ShowOutTime.Value.ToString());
                         itr.TagItem.PropsSet("cg::titlenex::cg-time-show", this.ShowOutTime.Value.ToString());
@@ -415,7 +419,14 @@ namespace BrinoVio
         public void UpdateList()
         {
 
-            Thread titleThread = new Thread(UpdateListBody);
+            Thread titleThread = new Thread(() =>
+            {
+                try
+                {
+                    UpdateListBody();
+                }
+                catch(Exception ex){}
+            });
             titleThread.Start();
 
         }
@@ -514,6 +525,10 @@ namespace BrinoVio
             else
             {
                 _mainList[index + 1].TagItem.PropsGet("title", out next);
+                if (next == null)
+                {
+                    _mainList[index + 1].TagItem.PropsGet("file::info::metadata.title", out next);
+                }
                 if (next != null)
                 {
                     return next;
