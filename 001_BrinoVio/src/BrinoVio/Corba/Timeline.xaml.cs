@@ -60,9 +60,9 @@ namespace BrinoVio
 
         public void FillTimelineBack()
         {
-            _index = 0;
             TimelineBackGround.Dispatcher.Invoke(DispatcherPriority.Input, new Action(() =>
             {
+                _index = 0;
                 TimelineBackGround.Children.Clear();
                 TimelineBackGround.BeginAnimation(MarginProperty, null);
                 TimelineBackGround.Margin = new Thickness(0, 0, 0, 0);
@@ -222,6 +222,7 @@ namespace BrinoVio
         public void ScaleTimeline(int sign)
         {
             long[] intervals = { IntervalSecond, IntervalTwoSeconds, IntervalFiveSeconds, IntervalTenSeconds, IntervalQuarter, IntervalHalfMinute, IntervalMinute, IntervalTwoMinutes, IntervalFiveMinutes, IntervalTenMinutes, IntervalQuarterHour, IntervalHalfHour, IntervalHour, IntervalTwoHours };
+            scaleFactor = Array.IndexOf(intervals, (long)_interval);
             if (scaleFactor + sign >= intervals.Length || scaleFactor + sign < 0)
                 return;
             scaleFactor += sign;
