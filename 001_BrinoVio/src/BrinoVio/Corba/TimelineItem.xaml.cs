@@ -27,7 +27,7 @@ namespace BrinoVio
 
         private void GetFrameFromItem(double pos, Image source)
         {
-            MFrame mFrame;
+            MFrame mFrame = null;
             int frameBuferLength;
             long frameBuferOffset;
             M_AV_PROPS avProps;
@@ -56,7 +56,10 @@ namespace BrinoVio
                 bmp = null;
                 Marshal.ReleaseComObject(mFrame);
             }
-             catch (Exception){}
+             catch (Exception)
+            {
+                if (mFrame != null && Marshal.IsComObject(mFrame)) Marshal.ReleaseComObject(mFrame);
+            }
         }
 
         public void FillControl(MItem item, double scaling)
