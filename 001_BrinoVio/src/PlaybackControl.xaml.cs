@@ -61,7 +61,7 @@ namespace BrinoVio
 
                 try
                 {
-                    if (CurrentItem != null) CurrentItem.FileFrameGet(duration/10f*i, 0, out mFrame);
+                    if (CurrentItem != null) CurrentItem.FileFrameGet(_pointIn + duration/10f*i, 0, out mFrame);
                 }
                 catch (Exception)
                 {
@@ -329,11 +329,11 @@ namespace BrinoVio
             {
                 _playlistTimer.IsEnabled = false;
                 if (CurrentItem != null) CurrentItem.FilePosSet(newValue + _pointIn, 0);
-                _playlistTimer.IsEnabled = true;
             }
             catch (Exception)
             {
             }
+            _playlistTimer.IsEnabled = true;
         }
 
         private void Slider_DragStarted(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e)
@@ -381,7 +381,7 @@ namespace BrinoVio
 
             try
             {
-                if (CurrentItem != null) CurrentItem.FileFrameGet(_currentDuration/10f*currInterval, 0, out mFrame);
+                if (CurrentItem != null) CurrentItem.FileFrameGet(_pointIn + _currentDuration/10f*currInterval, 0, out mFrame);
             }
             catch (Exception)
             {
