@@ -849,7 +849,10 @@ namespace BrinoVio
 
 			catch (Exception)
 			{
-				InfoTabItem.Visibility = Visibility.Hidden;
+				Dispatcher.Invoke((Action)(() =>
+				{
+					InfoTabItem.Visibility = Visibility.Hidden;
+				}));
 			}
 		}
 
@@ -899,6 +902,11 @@ namespace BrinoVio
 
 		private void Window_Closing(object sender, CancelEventArgs e)
 		{
+			while (!keyThread && !isCapturedFile)
+			{
+				Dispatcher.Invoke(DispatcherPriority.Background, (Action) (() => { }));
+			}
+
 			if (_isChanged && !isCapturedFile)
 			{
 				var result = CustomMessage.Display(
