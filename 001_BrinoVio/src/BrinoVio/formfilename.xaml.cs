@@ -260,8 +260,6 @@ namespace BrinoVio
 				InOutRange.UpperValueChanged += InOutRange_UpperValueChanged;
 				InOutRange.LowerValueChanged += InOutRange_LowerValueChanged;
 
-				FileInfoView.ItemsSource = propsList;
-
 				ExternAudioBox.TextChanged -= SetExternAudio;
 				ExternAudioBox.Text = string_extAudio;
 				ExternAudioBox.TextChanged += SetExternAudio;
@@ -303,7 +301,11 @@ namespace BrinoVio
 			editedFile.FilePlayStart();
 			editedFile.FilePlayPause(0);
 
-			new Thread(() => GetAllInfoProps("")) {Name = "GetInfo_Thread"}.Start();
+			new Thread(() =>
+			{
+				GetAllInfoProps("");
+				Dispatcher.Invoke((Action)(() => { FileInfoView.ItemsSource = propsList; }));
+			}) {Name = "GetInfo_Thread"}.Start();
 			FillVideoTracks();
 			FillBehaviorTypes();
 			FillAudioTracks();
@@ -619,8 +621,8 @@ namespace BrinoVio
 								Content = Properties.Resources.Program + " #" + i,
 								Tag = i
 							};
+							programTracks.Add(item);
 						}));
-						programTracks.Add(item);
 					}
 
 					ComboBoxItem noTsItem = null;
@@ -631,11 +633,12 @@ namespace BrinoVio
 							Content = Properties.Resources.Disableaudio,
 							Tag = -1
 						};
+						programTracks.Add(noTsItem);
 					}));
-					programTracks.Add(noTsItem);
 
 					Dispatcher.Invoke((Action)(() =>
 					{
+						TsProgramBox.Items.Refresh();
 						foreach (ComboBoxItem item in TsProgramBox.Items.Cast<ComboBoxItem>().Where(item => item.Tag.ToString() == previous))
 						{
 							TsProgramBox.SelectedItem = item;
@@ -693,8 +696,8 @@ namespace BrinoVio
 								Content = Properties.Resources.AudioTrack + " #" + i,
 								Tag = i
 							};
+							audioTracks.Add(item);
 						}));
-						audioTracks.Add(item);
 					}
 
 					ComboBoxItem noAudioItem = null;
@@ -705,11 +708,12 @@ namespace BrinoVio
 							Content = Properties.Resources.Disableaudio,
 							Tag = -1
 						};
+						audioTracks.Add(noAudioItem);
 					}));
-					audioTracks.Add(noAudioItem);
 
 					Dispatcher.Invoke((Action)(() =>
 					{
+						AudioTrackBox.Items.Refresh();
 						foreach (ComboBoxItem item in AudioTrackBox.Items.Cast<ComboBoxItem>().Where(item => item.Tag.ToString() == previous))
 						{
 							AudioTrackBox.SelectedItem = item;
@@ -765,8 +769,8 @@ namespace BrinoVio
 							Content = Properties.Resources.VideoTrack + " #" + i,
 							Tag = i
 						};
+						videoTracks.Add(item);
 					}));
-					videoTracks.Add(item);
 				}
 
 				ComboBoxItem noVideoItem = null;
@@ -777,11 +781,12 @@ namespace BrinoVio
 						Content = Properties.Resources.Disablevideo,
 						Tag = -1
 					};
+					videoTracks.Add(noVideoItem);
 				}));
-				videoTracks.Add(noVideoItem);
 
 				Dispatcher.Invoke((Action)(() =>
 				{
+					VideoTrackBox.Items.Refresh();
 					foreach (ComboBoxItem item in VideoTrackBox.Items.Cast<ComboBoxItem>().Where(item => item.Tag.ToString() == previous))
 					{
 						VideoTrackBox.SelectedItem = item;
@@ -1291,7 +1296,8 @@ namespace BrinoVio
 			var dB = -90.0;
 			try
 			{
-				dB = 20.0 * Math.Log10(buf);
+				if (buf > 0)
+					dB = 20.0 * Math.Log10(buf);
 			}
 			catch (Exception)
 			{
@@ -1313,7 +1319,8 @@ namespace BrinoVio
 			var dB = -90.0;
 			try
 			{
-				dB = 20.0 * Math.Log10(perc);
+				if (perc > 0)
+					dB = 20.0 * Math.Log10(perc);
 			}
 			catch
 			{
@@ -1342,7 +1349,8 @@ namespace BrinoVio
 				var dB = -90.0;
 				try
 				{
-					dB = 20.0*Math.Log10(perc);
+					if (perc > 0)
+						dB = 20.0*Math.Log10(perc);
 				}
 				catch
 				{
@@ -1359,7 +1367,8 @@ namespace BrinoVio
 				var dB = -90.0;
 				try
 				{
-					dB = 20.0 * Math.Log10(VolumeBar.Value / 100.0);
+					if (VolumeBar.Value > 0)
+						dB = 20.0 * Math.Log10(VolumeBar.Value / 100.0);
 				}
 				catch (Exception)
 				{
@@ -1444,7 +1453,7 @@ namespace BrinoVio
 			if (inPoint > outPoint)
 				inPoint = outPoint;
 
-			if (fromOutPos > duration)
+			if (outPoint > duration)
 				outPoint = duration;
 
 			InOutRange.UpperValueChanged -= InOutRange_UpperValueChanged;
