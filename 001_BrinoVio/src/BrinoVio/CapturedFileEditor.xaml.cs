@@ -137,6 +137,10 @@ namespace BrinoVio
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            while (previewThread == null || !previewThread.IsAlive)
+            {
+                base.Dispatcher.Invoke(DispatcherPriority.Background, new Action(delegate { }));
+            }
             playbackTimer.IsEnabled = false;
             if (previewThread.IsAlive)
             {
@@ -324,7 +328,8 @@ namespace BrinoVio
             double dB = -90;
             try
             {
-                dB = 20 * Math.Log10(vol);
+                if (vol > 0)
+                    dB = 20 * Math.Log10(vol);
             }
             catch (Exception exc)
             {
@@ -341,12 +346,13 @@ namespace BrinoVio
         {
             _mouseCaptured = true;
             double volume = e.GetPosition(VolumeBar).X;
-            double vol = volume / VolumeBar.ActualWidth;
+            double vol = Math.Min(volume / VolumeBar.ActualWidth, 1);
             VolumeBar.Value = vol * VolumeBar.Maximum;
             double dB = -90;
             try
             {
-                dB = 20 * Math.Log10(vol);
+                if (vol > 0)
+                    dB = 20 * Math.Log10(vol);
             }
             catch
             {
@@ -369,12 +375,13 @@ namespace BrinoVio
             if (Mouse.LeftButton == MouseButtonState.Pressed && _mouseCaptured)
             {
                 double volume = e.GetPosition(VolumeBar).X;
-                double vol = volume / VolumeBar.ActualWidth;
+                double vol = Math.Min(volume / VolumeBar.ActualWidth, 1);
                 VolumeBar.Value = vol * VolumeBar.Maximum;
                 double dB = -90;
                 try
                 {
-                    dB = 20 * Math.Log10(vol);
+                    if (vol > 0)
+                        dB = 20 * Math.Log10(vol);
                 }
                 catch
                 {
@@ -392,7 +399,8 @@ namespace BrinoVio
                 dB = -90;
                 try
                 {
-                    dB = 20 * Math.Log10(VolumeBar.Value / 100.0);
+                    if (VolumeBar.Value > 0)
+                        dB = 20 * Math.Log10(VolumeBar.Value / 100.0);
                 }
                 catch (Exception exc)
                 {
@@ -511,7 +519,7 @@ namespace BrinoVio
             {
                 inValue = outValue;
             }
-            if (curOut > duration)
+            if (outValue > duration)
             {
                 outValue = duration;
             }
@@ -577,11 +585,21 @@ namespace BrinoVio
                     "PNG files (*.png)|*.png|JPEG files|*.jpg;*.jpeg|BMP files|*.bmp|TIFF files|*.tiff"
             };
 
-            if (saveDlg.ShowDialog() == true)
+            try
             {
-                frame.FrameVideoSaveToFile(saveDlg.FileName);
+                if (saveDlg.ShowDialog() == true)
+                {
+                    frame.FrameVideoSaveToFile(saveDlg.FileName);
+                }
             }
-            if (Marshal.IsComObject(frame)) Marshal.ReleaseComObject(frame);
+            catch (Exception exc)
+            {
+                CustomMessage.Display(exc.Message, Window.GetWindow(this));
+            }
+            finally
+            {
+                if (Marshal.IsComObject(frame)) Marshal.ReleaseComObject(frame);
+            }
         }
 
 

@@ -1576,12 +1576,21 @@ namespace BrinoVio
 
 			var promtUser = dialog.ShowDialog();
 
-			if (promtUser == true)
+			try
 			{
-				(source as MPLATFORMLib.IMFrame)?.FrameVideoSaveToFile(dialog.FileName);
+				if (promtUser == true)
+				{
+					(source as MPLATFORMLib.IMFrame)?.FrameVideoSaveToFile(dialog.FileName);
+				}
 			}
-
-			if (Marshal.IsComObject(source)) Marshal.ReleaseComObject(source);
+			catch (Exception exc)
+			{
+				CustomMessage.Display(exc.Message, GetWindow(this));
+			}
+			finally
+			{
+				if (Marshal.IsComObject(source)) Marshal.ReleaseComObject(source);
+			}
 		}
 
 		private void PlayPause(object sender, ExecutedRoutedEventArgs e)
