@@ -37,7 +37,6 @@ namespace BrinoVio
             MainGrid.Visibility = Visibility.Hidden;
             LoadingRing.Visibility = Visibility.Visible;
             comboBoxVideo.SelectionChanged -= ComboBoxAvSelectedIndexChanged;
-            comboBoxVideo.ItemsSource = videoSourcesList;
 
             var thread = new Thread(SetObjectBody) { Name = "FillDeviSelector" };
             thread.Start();
@@ -67,7 +66,7 @@ namespace BrinoVio
                 }
                 videoSourcesList.Add(devTypeName);
             }
-            _divider = comboBoxVideo.Items.Count;
+            _divider = videoSourcesList.Count;
             try
             {
                 AddRenderers();
@@ -76,6 +75,7 @@ namespace BrinoVio
            
             Dispatcher.Invoke(new Action(() =>
                 {
+                    comboBoxVideo.ItemsSource = videoSourcesList;
                     comboBoxVideo.Tag = "video";
                     FillCombo("ext_audio", comboBoxAudio);
                     comboBoxVideo.SelectionChanged += ComboBoxAvSelectedIndexChanged;
@@ -575,7 +575,10 @@ namespace BrinoVio
                 }
                 catch (Exception)
                 {
-                   
+                    CustomMessage.Display(Properties.Resources.DeviceSetError, GetWindow(this));
+                    int current;
+                    ((IMFormat)MPDevice).FormatVideoGet(eMFormatType.eMFT_Input, out videoFormat, out current, out videoStr);
+                    comboBox.SelectedIndex = current > 0 ? current : 0;
                 }
             }
         }
