@@ -36,7 +36,7 @@ namespace BrinoVio
 
         private int _index;
         private DateTime _currDateTime;
-        private double _tmp;
+        private double _intervalOffset;
         private int scaleFactor = 1;
         private ThicknessAnimation _anima;
         private bool isFirstCall;
@@ -68,19 +68,19 @@ namespace BrinoVio
                 TimelineBackGround.Margin = new Thickness(0, 0, 0, 0);
                 _currDateTime = DateTime.Now;
                 TimeSpan span = new TimeSpan(_currDateTime.Day, _currDateTime.Hour, _currDateTime.Minute, _currDateTime.Second);
-                _tmp = span.TotalSeconds % _interval;
+                _intervalOffset = span.TotalSeconds % _interval;
      
-                TimelineBackGround.Margin = new Thickness(-_tmp * 60.0 / _interval, 0, 0, 0);   //left indent
+                TimelineBackGround.Margin = new Thickness(-_intervalOffset * 60.0 / _interval, 0, 0, 0);   //left indent
                 int max = (int)(Width / 60.0);
                 for (int i = 0; i <= max + 1; i++)
                 {
-                    TimelineBackgoundPart tBackPart = new TimelineBackgoundPart { Width = 60.0, PartTime = { Content = _currDateTime.AddSeconds(((_index - 5) * _interval) - _tmp).ToLongTimeString() } };
+                    TimelineBackgoundPart tBackPart = new TimelineBackgoundPart { Width = 60.0, PartTime = { Content = _currDateTime.AddSeconds(((_index - 5) * _interval) - _intervalOffset).ToLongTimeString() } };
                     TimelineBackGround.Children.Add(tBackPart);
                     _index++;
                 }
 
-                _anima = new ThicknessAnimation { From = new Thickness(-_tmp * 60.0 / _interval, 0, 0, 0), To = new Thickness(-60.0, 0, 0, 0) };
-                TimeSpan spanInterval = new TimeSpan(0, 0, 0, 0, (int)(1000 * (_interval - _tmp)));
+                _anima = new ThicknessAnimation { From = new Thickness(-_intervalOffset * 60.0 / _interval, 0, 0, 0), To = new Thickness(-60.0, 0, 0, 0) };
+                TimeSpan spanInterval = new TimeSpan(0, 0, 0, 0, (int)(1000 * (_interval - _intervalOffset)));
                 _anima.Duration = new Duration(spanInterval);
                 _anima.Completed -= anima_Completed;
                 _anima.Completed += anima_Completed;
@@ -91,7 +91,7 @@ namespace BrinoVio
 
         void anima_Completed(object sender, EventArgs e)
         {
-            TimelineBackgoundPart tBackPart = new TimelineBackgoundPart { Width = 60.0, PartTime = { Content = _currDateTime.AddSeconds(((_index - 5) * _interval) - _tmp).ToLongTimeString() } };
+            TimelineBackgoundPart tBackPart = new TimelineBackgoundPart { Width = 60.0, PartTime = { Content = _currDateTime.AddSeconds(((_index - 5) * _interval) - _intervalOffset).ToLongTimeString() } };
             TimelineBackGround.Children.Add(tBackPart);
             TimelineBackGround.Children.RemoveAt(0);
             _index++;
@@ -108,12 +108,12 @@ namespace BrinoVio
         {
             try
             {
-                double inpPont;
-                double posInP;
-                int pIndx;
-                int itemsCount;
-                _mPPlaylist.PlaylistPosGet(out pIndx, out itemsCount, out posInP, out inpPont);
-                ItemStackPanel.Margin = new Thickness(300.0 - inpPont * 60.0 / _interval, 0, 0, 0);
+                double playlistPos;
+                double itemPos;
+                int itemIndex;
+                int nextIndex;
+                _mPPlaylist.PlaylistPosGet(out itemIndex, out nextIndex, out itemPos, out playlistPos);
+                ItemStackPanel.Margin = new Thickness(300.0 - playlistPos * 60.0 / _interval, 0, 0, 0);
                 CurrentTime.Content = DateTime.Now.ToLongTimeString();
             }
             catch (Exception) { }
@@ -126,16 +126,16 @@ namespace BrinoVio
                 _interval = IntervalTwoHours;       //set lowest from calculated
                 long[] intervals = { IntervalSecond, IntervalTwoSeconds, IntervalFiveSeconds, IntervalTenSeconds, IntervalQuarter, IntervalHalfMinute, IntervalMinute, IntervalTwoMinutes, IntervalFiveMinutes, IntervalTenMinutes, IntervalQuarterHour, IntervalHalfHour, IntervalHour, IntervalTwoHours };
 
-                double inPoint = 250.0;
+                double playTime = 250.0;
                 try
                 {
                     if (playlistCollection.Count > 0)
                     {
-                        playlistCollection[0].TagItem.ItemPlayTimeGet(out inPoint);
+                        playlistCollection[0].TagItem.ItemPlayTimeGet(out playTime);
                     }
                 }
                 catch (Exception){}
-                double totalDuration = inPoint / 8;
+                double totalDuration = playTime / 8;
                 if(totalDuration < 1.0)
                 {
                     totalDuration = IntervalTwoSeconds;
@@ -162,9 +162,9 @@ namespace BrinoVio
             _interval = IntervalTwoHours;       //set lowest from calculated
             long[] intervals = { IntervalSecond, IntervalTwoSeconds, IntervalFiveSeconds, IntervalTenSeconds, IntervalQuarter, IntervalHalfMinute, IntervalMinute, IntervalTwoMinutes, IntervalFiveMinutes, IntervalTenMinutes, IntervalQuarterHour, IntervalHalfHour, IntervalHour, IntervalTwoHours };
 
-            double inPoint;
-            item.ItemPlayTimeGet(out inPoint);
-            double totalDuration = inPoint / 8;
+            double playTime;
+            item.ItemPlayTimeGet(out playTime);
+            double totalDuration = playTime / 8;
             if (totalDuration < 1.0)
             {
                 totalDuration = IntervalTwoSeconds;
@@ -213,7 +213,7 @@ namespace BrinoVio
             int max = (int)((-TimelineBackGround.Children.Count * 60 + Width) / 60.0);
             for (int i = 0; i <= max + 1; i++)  
             {
-                TimelineBackgoundPart tBackPart = new TimelineBackgoundPart { Width = 60.0, PartTime = { Content = _currDateTime.AddSeconds(((_index - 5) * _interval) - _tmp).ToLongTimeString() } };
+                TimelineBackgoundPart tBackPart = new TimelineBackgoundPart { Width = 60.0, PartTime = { Content = _currDateTime.AddSeconds(((_index - 5) * _interval) - _intervalOffset).ToLongTimeString() } };
                 TimelineBackGround.Children.Add(tBackPart);
                 _index++;
             }
