@@ -41,12 +41,11 @@ namespace BrinoVio
                 stride = avProps.vidProps.nRowBytes;
 
                 IntPtr ptr = new IntPtr(frameBuferOffset);
-                var source1 = BitmapSource.Create(avProps.vidProps.nWidth, Math.Abs(avProps.vidProps.nHeight), 72, 72, PixelFormats.Bgra32, null, ptr, frameBuferLength, stride);
+                var frameBitmap = BitmapSource.Create(avProps.vidProps.nWidth, Math.Abs(avProps.vidProps.nHeight), 72, 72, PixelFormats.Bgra32, null, ptr, frameBuferLength, stride);
                 var transform = new ScaleTransform();
                 transform.ScaleX = 56.0/avProps.vidProps.nWidth;
                 transform.ScaleY = 30.0/Math.Abs(avProps.vidProps.nHeight);
-                var transformBmp = new TransformedBitmap(source1, transform);
-                var bmp = (BitmapSource)transformBmp;
+                var bmp = new TransformedBitmap(frameBitmap, transform);
                 bmp.Freeze();
 
                 source.Dispatcher.Invoke(new Action(() =>
