@@ -55,7 +55,7 @@ namespace BrinoVio
             {
                 CurrentItem.ItemPlayTimeGet(out duration);
             }
-            for (int i = 0; i < 11; i++)
+            for (int i = 0; i < popupImages.Length; i++)
             {
                 MFrame mFrame = null;
 
@@ -290,15 +290,15 @@ namespace BrinoVio
             try
             {
                 PositionSlider.ValueChanged -= Slider_ValueChanged;
-                double clipPos = 0f, nDuration;
+                double clipPos = 0f, itemPos;
                 if (CurrentItem != null)
                 {
                     CurrentItem.FilePosGet(out clipPos);
                 }
-                int nPlistPos, nPos, nCount;
+                int nPlistPos, nNextIndex, nCount;
                 double playlistPos, mPlayListDuration;
                 _mainPlaylist.PlaylistGetCount(out nCount, out mPlayListDuration);
-                _mainPlaylist.PlaylistPosGet(out nPlistPos, out nPos, out nDuration, out playlistPos);
+                _mainPlaylist.PlaylistPosGet(out nPlistPos, out nNextIndex, out itemPos, out playlistPos);
 
                 PositionSlider.Value = clipPos - _pointIn;
 
@@ -348,9 +348,7 @@ namespace BrinoVio
 
         private void PositionSlider_PreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            double val = PositionSlider.Value + PositionSlider.LargeChange * Math.Sign(e.Delta);
-
-            PositionSlider.Value = val;
+            PositionSlider.Value = PositionSlider.Value + PositionSlider.LargeChange * Math.Sign(e.Delta);
         }
 
         private void PositionSlider_PreviewMouseMove(object sender, MouseEventArgs e)
@@ -548,26 +546,26 @@ namespace BrinoVio
             }
         }
 
-        public void GoNext(int p)
+        public void GoNext(int step)
         {
-             int PlistPos;
-            int Pos;
+             int currentIndex;
+            int nextIndex;
+            double itemPos;
             double playlistPos;
-            double nDu;
             
-            _mainPlaylist.PlaylistPosGet(out PlistPos, out Pos,out playlistPos, out nDu);
+            _mainPlaylist.PlaylistPosGet(out currentIndex, out nextIndex,out itemPos, out playlistPos);
             int nCount;
 
             double mPlayListDuration;
             _mainPlaylist.PlaylistGetCount(out nCount, out mPlayListDuration);
-            int newItem = PlistPos + p;
+            int newItem = currentIndex + step;
 
-            if (PlistPos + p >= nCount)
+            if (currentIndex + step >= nCount)
             {
                 newItem = 0;
             }
 
-            if (PlistPos + p < 0)
+            if (currentIndex + step < 0)
             {
                 newItem = nCount - 1;
             }
