@@ -608,9 +608,9 @@ namespace BrinoVio
         
         private void PlayPause(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
-            eMState state1= eMState.eMS_Paused;
-            editedFile.ObjectStateGet(out state1);
-            if (state1 == eMState.eMS_Running)
+            eMState state= eMState.eMS_Paused;
+            editedFile.ObjectStateGet(out state);
+            if (state == eMState.eMS_Running)
             {
                 PauseClick(null, null);
             }

@@ -1595,8 +1595,8 @@ namespace BrinoVio
 
 		private void PlayPause(object sender, ExecutedRoutedEventArgs e)
 		{
-			editedFile.ObjectStateGet(out var result);
-			if (result == MPLATFORMLib.eMState.eMS_Running)
+			editedFile.ObjectStateGet(out var state);
+			if (state == MPLATFORMLib.eMState.eMS_Running)
 			{
 				PauseClick(null, null);
 			}
