@@ -433,7 +433,7 @@ namespace BrinoVio
                 Canvas.SetLeft(thumbPoint,  left);
             }
 
-            TmpMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
+            InPointMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
         }
 
         private double StrToDouble(string strTC)
@@ -476,7 +476,7 @@ namespace BrinoVio
 
         private void SetInButtonClick(object sender, RoutedEventArgs e)
         {
-            double inValue = MHelpers.ParsePos(TmpMaskedTextBox.Text);
+            double inValue = MHelpers.ParsePos(InPointMaskedTextBox.Text);
             double outValue = MHelpers.ParsePos(OutPoinMaskedTextBox.Text);
             _isChanged = true;
             double curIn, curOut, curDur;
@@ -506,7 +506,7 @@ namespace BrinoVio
 
         private void SetOutButtonClick(object sender, RoutedEventArgs e)
         {
-            double inValue = MHelpers.ParsePos(TmpMaskedTextBox.Text);
+            double inValue = MHelpers.ParsePos(InPointMaskedTextBox.Text);
             double outValue = MHelpers.ParsePos(OutPoinMaskedTextBox.Text);
 
             _isChanged = true;
@@ -570,7 +570,7 @@ namespace BrinoVio
         {
             double pos;
             editedFile.FilePosGet(out pos);
-            TmpMaskedTextBox.Text = MHelpers.PosToString(pos);
+            InPointMaskedTextBox.Text = MHelpers.PosToString(pos);
             SetInButtonClick(null, null);
         }
 
@@ -695,7 +695,7 @@ namespace BrinoVio
 
                   InOutRange.LowerValueChanged += InOutRange_LowerValueChanged;
 
-                  TmpMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
+                  InPointMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
 
                   OutPoinMaskedTextBox.Text = MHelpers.PosToString(setOutPoint);
                 
@@ -774,7 +774,7 @@ namespace BrinoVio
             isCentralDragging = false;
         }
 
-        private void TmpMaskedTextBox_OnKeyDown(object sender, KeyEventArgs e)
+        private void InPointMaskedTextBox_OnKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key==Key.Return)
             {

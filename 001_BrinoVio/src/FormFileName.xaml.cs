@@ -264,7 +264,7 @@ namespace BrinoVio
 				ExternAudioBox.Text = string_extAudio;
 				ExternAudioBox.TextChanged += SetExternAudio;
 
-				TmpMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
+				InPointMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
 				OutPoinMaskedTextBox.Text = MHelpers.PosToString(setOutPoint);
 
 				AudioGainSlider.ValueChanged -= AudioGainSlider_OnValueChanged;
@@ -1401,7 +1401,7 @@ namespace BrinoVio
 
 				Canvas.SetLeft(thumbPoint, x);
 			}
-			TmpMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
+			InPointMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
 		}
 
 		private void InOutRange_UpperValueChanged(object sender, MahApps.Metro.Controls.RangeParameterChangedEventArgs e)
@@ -1426,7 +1426,7 @@ namespace BrinoVio
 
 		private void SetInButtonClick(object sender, RoutedEventArgs e)
 		{
-			var inPoint = MHelpers.ParsePos(TmpMaskedTextBox.Text);
+			var inPoint = MHelpers.ParsePos(InPointMaskedTextBox.Text);
 			var outPoint = MHelpers.ParsePos(OutPoinMaskedTextBox.Text);
 			_isChanged = true;
 			editedFile.FileInOutGet(out var fromInPos, out var fromOutPos, out var durt);
@@ -1446,7 +1446,7 @@ namespace BrinoVio
 
 		private void SetOutButtonClick(object sender, RoutedEventArgs e)
 		{
-			var inPoint = MHelpers.ParsePos(TmpMaskedTextBox.Text);
+			var inPoint = MHelpers.ParsePos(InPointMaskedTextBox.Text);
 			var outPoint = MHelpers.ParsePos(OutPoinMaskedTextBox.Text);
 			_isChanged = true;
 			editedFile.FileInOutGet(out var fromInPos, out var fromOutPos, out var durt);
@@ -1486,7 +1486,7 @@ namespace BrinoVio
 		private void UseInClick(object sender, RoutedEventArgs e)
 		{
 			editedFile.FilePosGet(out var pos);
-			TmpMaskedTextBox.Text = MHelpers.PosToString(pos);
+			InPointMaskedTextBox.Text = MHelpers.PosToString(pos);
 			SetInButtonClick(null, null);
 		}
 
@@ -1740,7 +1740,7 @@ namespace BrinoVio
 
 			editedFile.PropsSet("loop", "true");
 
-			TmpMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
+			InPointMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
 			OutPoinMaskedTextBox.Text = MHelpers.PosToString(setOutPoint);
 
 			FillOutputBox();
@@ -1775,7 +1775,7 @@ namespace BrinoVio
 			isCentralDragging = false;
 		}
 		
-		private void TmpMaskedTextBox_OnKeyDown(object sender, KeyEventArgs e)
+		private void InPointMaskedTextBox_OnKeyDown(object sender, KeyEventArgs e)
 		{
 			if (e.Key == Key.Return)
 			{
