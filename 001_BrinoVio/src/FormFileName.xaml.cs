@@ -223,8 +223,8 @@ namespace BrinoVio
 
 			_settingFile.FileInOutGet(out var inPnt, out var outPnt, out duration);
 
-			string string_extAudio;
-			_settingFile.PropsGet("file::external_audio", out string_extAudio);
+			string externAudio;
+			_settingFile.PropsGet("file::external_audio", out externAudio);
 
 			string audioGain;
 			_settingFile.PropsGet("object::audio_gain", out audioGain);
@@ -261,7 +261,7 @@ namespace BrinoVio
 				InOutRange.LowerValueChanged += InOutRange_LowerValueChanged;
 
 				ExternAudioBox.TextChanged -= SetExternAudio;
-				ExternAudioBox.Text = string_extAudio;
+				ExternAudioBox.Text = externAudio;
 				ExternAudioBox.TextChanged += SetExternAudio;
 
 				InPointMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
@@ -919,11 +919,11 @@ namespace BrinoVio
 					Properties.Resources.RUSure, GetWindow(this));
 				if (result == MessageBoxResult.OK)
 				{
-					var tmpThread = new Thread(ApplyAllSettings)
+					var applyThread = new Thread(ApplyAllSettings)
 					{
 						Name = "Apply File Settings"
 					};
-					tmpThread.Start();
+					applyThread.Start();
 				}
 				else if (result == MessageBoxResult.Cancel)
 				{
@@ -1291,13 +1291,13 @@ namespace BrinoVio
 		{
 			VolumeBar.Value += e.Delta / 12;
 
-			var buf = VolumeBar.Value / 100.0;
+			var volume = VolumeBar.Value / 100.0;
 
 			var dB = -90.0;
 			try
 			{
-				if (buf > 0)
-					dB = 20.0 * Math.Log10(buf);
+				if (volume > 0)
+					dB = 20.0 * Math.Log10(volume);
 			}
 			catch (Exception)
 			{
@@ -1413,11 +1413,7 @@ namespace BrinoVio
 			{
 				editedFile.FilePosSet(setOutPoint, 0);
 
-				var leftPos = Canvas.GetLeft(thumbPoint);
-
 				var rightPos = pixel * InOutRange.UpperValue;
-
-				var number = InOutRange.LowerValue;
 
 				Canvas.SetLeft(thumbPoint, rightPos + 5);
 			}
@@ -1502,8 +1498,8 @@ namespace BrinoVio
 
 			if (_isChanged)
 			{
-				var tmpThread = new Thread(ApplyAllSettings){Name = "ApplyFIleSettings"};
-				tmpThread.Start();
+				var applyThread = new Thread(ApplyAllSettings){Name = "ApplyFIleSettings"};
+				applyThread.Start();
 			}
 			_isChanged = false;
 			Close();
