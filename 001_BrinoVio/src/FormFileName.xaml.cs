@@ -1787,7 +1787,7 @@ namespace BrinoVio
 			}
 		}
 
-		private void TestDrawCrop_OnClick(object sender, RoutedEventArgs e)
+		private void DrawCropButton_OnClick(object sender, RoutedEventArgs e)
 		{
 			isDrawCrop = DrawCropButton.IsChecked != null && DrawCropButton.IsChecked.Value;
 		}
