@@ -223,8 +223,8 @@ namespace BrinoVio
 
 			_settingFile.FileInOutGet(out var inPnt, out var outPnt, out duration);
 
-			string string_extAudio;
-			_settingFile.PropsGet("file::external_audio", out string_extAudio);
+			string externAudio;
+			_settingFile.PropsGet("file::external_audio", out externAudio);
 
 			string audioGain;
 			_settingFile.PropsGet("object::audio_gain", out audioGain);
@@ -261,10 +261,10 @@ namespace BrinoVio
 				InOutRange.LowerValueChanged += InOutRange_LowerValueChanged;
 
 				ExternAudioBox.TextChanged -= SetExternAudio;
-				ExternAudioBox.Text = string_extAudio;
+				ExternAudioBox.Text = externAudio;
 				ExternAudioBox.TextChanged += SetExternAudio;
 
-				TmpMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
+				InPointMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
 				OutPoinMaskedTextBox.Text = MHelpers.PosToString(setOutPoint);
 
 				AudioGainSlider.ValueChanged -= AudioGainSlider_OnValueChanged;
@@ -919,11 +919,11 @@ namespace BrinoVio
 					Properties.Resources.RUSure, GetWindow(this));
 				if (result == MessageBoxResult.OK)
 				{
-					var tmpThread = new Thread(ApplyAllSettings)
+					var applyThread = new Thread(ApplyAllSettings)
 					{
 						Name = "Apply File Settings"
 					};
-					tmpThread.Start();
+					applyThread.Start();
 				}
 				else if (result == MessageBoxResult.Cancel)
 				{
@@ -1291,13 +1291,13 @@ namespace BrinoVio
 		{
 			VolumeBar.Value += e.Delta / 12;
 
-			var buf = VolumeBar.Value / 100.0;
+			var volume = VolumeBar.Value / 100.0;
 
 			var dB = -90.0;
 			try
 			{
-				if (buf > 0)
-					dB = 20.0 * Math.Log10(buf);
+				if (volume > 0)
+					dB = 20.0 * Math.Log10(volume);
 			}
 			catch (Exception)
 			{
@@ -1401,7 +1401,7 @@ namespace BrinoVio
 
 				Canvas.SetLeft(thumbPoint, x);
 			}
-			TmpMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
+			InPointMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
 		}
 
 		private void InOutRange_UpperValueChanged(object sender, MahApps.Metro.Controls.RangeParameterChangedEventArgs e)
@@ -1413,11 +1413,7 @@ namespace BrinoVio
 			{
 				editedFile.FilePosSet(setOutPoint, 0);
 
-				var leftPos = Canvas.GetLeft(thumbPoint);
-
 				var rightPos = pixel * InOutRange.UpperValue;
-
-				var number = InOutRange.LowerValue;
 
 				Canvas.SetLeft(thumbPoint, rightPos + 5);
 			}
@@ -1426,7 +1422,7 @@ namespace BrinoVio
 
 		private void SetInButtonClick(object sender, RoutedEventArgs e)
 		{
-			var inPoint = MHelpers.ParsePos(TmpMaskedTextBox.Text);
+			var inPoint = MHelpers.ParsePos(InPointMaskedTextBox.Text);
 			var outPoint = MHelpers.ParsePos(OutPoinMaskedTextBox.Text);
 			_isChanged = true;
 			editedFile.FileInOutGet(out var fromInPos, out var fromOutPos, out var durt);
@@ -1446,7 +1442,7 @@ namespace BrinoVio
 
 		private void SetOutButtonClick(object sender, RoutedEventArgs e)
 		{
-			var inPoint = MHelpers.ParsePos(TmpMaskedTextBox.Text);
+			var inPoint = MHelpers.ParsePos(InPointMaskedTextBox.Text);
 			var outPoint = MHelpers.ParsePos(OutPoinMaskedTextBox.Text);
 			_isChanged = true;
 			editedFile.FileInOutGet(out var fromInPos, out var fromOutPos, out var durt);
@@ -1486,7 +1482,7 @@ namespace BrinoVio
 		private void UseInClick(object sender, RoutedEventArgs e)
 		{
 			editedFile.FilePosGet(out var pos);
-			TmpMaskedTextBox.Text = MHelpers.PosToString(pos);
+			InPointMaskedTextBox.Text = MHelpers.PosToString(pos);
 			SetInButtonClick(null, null);
 		}
 
@@ -1502,8 +1498,8 @@ namespace BrinoVio
 
 			if (_isChanged)
 			{
-				var tmpThread = new Thread(ApplyAllSettings){Name = "ApplyFIleSettings"};
-				tmpThread.Start();
+				var applyThread = new Thread(ApplyAllSettings){Name = "ApplyFIleSettings"};
+				applyThread.Start();
 			}
 			_isChanged = false;
 			Close();
@@ -1595,8 +1591,8 @@ namespace BrinoVio
 
 		private void PlayPause(object sender, ExecutedRoutedEventArgs e)
 		{
-			editedFile.ObjectStateGet(out var result);
-			if (result == MPLATFORMLib.eMState.eMS_Running)
+			editedFile.ObjectStateGet(out var state);
+			if (state == MPLATFORMLib.eMState.eMS_Running)
 			{
 				PauseClick(null, null);
 			}
@@ -1740,7 +1736,7 @@ namespace BrinoVio
 
 			editedFile.PropsSet("loop", "true");
 
-			TmpMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
+			InPointMaskedTextBox.Text = MHelpers.PosToString(setInPoint);
 			OutPoinMaskedTextBox.Text = MHelpers.PosToString(setOutPoint);
 
 			FillOutputBox();
@@ -1775,7 +1771,7 @@ namespace BrinoVio
 			isCentralDragging = false;
 		}
 		
-		private void TmpMaskedTextBox_OnKeyDown(object sender, KeyEventArgs e)
+		private void InPointMaskedTextBox_OnKeyDown(object sender, KeyEventArgs e)
 		{
 			if (e.Key == Key.Return)
 			{
@@ -1791,7 +1787,7 @@ namespace BrinoVio
 			}
 		}
 
-		private void TestDrawCrop_OnClick(object sender, RoutedEventArgs e)
+		private void DrawCropButton_OnClick(object sender, RoutedEventArgs e)
 		{
 			isDrawCrop = DrawCropButton.IsChecked != null && DrawCropButton.IsChecked.Value;
 		}
