@@ -229,9 +229,7 @@ namespace BrinoVio
 
 		private void OnStateChanged(object sender, EventArgs eventArgs)
 		{
-			int index = tabDynamic.SelectedIndex;
-			object item = tabDynamic.SelectedItem;
-			TabItem itemTAB = (TabItem)item;
+			TabItem itemTAB = (TabItem)tabDynamic.SelectedItem;
 
 
 			if (itemTAB == null)
@@ -674,7 +672,6 @@ namespace BrinoVio
 							break;
 						}
 
-						string tmpDevice = device;
 						MRendererClass rend = null;
 						MLiveClass live = null;
 						bool isRend = false;
@@ -700,8 +697,8 @@ namespace BrinoVio
 						{
 							try
 							{
-								rend.DeviceSet("renderer", tmpDevice, "");
-								App.splashScreen.AddMessage(Properties.Resources.SplashInitDevice + tmpDevice);
+								rend.DeviceSet("renderer", device, "");
+								App.splashScreen.AddMessage(Properties.Resources.SplashInitDevice + device);
 								rend.ObjectStart(null);
 								rend.ObjectClose();
 
@@ -722,9 +719,9 @@ namespace BrinoVio
 							{
 								try
 								{
-									live.DeviceSet("video", tmpDevice, "");
-									string tds = tmpDevice;
-									if (tmpDevice == "<None>")
+									live.DeviceSet("video", device, "");
+									string tds = device;
+									if (device == "<None>")
 										tds = Properties.Resources.PlaylistOnlyMode;
 									App.splashScreen.AddMessage(Properties.Resources.SplashInitDevice + tds);
 
@@ -840,7 +837,7 @@ namespace BrinoVio
 							catch (Exception)
 							{
 								App.splashScreen.AddMessage(
-									Properties.Resources.Device + tmpDevice + Properties.Resources.DeviceBusy);
+									Properties.Resources.Device + device + Properties.Resources.DeviceBusy);
 								continue;
 							}
 
@@ -2032,9 +2029,8 @@ namespace BrinoVio
 
 					try
 					{
-						var oldTab = tabDynamic.SelectedItem;
-						TabItem oldTabT = (TabItem)oldTab;
-						GeneralControl oldItem = (GeneralControl)oldTabT.Content;
+						TabItem oldTab = (TabItem)tabDynamic.SelectedItem;
+						GeneralControl oldItem = (GeneralControl)oldTab.Content;
 
 						foreach (TabItem item in _tabItems)
 						{
@@ -2377,8 +2373,7 @@ namespace BrinoVio
 				return;
 
 			string tabName = button.CommandParameter.ToString();
-			var tmpTab = tabDynamic.Items.Cast<TabItem>().SingleOrDefault(i => i.Name.Equals(tabName));
-			TabItem tabItem = tmpTab;
+			TabItem tabItem = tabDynamic.Items.Cast<TabItem>().SingleOrDefault(i => i.Name.Equals(tabName));
 
 			if (tabItem == null)
 				return;
@@ -2418,8 +2413,7 @@ namespace BrinoVio
 		private void CloseTab(object sender, ExecutedRoutedEventArgs e)
 		{
 			int idx = tabDynamic.SelectedIndex;
-			var mdlL = tabDynamic.SelectedItem;
-			TabItem mdl = (TabItem) mdlL;
+			TabItem mdl = (TabItem) tabDynamic.SelectedItem;
 			if (mdl == null)
 				return;
 
@@ -2636,8 +2630,7 @@ namespace BrinoVio
 				return;
 
 			DependencyObject producer = ((ContextMenu)item.Parent).PlacementTarget;
-			DependencyObject tabItem = producer;
-			var nullableActive = StaticClass.FindParent<TabItem>(tabItem);
+			var nullableActive = StaticClass.FindParent<TabItem>(producer);
 
 			if (nullableActive == null)
 				return;
@@ -2674,8 +2667,7 @@ namespace BrinoVio
 				return;
 
 			DependencyObject producer = ((ContextMenu)menuItem.Parent).PlacementTarget;
-			DependencyObject tabItem = producer;
-			var nullabelActive = StaticClass.FindParent<TabItem>(tabItem);
+			var nullabelActive = StaticClass.FindParent<TabItem>(producer);
 			if (nullabelActive == null)
 				return;
 
@@ -2714,8 +2706,7 @@ namespace BrinoVio
 				return;
 
 			DependencyObject producer = ((ContextMenu)menuItem.Parent).PlacementTarget;
-			DependencyObject tabItem = producer;
-			var mdlN = StaticClass.FindParent<TabItem>(tabItem);
+			var mdlN = StaticClass.FindParent<TabItem>(producer);
 
 			if (mdlN == null)
 				return;
