@@ -846,20 +846,20 @@ namespace BrinoVio
 						#endregion
 
 
-						string name1;
+						string deviceName;
 						string param;
 						int index;
-						string activeName, param1;
+						string activeName, activeParam;
 
 
 
 						if (isRend)
 						{
-							rend.DeviceGet("renderer", out name1, out param, out index);
-							rend.DeviceGetByIndex(0, "renderer", index, out activeName, out param1);
+							rend.DeviceGet("renderer", out deviceName, out param, out index);
+							rend.DeviceGetByIndex(0, "renderer", index, out activeName, out activeParam);
 
 							Regex r = new Regex(@"dev_class='(.+?)'");
-							string s = r.Match(param1).Value;
+							string s = r.Match(activeParam).Value;
 
 							if (!string.IsNullOrEmpty(s))
 							{
@@ -880,11 +880,11 @@ namespace BrinoVio
 						}
 						else
 						{
-							live.DeviceGet("video", out name1, out param, out index);
-							live.DeviceGetByIndex(0, "video", index, out activeName, out param1);
+							live.DeviceGet("video", out deviceName, out param, out index);
+							live.DeviceGetByIndex(0, "video", index, out activeName, out activeParam);
 
 							Regex r = new Regex(@"dev_class='(.+?)'");
-							string s = r.Match(param1).Value;
+							string s = r.Match(activeParam).Value;
 
 							if (!string.IsNullOrEmpty(s))
 							{
@@ -904,9 +904,9 @@ namespace BrinoVio
 							live.ObjectNameSet(string.Format("tab{0}", _tabCounter));
 						}
 
-						if (name1 == "<None>")
+						if (deviceName == "<None>")
 						{
-							name1 = Properties.Resources.PlaylistOnlyMode;
+							deviceName = Properties.Resources.PlaylistOnlyMode;
 							activeName = "Playlist";
 						}
 
@@ -929,7 +929,7 @@ namespace BrinoVio
 							SetDevType(_tab, BoolToStr(isRend));
 						}
 						_tab.Header = name;
-						_tab.Uid = name1 + BoolToInt(isRend);
+						_tab.Uid = deviceName + BoolToInt(isRend);
 
 						_tabItems.Insert(count - 1, _tab);
 						licenseTimer_Tick(null, null);
@@ -1221,13 +1221,13 @@ namespace BrinoVio
 		/// <summary>
 		/// Метод для асинхронной загрузки GeneralControl
 		/// </summary>
-		/// <param name="tabs">Входной таб</param>
+		/// <param name="tab">Входной таб</param>
 		/// <param name="live">Источник захвата</param>
 		/// <param name="rend">Плеер</param>
 		/// <param name="isrend">Является ли плеером</param>
 		/// <param name="ctrl">Контрол для загрузки</param>
 		/// <param name="isWinLoad">Является ли загрузка системной при запуске программы</param>
-		private void FillControl(TabItem tabs, MLiveClass live, MRendererClass rend,
+		private void FillControl(TabItem tab, MLiveClass live, MRendererClass rend,
 			GeneralControl ctrl, bool isrend, bool isWinLoad, string playlistConfig)
 		{
 
@@ -1240,7 +1240,7 @@ namespace BrinoVio
 				if (isWinLoad)
 					tabDynamic.SelectedIndex = 0;
 				else
-					tabDynamic.SelectedItem = tabs;
+					tabDynamic.SelectedItem = tab;
 
 
 				foreach (TabItem item in _tabItems)
@@ -1258,7 +1258,7 @@ namespace BrinoVio
 
 
 				ctrl.ShowRing();
-				tabs.Content = ctrl;
+				tab.Content = ctrl;
 			}));
 
 			string name = string.Empty;
@@ -1327,18 +1327,18 @@ namespace BrinoVio
 				Writer = wr,
 				Renderer = rend
 			};
-			tabs.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+			tab.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 			{
-				tmp.TabName = tabs.Header.ToString();
-				tabs.Tag = tmp;
+				tmp.TabName = tab.Header.ToString();
+				tab.Tag = tmp;
 			}));
 
 
 			ctrl.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 			{
 				ctrl.Name = string.Format("tab{0}", _tabCounter);
-				var cnt = ctrl.SetControlledObject(live, pl, rend, wr, tabs.Name, tabDynamic, isrend, isWinLoad, playlistConfig);
-				if (!cnt)
+				var success = ctrl.SetControlledObject(live, pl, rend, wr, tab.Name, tabDynamic, isrend, isWinLoad, playlistConfig);
+				if (!success)
 				{
 					if (isrend)
 					{
@@ -1353,7 +1353,7 @@ namespace BrinoVio
 
 					CustomMessage.Display(Properties.Resources.Device + name + Properties.Resources.DeviceBusy, Window.GetWindow(this));
 					CloseContentObjects(tmp);
-					_tabItems.Remove(tabs);
+					_tabItems.Remove(tab);
 					licenseTimer_Tick(null, null);
 					ReCalculateWidth();
 
@@ -1383,14 +1383,14 @@ namespace BrinoVio
 
 			Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
 			{
-				tabs.Tag = tmp;
+				tab.Tag = tmp;
 
 				ctrl.HideRing();
 				_tabCounter++;
 				if (isWinLoad)
 					tabDynamic.SelectedIndex = 0;
 				else
-					tabDynamic.SelectedItem = tabs;
+					tabDynamic.SelectedItem = tab;
 
 				_previousTab = (TabItem)tabDynamic.SelectedItem;
 				tabDynamic.SelectionChanged -= tabDynamic_SelectionChanged;
@@ -1674,8 +1674,8 @@ namespace BrinoVio
 		private void tabDynamic_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			e.Handled = true;
-			var item = e.OriginalSource as TabControl;
-			if (item == null)
+			var tabControl = e.OriginalSource as TabControl;
+			if (tabControl == null)
 				return;
 
 			TabItem mdl = tabDynamic.SelectedItem as TabItem;
@@ -1700,12 +1700,12 @@ namespace BrinoVio
 
 			try
 			{
-				foreach (TabItem item1 in _tabItems)
+				foreach (TabItem tabItem in _tabItems)
 				{
-					GeneralControl tmp = item1.Content as GeneralControl;
+					GeneralControl tmp = tabItem.Content as GeneralControl;
 					if (tmp != null)
 					{
-						if (item1.IsSelected)
+						if (tabItem.IsSelected)
 						{
 							tmp.UnMuteMelement();
 						}
@@ -1841,7 +1841,7 @@ namespace BrinoVio
 		#region Support methods
 		private bool SetDefaultDevice(ref MLiveClass live, ref MRendererClass renderer)
 		{
-			var tbl = false;
+			var isRender = false;
 			int count;
 			string activeName = "";
 			string param;
@@ -1971,7 +1971,7 @@ namespace BrinoVio
 						{
 							renderer.DeviceSet("renderer", activeName, "");
 							App.splashScreen.AddMessage(Properties.Resources.SplashInitDevice + activeName);
-							tbl = true;
+							isRender = true;
 						}
 						catch
 						{
@@ -1988,7 +1988,7 @@ namespace BrinoVio
 				#endregion
 			}
 
-			return tbl;
+			return isRender;
 		}
 
 		#endregion
@@ -2601,7 +2601,7 @@ namespace BrinoVio
 
 		public static List<InternalTab> GetTabs()
 		{
-			List<InternalTab> ts = new List<InternalTab>();
+			List<InternalTab> tabs = new List<InternalTab>();
 			foreach (TabItem item in _tabItems)
 			{
 				GeneralControl tmp = item.Content as GeneralControl;
@@ -2611,9 +2611,9 @@ namespace BrinoVio
 
 				InternalTab tab = tmp.GetTab();
 				tab.Header = item.Header.ToString();
-				ts.Add(tab);
+				tabs.Add(tab);
 			}
-			return ts;
+			return tabs;
 		}
 
 		private void ShowHotKeyWindow(object sender, RoutedEventArgs e)
@@ -2984,28 +2984,28 @@ namespace BrinoVio
 				if (tmp == null)
 					continue;
 
-				string result1 = "";
+				string result = "";
 				SendedStructure st = (SendedStructure)item.Tag;
 
-				result1 += item.Header + Environment.NewLine;
+				result += item.Header + Environment.NewLine;
 				string name = null;
 				string param = null;
 				int index = 0;
 				if (tmp._isRenderer)
 				{
 					st.Renderer.DeviceGet("renderer", out name, out param, out index);
-					result1 += "IsRenderer: 1" + Environment.NewLine;
-					result1 += "Device: " + name + Environment.NewLine;
+					result += "IsRenderer: 1" + Environment.NewLine;
+					result += "Device: " + name + Environment.NewLine;
 					string playlistxml = string.Empty;
 					if (st.Playlist != null)
 						st.Playlist.PersistSaveToString("", out playlistxml, "");
 					playlistxml = playlistxml.Replace(Environment.NewLine, "");
 					playlistxml = playlistxml.Replace('\x1F', (char)32);
-					result1 += "Playlist: " + playlistxml;
+					result += "Playlist: " + playlistxml;
 				}
 				else
 				{
-					result1 += "IsRenderer: 0" + Environment.NewLine;
+					result += "IsRenderer: 0" + Environment.NewLine;
 
 					try
 					{
@@ -3016,7 +3016,7 @@ namespace BrinoVio
 					{
 						name = "";
 					}
-					result1 += "Device: " + name + Environment.NewLine;
+					result += "Device: " + name + Environment.NewLine;
 					try
 					{
 						if (st.Live != null)
@@ -3027,7 +3027,7 @@ namespace BrinoVio
 						name = "";
 					}
 
-					result1 += "Line-in: " + name + Environment.NewLine;
+					result += "Line-in: " + name + Environment.NewLine;
 
 					M_VID_PROPS vidProps = new M_VID_PROPS();
 					try
@@ -3039,7 +3039,7 @@ namespace BrinoVio
 					{
 						index = 0;
 					}
-					result1 += "Format: " + index + Environment.NewLine;
+					result += "Format: " + index + Environment.NewLine;
 
 					try
 					{
@@ -3051,7 +3051,7 @@ namespace BrinoVio
 						name = "";
 					}
 
-                    result1 += "Audio: " + name + Environment.NewLine;
+                    result += "Audio: " + name + Environment.NewLine;
 
 					try
 					{
@@ -3062,7 +3062,7 @@ namespace BrinoVio
 					{
 						param = "";
 					}
-					result1 += "ExtAudioChannels: " + param + Environment.NewLine;
+					result += "ExtAudioChannels: " + param + Environment.NewLine;
 
 					try
 					{
@@ -3073,7 +3073,7 @@ namespace BrinoVio
 					{
 						param = "";
 					}
-					result1 += "Channels: " + param + Environment.NewLine;
+					result += "Channels: " + param + Environment.NewLine;
 
 					try
 					{
@@ -3084,7 +3084,7 @@ namespace BrinoVio
 					{
 						param = "";
 					}
-					result1 += "LTC Enabled: " + param + Environment.NewLine;
+					result += "LTC Enabled: " + param + Environment.NewLine;
 
 					try
 					{
@@ -3096,7 +3096,7 @@ namespace BrinoVio
 						param = "";
 					}
 					
-					result1 += "LTC Device: " + param + Environment.NewLine;
+					result += "LTC Device: " + param + Environment.NewLine;
 					string playlistxml = string.Empty;
 					try
 					{
@@ -3109,10 +3109,10 @@ namespace BrinoVio
 					{
 						// ignored
 					}
-					result1 += "Playlist: " + playlistxml;
+					result += "Playlist: " + playlistxml;
 				}
 
-				results.Add(result1);
+				results.Add(result);
 			}
 
 			MainSettings.LastTabs = results;
