@@ -102,8 +102,8 @@ namespace BrinoVio
             foreach (var entry in DefaultPlaylistBox.Items)
             {
                 i++;
-                var b = entry as ComboBoxItem;
-                if (b != null && b.Tag.ToString() == MainWindow.MainSettings.DefaultBG)
+                var bgItem = entry as ComboBoxItem;
+                if (bgItem != null && bgItem.Tag.ToString() == MainWindow.MainSettings.DefaultBG)
                 {
                     break;
                 }
@@ -141,11 +141,11 @@ namespace BrinoVio
                 Content = "Русский"
             };
             GuiLanguage.Items.Add(item);
-            foreach (ComboBoxItem b in GuiLanguage.Items)
+            foreach (ComboBoxItem languageItem in GuiLanguage.Items)
             {
-                if (MainWindow.MainSettings.Language == b.Tag.ToString())
+                if (MainWindow.MainSettings.Language == languageItem.Tag.ToString())
                 {
-                    GuiLanguage.SelectedItem = b;
+                    GuiLanguage.SelectedItem = languageItem;
                     break;
                 }
             }
