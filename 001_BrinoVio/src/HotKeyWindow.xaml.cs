@@ -190,9 +190,9 @@ namespace BrinoVio
             int indexer = 0;
             foreach (var item in hotKeyItems)
             {
-                var t = HotKeyClass.MainWindowHotkeyList[indexer];
-                t.InputGestures.Clear();
-                t.InputGestures.Add(item.TagGesture);
+                var command = HotKeyClass.MainWindowHotkeyList[indexer];
+                command.InputGestures.Clear();
+                command.InputGestures.Add(item.TagGesture);
                 indexer++;
             }
         }
