@@ -229,13 +229,13 @@ namespace BrinoVio
 
 		private void OnStateChanged(object sender, EventArgs eventArgs)
 		{
-			TabItem itemTAB = (TabItem)tabDynamic.SelectedItem;
+			TabItem selectedTab = (TabItem)tabDynamic.SelectedItem;
 
 
-			if (itemTAB == null)
+			if (selectedTab == null)
 				return;
 
-			GeneralControl tmpObject = (GeneralControl)itemTAB.Content;
+			GeneralControl tmpObject = (GeneralControl)selectedTab.Content;
 			tmpObject.UpdateControl();
 		}
 		private void FillDeviceLists()
@@ -651,10 +651,10 @@ namespace BrinoVio
 						{
 							continue;
 						}
-						string renderer, device;
+						string isRendererText, device;
 						try
 						{
-							renderer = tags[1].Substring(12).Trim();
+							isRendererText = tags[1].Substring(12).Trim();
 							device = tags[2].Substring(8).Trim();
 						}
 						catch (Exception)
@@ -664,7 +664,7 @@ namespace BrinoVio
 						int tmpIR;
 						try
 						{
-							tmpIR = Convert.ToInt32(renderer);
+							tmpIR = Convert.ToInt32(isRendererText);
 
 						}
 						catch (Exception)
