@@ -497,8 +497,7 @@ namespace BrinoVio
 					{
 						Tag = data
 					};
-					var s = data;
-					item.Content = s;
+					item.Content = data;
 					VideoCodec.Items.Add(item);
 				}
 				_mainWriter.ConfigGet("format::video", out videoConfig, out videoAttr);
@@ -598,8 +597,7 @@ namespace BrinoVio
 					{
 						Tag = data
 					};
-					string s = data;
-					item.Content = s;
+					item.Content = data;
 					VideoCodec.Items.Add(item);
 				}
 				_mainWriter.ConfigGet("format::video", out videoConfig, out videoAttr);
@@ -742,7 +740,7 @@ namespace BrinoVio
 		private void UpdateCaptureConfiguration()
 		{
 			string config;
-			_mainWriter.ConfigGetAll((1), out config);
+			_mainWriter.ConfigGetAll(1, out config);
 			Configuration.Text = config;
 		}
 
@@ -1753,8 +1751,7 @@ namespace BrinoVio
 
 		public bool CheckMultiCapturing()
 		{
-			bool flag = MultiCapturingGrid.Visibility != Visibility.Collapsed;
-			return flag;
+			return MultiCapturingGrid.Visibility != Visibility.Collapsed;
 		}
 
 		public void SyncStartCapture()
