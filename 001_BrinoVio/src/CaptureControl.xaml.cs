@@ -225,32 +225,32 @@ namespace BrinoVio
 	        double lenght = Convert.ToDouble(durationString, System.Globalization.CultureInfo.InvariantCulture);
 	        string formattedDuration = MHelpers.PosToReadableString(lenght);
 
-	        GeneralControl.CapturedItems newItems = null;
+	        GeneralControl.CapturedItems newItem = null;
 	        try
 	        {
-	            var tmp = new FileInfo(pathToFile);
-	            if (tmp.Exists)
+	            var fileInfo = new FileInfo(pathToFile);
+	            if (fileInfo.Exists)
 	            {
-	                newItems = new GeneralControl.CapturedItems
+	                newItem = new GeneralControl.CapturedItems
 	                {
-	                    FullPath = tmp.FullName,
-	                    FileName = GeneralControl.Truncate(tmp.Name, 50),
+	                    FullPath = fileInfo.FullName,
+	                    FileName = GeneralControl.Truncate(fileInfo.Name, 50),
 	                    Duration = formattedDuration,
 	                    Lenght = lenght
 	                };
-	                bool flag = false;
+	                bool isListed = false;
 	                var toDelete = new GeneralControl.CapturedItems();
-	                foreach (GeneralControl.CapturedItems captured in _capturedList.Where(captured => captured.FullPath == newItems.FullPath))
+	                foreach (GeneralControl.CapturedItems captured in _capturedList.Where(captured => captured.FullPath == newItem.FullPath))
 	                {
-	                    flag = true;
+	                    isListed = true;
 	                    toDelete = captured;
 	                    break;
 	                }
-	                if (flag)
+	                if (isListed)
 	                {
 	                    _capturedList.Remove(toDelete);
 	                }
-	                _capturedList.Add(newItems);
+	                _capturedList.Add(newItem);
 	            }
 	        }
 	        catch
@@ -258,7 +258,7 @@ namespace BrinoVio
 	        }
 	        var thread = new Thread(() =>
 	        {
-	            PostCapturedActions(pathToFile, newItems);
+	            PostCapturedActions(pathToFile, newItem);
 	        })
 	        {
 	            Name = "PostCapturedThread"
@@ -488,8 +488,8 @@ namespace BrinoVio
 				VideoCodec.SelectionChanged += FakeSelection;
 				VideoCodec.Items.Clear();
 				string data = null;
-				string videoConfig;
-				IMAttributes videoAttr;
+				string codecConfig;
+				IMAttributes codecAttr;
 				for (int i = 0; i < nCount; i++)
 				{
 					_mainWriter.ConfigGetByIndex("format::video", i, ref data);
@@ -500,14 +500,14 @@ namespace BrinoVio
 					item.Content = data;
 					VideoCodec.Items.Add(item);
 				}
-				_mainWriter.ConfigGet("format::video", out videoConfig, out videoAttr);
-				int indexV = -1;
-				if (VideoCodec.Items.Count > 0 && videoConfig != null)
+				_mainWriter.ConfigGet("format::video", out codecConfig, out codecAttr);
+				int index = -1;
+				if (VideoCodec.Items.Count > 0 && codecConfig != null)
 				{
 					foreach (ComboBoxItem item in VideoCodec.Items)
 					{
-						indexV++;
-						if (item.Tag.ToString() != videoConfig)
+						index++;
+						if (item.Tag.ToString() != codecConfig)
 							continue;
 						break;
 					}
@@ -525,7 +525,7 @@ namespace BrinoVio
 				}
 				else
 				{
-					VideoCodec.SelectedIndex = indexV >= 0 ? indexV : 0;
+					VideoCodec.SelectedIndex = index >= 0 ? index : 0;
 				}
 				VideoCodec.SelectionChanged -= FakeSelection;
 				VideoCodec.SelectionChanged += VideoCodec_SelectionChanged;
@@ -539,14 +539,14 @@ namespace BrinoVio
 					_mainWriter.ConfigGetByIndex("format::audio", i, ref data);
 					AudioCodec.Items.Add(data);
 				}
-				_mainWriter.ConfigGet("format::audio", out videoConfig, out videoAttr);
-				indexV = -1;
-				if (AudioCodec.Items.Count > 0 && !string.IsNullOrEmpty(videoConfig))
+				_mainWriter.ConfigGet("format::audio", out codecConfig, out codecAttr);
+				index = -1;
+				if (AudioCodec.Items.Count > 0 && !string.IsNullOrEmpty(codecConfig))
 				{
 					foreach (string item in AudioCodec.Items)
 					{
-						indexV++;
-						if (item == videoConfig)
+						index++;
+						if (item == codecConfig)
 							break;
 					}
 				}
@@ -563,7 +563,7 @@ namespace BrinoVio
 				}
 				else
 				{
-					AudioCodec.SelectedIndex = indexV >= 0 ? indexV : 0;
+					AudioCodec.SelectedIndex = index >= 0 ? index : 0;
 				}
 				AudioCodec.SelectionChanged -= FakeSelection;
 				AudioCodec.SelectionChanged += AudioCodec_SelectionChanged;
@@ -581,8 +581,8 @@ namespace BrinoVio
 				UpdateCaptureConfiguration();
 				int nCount;
 				string data = null;
-				string videoConfig;
-				IMAttributes videoAttr;
+				string codecConfig;
+				IMAttributes codecAttr;
 				int index;
 				_mainWriter.ConfigGetCount("format::video", out nCount);
 				VideoCodec.SelectionChanged -= VideoCodec_SelectionChanged;
@@ -600,14 +600,14 @@ namespace BrinoVio
 					item.Content = data;
 					VideoCodec.Items.Add(item);
 				}
-				_mainWriter.ConfigGet("format::video", out videoConfig, out videoAttr);
+				_mainWriter.ConfigGet("format::video", out codecConfig, out codecAttr);
 				index = -1;
-				if (VideoCodec.Items.Count > 0 && videoConfig != null)
+				if (VideoCodec.Items.Count > 0 && codecConfig != null)
 				{
 					foreach (ComboBoxItem item in VideoCodec.Items)
 					{
 						index++;
-						if (item.Tag.ToString() != videoConfig)
+						if (item.Tag.ToString() != codecConfig)
 							continue;
 						break;
 					}
@@ -639,14 +639,14 @@ namespace BrinoVio
 					_mainWriter.ConfigGetByIndex("format::audio", i, ref data);
 					AudioCodec.Items.Add(data);
 				}
-				_mainWriter.ConfigGet("format::audio", out videoConfig, out videoAttr);
+				_mainWriter.ConfigGet("format::audio", out codecConfig, out codecAttr);
 				index = -1;
-				if (AudioCodec.Items.Count > 0 && !string.IsNullOrEmpty(videoConfig))
+				if (AudioCodec.Items.Count > 0 && !string.IsNullOrEmpty(codecConfig))
 				{
 					foreach (string item in AudioCodec.Items)
 					{
 						index++;
-						if (item == videoConfig)
+						if (item == codecConfig)
 							break;
 					}
 				}
@@ -818,13 +818,13 @@ namespace BrinoVio
 			string path;
 			string name;
 			string fileExtension;
-			string fileName;
-			string item;
+			string directory;
+			string numberedName;
 			try
 			{
 				name = Path.GetFileNameWithoutExtension(DestinationPath.Text);
 				fileExtension = Path.GetExtension(DestinationPath.Text);
-				fileName = Path.GetDirectoryName(DestinationPath.Text);
+				directory = Path.GetDirectoryName(DestinationPath.Text);
 				path = DestinationPath.Text;
 			}
 			catch (Exception)
@@ -834,8 +834,8 @@ namespace BrinoVio
 			}
 			while (File.Exists(path))
 			{
-				item = string.Format("{0}({1})", name, i++);
-				if (fileName != null) path = Path.Combine(fileName, item + fileExtension);
+				numberedName = string.Format("{0}({1})", name, i++);
+				if (directory != null) path = Path.Combine(directory, numberedName + fileExtension);
 			}
 
 			if (File.Exists(DestinationPath.Text.Trim()) && MainWindow.MainSettings.IsRenaming == "False")
@@ -893,15 +893,15 @@ namespace BrinoVio
 				FastTranscodingBox.IsEnabled = false;
 				if (history.Count > 10)
 					history.RemoveAt(0);
-				bool flag = false;
-				foreach (string item1 in history)
+				bool isInHistory = false;
+				foreach (string savedPath in history)
 				{
-					if (item1 == DestinationPath.Text)
+					if (savedPath == DestinationPath.Text)
 					{
-						flag = true;
+						isInHistory = true;
 					}
 				}
-				if (!flag)
+				if (!isInHistory)
 					history.Add(DestinationPath.Text);
 				_writerStatusTimer.Start();
 			}
@@ -1008,10 +1008,10 @@ namespace BrinoVio
 				if (!string.IsNullOrEmpty(diskPath))
 				{
 					var drive = new DriveInfo(diskPath);
-					double fdr = drive.AvailableFreeSpace/1024f/1024/1024;
-					double tdr = drive.TotalSize/1024f/1024/1024;
-					string diskText = Properties.Resources.Diskspace + " " + fdr.ToString("0.00") + " " + Properties.Resources.GB + " " +
-							Properties.Resources.freeof + " " + tdr.ToString("0.00") + " " + Properties.Resources.GB;
+					double freeGb = drive.AvailableFreeSpace/1024f/1024/1024;
+					double totalGb = drive.TotalSize/1024f/1024/1024;
+					string diskText = Properties.Resources.Diskspace + " " + freeGb.ToString("0.00") + " " + Properties.Resources.GB + " " +
+							Properties.Resources.freeof + " " + totalGb.ToString("0.00") + " " + Properties.Resources.GB;
 					WriterStatFreeSpace.Text = diskText;
 
 				}	
@@ -1030,8 +1030,8 @@ namespace BrinoVio
 			WriterTotalFramesLabel.Content = Properties.Resources.WSFrames + " " + result;
 			pCapture.PropsGet("stat::fps", out result);
 			result = string.IsNullOrEmpty(result) ? "0" : result;
-			double result2 = Convert.ToDouble(result, CultureInfo.InvariantCulture);
-			WriterTotalFpsLabel.Content = Properties.Resources.FPS + " " + result2.ToString("0.00");
+			double fps = Convert.ToDouble(result, CultureInfo.InvariantCulture);
+			WriterTotalFpsLabel.Content = Properties.Resources.FPS + " " + fps.ToString("0.00");
 			pCapture.PropsGet("stat::video_time", out result);
 			result = string.IsNullOrEmpty(result) ? "0" : result;
 			WriterTotalVideoTimeLabel.Content = Properties.Resources.WSVideoTime + " " + DblStrTrim(result, 3);
@@ -1452,34 +1452,34 @@ namespace BrinoVio
             string path;
             writer.WriterNameGet(out path);
             string formattedDuration = "REC";
-            GeneralControl.CapturedItems newItems = null;
+            GeneralControl.CapturedItems newItem = null;
             try
             {
-                var tmp = new FileInfo(path);
-                if (tmp.Exists)
+                var fileInfo = new FileInfo(path);
+                if (fileInfo.Exists)
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        newItems = new GeneralControl.CapturedItems
+                        newItem = new GeneralControl.CapturedItems
                         {
-                            FullPath = tmp.FullName,
-                            FileName = GeneralControl.Truncate(tmp.Name, 50),
+                            FullPath = fileInfo.FullName,
+                            FileName = GeneralControl.Truncate(fileInfo.Name, 50),
                             Duration = formattedDuration,
                             Lenght = 0
                         };
-                        bool flag = false;
+                        bool isListed = false;
                         var toDelete = new GeneralControl.CapturedItems();
-                        foreach (GeneralControl.CapturedItems item in _capturedList.Where(captured => captured.FullPath == newItems.FullPath))
+                        foreach (GeneralControl.CapturedItems item in _capturedList.Where(captured => captured.FullPath == newItem.FullPath))
                         {
-                            flag = true;
+                            isListed = true;
                             toDelete = item;
                             break;
                         }
-                        if (flag)
+                        if (isListed)
                         {
                             _capturedList.Remove(toDelete);
                         }
-                        _capturedList.Add(newItems);
+                        _capturedList.Add(newItem);
                     }));
 
                 }
@@ -1582,7 +1582,7 @@ namespace BrinoVio
 		        string writerName;
 		        simple.SampleWriter.WriterNameGet(out writerName);
 		        StartTimeDurCheckBox.IsChecked = false;
-		        GeneralControl.CapturedItems newItems = null;
+		        GeneralControl.CapturedItems newItem = null;
 		        try
 		        {
 		            simple.SampleWriter.WriterNameGet(out writerName);
@@ -1590,30 +1590,30 @@ namespace BrinoVio
 		            simple.SampleWriter.PropsGet("stat::last::video_time", out outValue);
 		            double lenght = Convert.ToDouble(outValue, CultureInfo.InvariantCulture);
 		            string formattedDuration = MHelpers.PosToReadableString(lenght);
-		            var tmp = new FileInfo(writerName);
+		            var fileInfo = new FileInfo(writerName);
 
-		            if (tmp.Exists)
+		            if (fileInfo.Exists)
 		            {
-		                newItems = new GeneralControl.CapturedItems
+		                newItem = new GeneralControl.CapturedItems
 		                {
-		                    FullPath = tmp.FullName,
-		                    FileName = GeneralControl.Truncate(tmp.Name, 50),
+		                    FullPath = fileInfo.FullName,
+		                    FileName = GeneralControl.Truncate(fileInfo.Name, 50),
 		                    Duration = formattedDuration,
 		                    Lenght = lenght
 		                };
-		                bool flag = false;
+		                bool isListed = false;
 		                var toDelete = new GeneralControl.CapturedItems();
-                        foreach (GeneralControl.CapturedItems item in _capturedList.Where(captured => captured.FullPath == newItems.FullPath))
+                        foreach (GeneralControl.CapturedItems item in _capturedList.Where(captured => captured.FullPath == newItem.FullPath))
 		                {
-		                    flag = true;
+		                    isListed = true;
 		                    toDelete = item;
 		                    break;
 		                }
-		                if (flag)
+		                if (isListed)
 		                {
 		                    _capturedList.Remove(toDelete);
 		                }
-		                _capturedList.Add(newItems);
+		                _capturedList.Add(newItem);
 		            }
                 }
 		        catch
@@ -1621,7 +1621,7 @@ namespace BrinoVio
 		        }
                 var thread = new Thread(() =>
                 {
-                    PostCapturedActions(writerName, newItems);
+                    PostCapturedActions(writerName, newItem);
                 })
                 {
                     Name = "PostCapturedActions"
@@ -1650,7 +1650,7 @@ namespace BrinoVio
 			BackToNormal.IsEnabled = true;
 		}
 
-	    private void PostCapturedActions(string writerName, GeneralControl.CapturedItems newItems)
+	    private void PostCapturedActions(string writerName, GeneralControl.CapturedItems newItem)
 	    {
 	        if (MainWindow.MainSettings.IsAction == "Move")
 	        {
@@ -1687,9 +1687,9 @@ namespace BrinoVio
 	            try
 	            {
 	                File.Move(writerName, Path.Combine(MainWindow.MainSettings.ActionTarget, nameFromFile));
-	                if (newItems != null)
+	                if (newItem != null)
 	                {
-	                    newItems.FullPath = Path.Combine(MainWindow.MainSettings.ActionTarget, nameFromFile);
+	                    newItem.FullPath = Path.Combine(MainWindow.MainSettings.ActionTarget, nameFromFile);
 	                }
 	            }
 	            catch (Exception)
@@ -1732,9 +1732,9 @@ namespace BrinoVio
 	            try
 	            {
 	                File.Copy(writerName, Path.Combine(MainWindow.MainSettings.ActionTarget, nameFromFile), true);
-	                if (newItems != null)
+	                if (newItem != null)
 	                {
-	                    newItems.FullPath = Path.Combine(MainWindow.MainSettings.ActionTarget, nameFromFile);
+	                    newItem.FullPath = Path.Combine(MainWindow.MainSettings.ActionTarget, nameFromFile);
 	                }
 	            }
 	            catch (Exception)
@@ -1770,15 +1770,15 @@ namespace BrinoVio
 			FastTranscodingBox.IsEnabled = false;
 			if (history.Count > 10)
 				history.RemoveAt(0);
-			bool flag = false;
-			foreach (string item1 in history)
+			bool isInHistory = false;
+			foreach (string savedPath in history)
 			{
-				if (item1 == DestinationPath.Text)
+				if (savedPath == DestinationPath.Text)
 				{
-					flag = true;
+					isInHistory = true;
 				}
 			}
-			if (!flag)
+			if (!isInHistory)
 				history.Add(DestinationPath.Text);
 			_writerStatusTimer.Start();
 		}
