@@ -51,8 +51,7 @@ namespace BrinoVio
             
             // config template code into format config string
 
-            string tTemplateConfig = TemplateConfig;
-            string tTemplateConfigWithoutFormat = CaptureFormat.SelectedItem == null ? tTemplateConfig : tTemplateConfig.Replace(CaptureFormat.SelectedItem + MainWindow.MainSettings.Splitter, "");
+            string tTemplateConfigWithoutFormat = CaptureFormat.SelectedItem == null ? TemplateConfig : TemplateConfig.Replace(CaptureFormat.SelectedItem + MainWindow.MainSettings.Splitter, "");
 
             Regex videoReg = new Regex("video::(.+?)'(.+?)'"); //get all video configs
             MatchCollection matchesVideo = videoReg.Matches(tTemplateConfigWithoutFormat);
@@ -70,18 +69,18 @@ namespace BrinoVio
 
 
             Regex formatReg = new Regex("captureFormat='(.+?)'");// take captureFormat
-            Match match1 = formatReg.Match(tTemplateConfigWithoutFormat);
-            string captureFormat = match1.Success ? match1.Value.Substring(15) : string.Empty;
+            Match formatMatch = formatReg.Match(tTemplateConfigWithoutFormat);
+            string captureFormat = formatMatch.Success ? formatMatch.Value.Substring(15) : string.Empty;
             captureFormat = captureFormat.Replace("'", "");
 
             Regex videoCodecReg = new Regex("videoCodec='(.+?)'");// take videoCodec
-            Match match2 = videoCodecReg.Match(tTemplateConfigWithoutFormat);
-            string videoCodec = match2.Success ? match2.Value.Substring(12) : string.Empty;
+            Match videoCodecMatch = videoCodecReg.Match(tTemplateConfigWithoutFormat);
+            string videoCodec = videoCodecMatch.Success ? videoCodecMatch.Value.Substring(12) : string.Empty;
             videoCodec = videoCodec.Replace("'", "");
 
             Regex audioCodecReg = new Regex("audioCodec='(.+?)'");// take audioCodec
-            Match match3 = audioCodecReg.Match(tTemplateConfigWithoutFormat);
-            string audioCodec = match3.Success ? match3.Value.Substring(12) : string.Empty;
+            Match audioCodecMatch = audioCodecReg.Match(tTemplateConfigWithoutFormat);
+            string audioCodec = audioCodecMatch.Success ? audioCodecMatch.Value.Substring(12) : string.Empty;
             audioCodec = audioCodec.Replace("'", "");
 
             if (string.IsNullOrEmpty(captureFormat) || string.IsNullOrEmpty(videoCodec) || string.IsNullOrEmpty(audioCodec))
@@ -100,11 +99,11 @@ namespace BrinoVio
             if (tTemplateConfigWithoutFormat.Length > 0)
             {
                 string[] cfgsParams = tTemplateConfigWithoutFormat.Split(' ');
-                foreach (string t in cfgsParams)
+                foreach (string param in cfgsParams)
                 {
-                    if (t.Contains("format")) continue;
-                    string val = t.Substring(t.IndexOf("=", StringComparison.Ordinal) + 2);
-                    string key = t.Substring(0, t.IndexOf("=", StringComparison.Ordinal));
+                    if (param.Contains("format")) continue;
+                    string val = param.Substring(param.IndexOf("=", StringComparison.Ordinal) + 2);
+                    string key = param.Substring(0, param.IndexOf("=", StringComparison.Ordinal));
                     val = val.Substring(0, val.Length - 1);
 
                     if (attributes != null)
@@ -205,12 +204,12 @@ namespace BrinoVio
             IMAttributes attributesCurrentItem = null;
             templateWriter.ConfigGet("format", out captureFormatCurrentItem, out attributesCurrentItem);
 
-            int i2 = -1;
+            int index = -1;
             if (CaptureFormat.Items.Count > 0 && captureFormatCurrentItem != null)
             {
                 foreach (string item in CaptureFormat.Items)
                 {
-                    i2++;
+                    index++;
                     if (item == captureFormatCurrentItem)
                     {
                         break;
@@ -218,9 +217,9 @@ namespace BrinoVio
                 }
             }
 
-            if (i2 >= 0 && (string)CaptureFormat.Items[i2] == captureFormatCurrentItem)
+            if (index >= 0 && (string)CaptureFormat.Items[index] == captureFormatCurrentItem)
             {
-                    CaptureFormat.SelectedIndex = i2;
+                    CaptureFormat.SelectedIndex = index;
             }
             else
             {
@@ -262,8 +261,7 @@ namespace BrinoVio
                 ComboBoxItem cbx = new ComboBoxItem();
                 templateWriter.ConfigGetByIndex("format::video", i, ref name);
                 cbx.Tag = name;
-                string str = name ;
-                cbx.Content = str;
+                cbx.Content = name;
                 VideoCodec.Items.Add(cbx);
             }
 
@@ -272,12 +270,12 @@ namespace BrinoVio
             IMAttributes attributes;
             templateWriter.ConfigGet("format::video", out videoCodec, out attributes);
 
-            int i2 = -1;
+            int index = -1;
             if (VideoCodec.Items.Count > 0 && videoCodec != null)
             {
                 foreach (ComboBoxItem item in VideoCodec.Items)
                 {
-                    i2++;
+                    index++;
                     if (item.Tag.ToString() == videoCodec)
                     {
                         break;
@@ -285,7 +283,7 @@ namespace BrinoVio
                 }
             }
 
-            VideoCodec.SelectedIndex = i2 >= 0 && ((ComboBoxItem)VideoCodec.Items[i2]).Tag.ToString() == videoCodec ? i2 : 0;
+            VideoCodec.SelectedIndex = index >= 0 && ((ComboBoxItem)VideoCodec.Items[index]).Tag.ToString() == videoCodec ? index : 0;
 
             //Audio codecs 
             
@@ -306,12 +304,12 @@ namespace BrinoVio
             string audioCodec;
             templateWriter.ConfigGet("format::audio", out audioCodec, out attributes);
 
-            i2 = -1;
+            index = -1;
             if (AudioCodec.Items.Count > 0 && !string.IsNullOrEmpty(audioCodec))
             {
                 foreach (string item in AudioCodec.Items)
                 {
-                    i2++;
+                    index++;
                     if (item == audioCodec)
                     {
                         break;
@@ -319,7 +317,7 @@ namespace BrinoVio
                 }
             }
 
-            AudioCodec.SelectedIndex = i2 >= 0 && (string)AudioCodec.Items[i2] == audioCodec ? i2 : 0;
+            AudioCodec.SelectedIndex = index >= 0 && (string)AudioCodec.Items[index] == audioCodec ? index : 0;
         }
 
         private void VideoCodec_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -342,12 +340,12 @@ namespace BrinoVio
         {
             IMAttributes attributes;
      
-            string captureFormat;
-            templateWriter.ConfigGet("format::video", out captureFormat, out attributes);
+            string videoCodec;
+            templateWriter.ConfigGet("format::video", out videoCodec, out attributes);
 
-            AttributesWindow attr = new AttributesWindow { Owner = Window.GetWindow(this), Title = captureFormat};
-            attr.SetControlledObject(attributes, captureFormat);
-            attr.ShowDialog();
+            AttributesWindow attributesWindow = new AttributesWindow { Owner = Window.GetWindow(this), Title = videoCodec};
+            attributesWindow.SetControlledObject(attributes, videoCodec);
+            attributesWindow.ShowDialog();
 
             UpdateCaptureConfiguration();
 
@@ -357,12 +355,12 @@ namespace BrinoVio
         {
             IMAttributes attributes;
 
-            string captureFormat;
-            templateWriter.ConfigGet("format::audio", out captureFormat, out attributes);
+            string audioCodec;
+            templateWriter.ConfigGet("format::audio", out audioCodec, out attributes);
 
-            AttributesWindow attr = new AttributesWindow { Owner = Window.GetWindow(this), Title = captureFormat };
-            attr.SetControlledObject(attributes, captureFormat);
-            attr.ShowDialog();
+            AttributesWindow attributesWindow = new AttributesWindow { Owner = Window.GetWindow(this), Title = audioCodec };
+            attributesWindow.SetControlledObject(attributes, audioCodec);
+            attributesWindow.ShowDialog();
 
             UpdateCaptureConfiguration();
         }
@@ -374,9 +372,9 @@ namespace BrinoVio
             string captureFormat;
             templateWriter.ConfigGet("format", out captureFormat, out attributes);
 
-            AttributesWindow attr = new AttributesWindow { Owner = Window.GetWindow(this), Title = captureFormat };
-            attr.SetControlledObject(attributes, captureFormat);
-            attr.ShowDialog();
+            AttributesWindow attributesWindow = new AttributesWindow { Owner = Window.GetWindow(this), Title = captureFormat };
+            attributesWindow.SetControlledObject(attributes, captureFormat);
+            attributesWindow.ShowDialog();
 
             UpdateCaptureConfiguration();
         }
