@@ -19,7 +19,7 @@ namespace BrinoVio
        public TemplatesEditor()
         {
             InitializeComponent();
-            foreach (var item in MainWindow.MainSettings.Templates.Cast<string>().Where(template => !String.IsNullOrEmpty(template)))
+            foreach (var item in MainWindow.MainSettings.Templates.Where(template => !String.IsNullOrEmpty(template)))
             {
                 TemplateItem tItem = new TemplateItem();
                 tItem.RemoveItem += item_RemoveItem;
