@@ -39,10 +39,8 @@ namespace BrinoVio
 
             //Проходим циклом по группе, получая значения параметров для этой группы
             //и начинаем создавать коллекции для ItemsRepeater
-            foreach (var groupName in lstGroups)
+            foreach (var group in lstGroups)
             {
-                var group = groupName;
-
                 //Получение значения атрибута
                 string groupValue;
                 attributes.AttributesHave(group, out count, out groupValue);
