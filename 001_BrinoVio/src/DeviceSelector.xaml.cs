@@ -103,18 +103,18 @@ namespace BrinoVio
                 EnableAudioMap(false);
                 if (channelsAudio != "-1")
                 {
-                    string[] strs = channelsAudio.Split(',');
-                    for (int i = 0; i < strs.Count(); i += 2)
+                    string[] channelList = channelsAudio.Split(',');
+                    for (int i = 0; i < channelList.Count(); i += 2)
                     {
                         try
                         {
-                            string str = strs[i] + "," + strs[i + 1];
+                            string channelPair = channelList[i] + "," + channelList[i + 1];
                             foreach (object obj in AudioMapGrid.Children)
                             {
-                                var but = obj as System.Windows.Controls.Primitives.ToggleButton;
-                                if (but != null && but.Tag.ToString() == str)
+                                var toggle = obj as System.Windows.Controls.Primitives.ToggleButton;
+                                if (toggle != null && toggle.Tag.ToString() == channelPair)
                                 {
-                                    but.IsChecked = true;
+                                    toggle.IsChecked = true;
                                 }
                             }
                         }
@@ -130,10 +130,10 @@ namespace BrinoVio
                 foreach (object obj in AudioMapGrid.Children)
                 {
 
-                    var but = obj as System.Windows.Controls.Primitives.ToggleButton;
-                    if (but != null)
+                    var toggle = obj as System.Windows.Controls.Primitives.ToggleButton;
+                    if (toggle != null)
                     {
-                        but.IsChecked = isEnabled;
+                        toggle.IsChecked = isEnabled;
                     }
                 }
         }
@@ -142,7 +142,6 @@ namespace BrinoVio
         {
             int rendererCount;
             Renderer.DeviceGetCount(0, "renderer", out rendererCount);
-            var j = 0;
             for (var i = 0; i < rendererCount; i++)
             {
                 string devTypeName, devTargetTypeName;
@@ -160,7 +159,6 @@ namespace BrinoVio
                 if (!equals)
                 {
                     videoSourcesList.Add(devTypeName);
-                    j += 1;
                 }
             }
            
@@ -513,7 +511,7 @@ namespace BrinoVio
                 }
                 FillCombo("ext_audio", comboBoxAudio);
                 FillLTCSources();
-                FillCombo("video" + "::line-in", comboBoxVL);
+                FillCombo("video::line-in", comboBoxVL);
                 FillComboFomat("video", comboBoxVF);
             }
         }
@@ -720,9 +718,9 @@ namespace BrinoVio
             string props;
             MPDevice.PropsGet("object::ext_audio.insert_to_channels", out props);
             item = new ComboBoxItem {Tag = props, Content = props.Replace(",", "–")};
-            foreach (ComboBoxItem cgItem in ChannelsListBox.Items.Cast<Object>().Where(cgItem => ((ComboBoxItem) cgItem).Tag.ToString() == item.Tag.ToString()))
+            foreach (ComboBoxItem channelItem in ChannelsListBox.Items.Cast<Object>().Where(channelItem => ((ComboBoxItem) channelItem).Tag.ToString() == item.Tag.ToString()))
             {
-                ChannelsListBox.SelectedItem = cgItem;
+                ChannelsListBox.SelectedItem = channelItem;
                 break;
             }
             if (ChannelsListBox.SelectedIndex < 0)
@@ -761,21 +759,21 @@ namespace BrinoVio
             foreach (object obj in AudioMapGrid.Children)
             {
                 
-                var but =  obj as System.Windows.Controls.Primitives.ToggleButton;
-                if (but != null)
+                var toggle =  obj as System.Windows.Controls.Primitives.ToggleButton;
+                if (toggle != null)
                 {
                     var txt = new TextBlock {TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap, FontSize = 12};
                     if (comboBoxAudio.SelectedIndex != 0)
                     {
                         var externalChannels = ((ComboBoxItem) ChannelsListBox.SelectedItem).Tag.ToString();
-                        if (but.Tag.ToString() == externalChannels)
+                        if (toggle.Tag.ToString() == externalChannels)
                         {
                             txt.Inlines.Add(new Run("[ " + Properties.Resources.External.ToUpper() + " ]" + Environment.NewLine)
                             {
                                 FontWeight = FontWeights.Normal,
                                 Foreground = Brushes.Snow
                             });
-                            txt.Inlines.Add(new Run(but.Tag.ToString().Replace(",", "–")));
+                            txt.Inlines.Add(new Run(toggle.Tag.ToString().Replace(",", "–")));
                         }
                         else
                         {
@@ -784,7 +782,7 @@ namespace BrinoVio
                                 FontWeight = FontWeights.Normal,
                                 Foreground = Brushes.Snow
                             });
-                            txt.Inlines.Add(new Run(but.Tag.ToString().Replace(",", "–")));
+                            txt.Inlines.Add(new Run(toggle.Tag.ToString().Replace(",", "–")));
                         }
                     }
                     else
@@ -794,9 +792,9 @@ namespace BrinoVio
                             FontWeight = FontWeights.Normal,
                             Foreground = Brushes.Snow
                         });
-                        txt.Inlines.Add(new Run(but.Tag.ToString().Replace(",", "–")));
+                        txt.Inlines.Add(new Run(toggle.Tag.ToString().Replace(",", "–")));
                     }
-                    but.Content = txt;
+                    toggle.Content = txt;
                 }
             }
         }
