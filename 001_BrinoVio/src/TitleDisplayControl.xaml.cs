@@ -121,24 +121,24 @@ namespace BrinoVio
             if (_value  != null)
             {
                 TitleTextBox.Text = _value;
-                ((TextBox)TitleTextBox).Foreground = (Brush)FindResource("Foreground");
+                TitleTextBox.Foreground = (Brush)FindResource("Foreground");
             }
             else
             {
                 TitleTextBox.Text = Properties.Resources.TDTitleBoxContent;
-                ((TextBox)TitleTextBox).Foreground = (Brush)FindResource("SearchTextForeground");
+                TitleTextBox.Foreground = (Brush)FindResource("SearchTextForeground");
             }
 
             _mainList[Playlist.SelectedIndex].TagItem.PropsGet("comment", out _value);
             if(_value != null)
             {
                 CommentTextBox.Text = _value;
-                ((TextBox)CommentTextBox).Foreground = (Brush)FindResource("Foreground");
+                CommentTextBox.Foreground = (Brush)FindResource("Foreground");
             }
             else
             {
                 CommentTextBox.Text = Properties.Resources.TDCommentBoxContent;
-                ((TextBox)CommentTextBox).Foreground = (Brush)FindResource("SearchTextForeground");
+                CommentTextBox.Foreground = (Brush)FindResource("SearchTextForeground");
             }
            //!Title
         }
@@ -364,36 +364,36 @@ namespace BrinoVio
 
         private void TitleTextBox_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (!((TextBox)TitleTextBox).Foreground.Equals((Brush)FindResource("SearchTextForeground")))
+            if (!TitleTextBox.Foreground.Equals((Brush)FindResource("SearchTextForeground")))
                 return;
 
-            ((TextBox)TitleTextBox).Text = "";
-            ((TextBox)TitleTextBox).Foreground = (Brush)FindResource("Foreground");
+            TitleTextBox.Text = "";
+            TitleTextBox.Foreground = (Brush)FindResource("Foreground");
         }
 
         private void TitleTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (((TextBox)TitleTextBox).Text.Trim() != String.Empty)
+            if (TitleTextBox.Text.Trim() != String.Empty)
                 return;
-            ((TextBox)TitleTextBox).Text =  Properties.Resources.TDTitleBoxContent;
-            ((TextBox)TitleTextBox).Foreground = (Brush)FindResource("SearchTextForeground");
+            TitleTextBox.Text =  Properties.Resources.TDTitleBoxContent;
+            TitleTextBox.Foreground = (Brush)FindResource("SearchTextForeground");
         }
 
         private void CommentTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (((TextBox)CommentTextBox).Text.Trim() != String.Empty)
+            if (CommentTextBox.Text.Trim() != String.Empty)
                 return;
-            ((TextBox)CommentTextBox).Text = Properties.Resources.TDCommentBoxContent;
-            ((TextBox)CommentTextBox).Foreground = (Brush)FindResource("SearchTextForeground");
+            CommentTextBox.Text = Properties.Resources.TDCommentBoxContent;
+            CommentTextBox.Foreground = (Brush)FindResource("SearchTextForeground");
         }
 
         private void CommentTextBox_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (!((TextBox)CommentTextBox).Foreground.Equals((Brush)FindResource("SearchTextForeground")))
+            if (!CommentTextBox.Foreground.Equals((Brush)FindResource("SearchTextForeground")))
                 return;
 
-            ((TextBox)CommentTextBox).Text = "";
-            ((TextBox)CommentTextBox).Foreground = (Brush)FindResource("Foreground");
+            CommentTextBox.Text = "";
+            CommentTextBox.Foreground = (Brush)FindResource("Foreground");
         }
 
         private void LogoSelection_Click(object sender, RoutedEventArgs e)
