@@ -208,15 +208,15 @@ namespace BrinoVio
                     string writerName;
                     pCapture.WriterNameGet(out writerName);
                     s += Environment.NewLine + " " + Properties.Resources.WSDestination + writerName + " ";
-                    string frame, a;
+                    string frame, videoTime;
                     string asamp, avt;// audio_samples, audio_time, 
                     string breaks;
                     pCapture.PropsGet("stat::last::frames", out frame);
-                    pCapture.PropsGet("stat::last::video_time", out a);
+                    pCapture.PropsGet("stat::last::video_time", out videoTime);
 
                     pCapture.PropsGet("stat::breaks", out breaks);
 
-                    s += "  " + Properties.Resources.WSFrames + frame + " " + Properties.Resources.WSBreaks + " " + breaks + " " + Properties.Resources.WSVideoTime + " " + DblStrTrim(a, 3) + " ";
+                    s += "  " + Properties.Resources.WSFrames + frame + " " + Properties.Resources.WSBreaks + " " + breaks + " " + Properties.Resources.WSVideoTime + " " + DblStrTrim(videoTime, 3) + " ";
                     pCapture.PropsGet("stat::last::samples", out asamp);
                     pCapture.PropsGet("stat::last::audio_time", out avt);
 
@@ -324,23 +324,23 @@ namespace BrinoVio
         {
             int index;
             int nextIndex;
-            double curDur;
-            double totalDur;
+            double itemPos;
+            double playlistPos;
             int count;
-            double totalPos;
-            ((IMPlaylist)source).PlaylistPosGet(out index, out nextIndex, out curDur, out totalDur);
-            ((IMPlaylist)source).PlaylistGetCount(out count, out totalPos);
+            double playlistDuration;
+            ((IMPlaylist)source).PlaylistPosGet(out index, out nextIndex, out itemPos, out playlistPos);
+            ((IMPlaylist)source).PlaylistGetCount(out count, out playlistDuration);
 
-            int num = index + p;
+            int newIndex = index + p;
             if (index + p >= count)
             {
-                num = 0;
+                newIndex = 0;
             }
             if (index + p < 0)
             {
-                num = count - 1;
+                newIndex = count - 1;
             }
-            ((IMPlaylist)source).PlaylistPosSet(num, 0, 0);
+            ((IMPlaylist)source).PlaylistPosSet(newIndex, 0, 0);
         }
 
         private void ButtonPrev_Click(object sender, RoutedEventArgs e)
