@@ -296,7 +296,7 @@ namespace BrinoVio
             previewCookie = 0;
         }
 
-        void es()
+        void UpdateMetersAndTimecode()
         {
             AudioMeterrr.UpdateMeters(props, false, true);
             Timecode.Text = time.tcFrame.nHours.ToString("D2") + ":" + time.tcFrame.nMinutes.ToString("D2") + ":" +
