@@ -789,21 +789,19 @@ namespace BrinoVio
                 return;
             }
             var canvasRect = new Rect(0, 0, ActualWidth, ActualHeight - 30);
-            int col = column;
-            int row1 = row;
             smallerRects = new Rect[row * column];
-            var rows = new Rect[row1];
-            for (int i = 0; i < row1; i++)
+            var rows = new Rect[row];
+            for (int i = 0; i < row; i++)
             {
-                rows[i] = new Rect(canvasRect.X, canvasRect.Y + canvasRect.Height / row1 * i, canvasRect.Width, canvasRect.Height / row1);
+                rows[i] = new Rect(canvasRect.X, canvasRect.Y + canvasRect.Height / row * i, canvasRect.Width, canvasRect.Height / row);
             }
             var index = 0;
-            for (int i = 0; i < row1; i++)
+            for (int i = 0; i < row; i++)
             {
                 var currentRow = rows[i];
-                for (int j = 0; j < col; j++)
+                for (int j = 0; j < column; j++)
                 {
-                    var currentSmall = new Rect(currentRow.X + currentRow.Width / col * j, currentRow.Y, currentRow.Width / col, currentRow.Height);
+                    var currentSmall = new Rect(currentRow.X + currentRow.Width / column * j, currentRow.Y, currentRow.Width / column, currentRow.Height);
                     if (index < row * column)
                     {
                         smallerRects[index] = currentSmall;
