@@ -257,12 +257,12 @@ namespace BrinoVio
             _draggedElement = null;
             var neededElemTest = InputHitTest(e.GetPosition(this));
             var reqTest = neededElemTest as DependencyObject;
-            var cuttedObj = StaticClass.FindParent<MultiViewElement>(reqTest);
-            if (cuttedObj == null)
+            var clickedElement = StaticClass.FindParent<MultiViewElement>(reqTest);
+            if (clickedElement == null)
             {
                 return;
             }
-            _draggedElement = cuttedObj;
+            _draggedElement = clickedElement;
             foreach (var element in _elements)
             {
                 Panel.SetZIndex(element, 0);
