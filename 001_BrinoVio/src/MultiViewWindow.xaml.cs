@@ -346,13 +346,13 @@ namespace BrinoVio
                 var width = (itemsMass[i].Width / container.Width).ToString(CultureInfo.InvariantCulture).Replace(",", ".");
                 var height = (itemsMass[i].Height / container.Height).ToString(CultureInfo.InvariantCulture).Replace(",", ".");
 
-                double pointX = itemsMass[i].Width / container.Width;
-                double pointY = itemsMass[i].Height / container.Height;
+                double pointWidth = itemsMass[i].Width / container.Width;
+                double pointHeight = itemsMass[i].Height / container.Height;
                 double pointleft = itemsMass[i].Left / container.Width;
                 double pointtop = itemsMass[i].Top / container.Height;
 
-                double pointx = -0.5 + pointleft + pointX / 2;
-                double pointy = 0.5 - pointtop - pointY / 2;
+                double pointx = -0.5 + pointleft + pointWidth / 2;
+                double pointy = 0.5 - pointtop - pointHeight / 2;
 
                 var mPosX = pointx.ToString(CultureInfo.InvariantCulture).Replace(",", ".");
                 var mPosY = pointy.ToString(CultureInfo.InvariantCulture).Replace(",", ".");
