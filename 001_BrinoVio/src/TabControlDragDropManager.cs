@@ -173,7 +173,6 @@ namespace BrinoVio
             _canInitiateDrag = tabIndex > -1;
             if (_canInitiateDrag)
             {
-                var p = MouseUtilities.GetMousePosition(_tabControl); 
                 _indexToSelect = tabIndex;
             }
             else
