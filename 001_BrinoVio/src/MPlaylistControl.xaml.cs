@@ -538,7 +538,7 @@ namespace BrinoVio
                     liveWnd.ShowDialog();
 
                     eMState devState;
-                    ((IMObject)(object)item).ObjectStateGet(out devState);
+                    ((IMObject)item).ObjectStateGet(out devState);
 
                     string devName;
                     string vDevPath;
@@ -546,7 +546,7 @@ namespace BrinoVio
 
                     if (devState == eMState.eMS_Running)
                     {
-                        ((IMDevice)(object)item).DeviceGet("video", out devName, out vDevPath, out vVideoPinNum);
+                        ((IMDevice)item).DeviceGet("video", out devName, out vDevPath, out vVideoPinNum);
                     }
                     else
                     {

@@ -157,7 +157,7 @@ namespace BrinoVio
             }
             else
             {
-                ((MPLATFORMLib.IMItem)mItem).ItemTypeGet(out mType);
+                mItem.ItemTypeGet(out mType);
                 if (mType == MPLATFORMLib.eMItemType.eMPIT_File)
                 {
                     FormFileName frm = new FormFileName();
