@@ -255,13 +255,13 @@ namespace BrinoVio
                     bool? result = dlg.ShowDialog();
                     if (result == true && dlg.FileNames.Length > 0)
                     {
-                        MPLATFORMLib.MItem someFile;
-                        _mPPlaylist.PlaylistBackgroundSet(null, dlg.FileNames[0], "playlist", out someFile);
+                        MPLATFORMLib.MItem bgPlaylist;
+                        _mPPlaylist.PlaylistBackgroundSet(null, dlg.FileNames[0], "playlist", out bgPlaylist);
                         for (int i = 1; i < dlg.FileNames.Length; i++)
                         {
                             int pnInsertAfter = -1;
                             MPLATFORMLib.MItem outItem;
-                            ((MPLATFORMLib.IMPlaylist)someFile).PlaylistAdd(null, dlg.FileNames[i], "", ref pnInsertAfter, out outItem);
+                            ((MPLATFORMLib.IMPlaylist)bgPlaylist).PlaylistAdd(null, dlg.FileNames[i], "", ref pnInsertAfter, out outItem);
                         }
 
 

@@ -62,31 +62,31 @@ namespace BrinoVio
         {
             ScaleTypeBox.SelectionChanged -= SetPlaylistScaleType;
 
-            _settingsPlaylist.FormatVideoGet(eMFormatType.eMFT_Output, out M_VID_PROPS editerSetting, out _, out _);
+            _settingsPlaylist.FormatVideoGet(eMFormatType.eMFT_Output, out M_VID_PROPS videoProps, out _, out _);
 
             ComboBoxItem item = new ComboBoxItem { Content = Properties.Resources.Default, Tag = eMScaleType.eMST_Default };
             ScaleTypeBox.Items.Add(item);
-            if (editerSetting.eScaleType == (eMScaleType)item.Tag)
+            if (videoProps.eScaleType == (eMScaleType)item.Tag)
                 ScaleTypeBox.SelectedItem = item;
 
             item = new ComboBoxItem { Content = Properties.Resources.Crop, Tag = eMScaleType.eMST_Crop };
             ScaleTypeBox.Items.Add(item);
-            if (editerSetting.eScaleType == (eMScaleType)item.Tag)
+            if (videoProps.eScaleType == (eMScaleType)item.Tag)
                 ScaleTypeBox.SelectedItem = item;
 
             item = new ComboBoxItem { Content = Properties.Resources.Letter, Tag = eMScaleType.eMST_LetterBox };
             ScaleTypeBox.Items.Add(item);
-            if (editerSetting.eScaleType == (eMScaleType)item.Tag)
+            if (videoProps.eScaleType == (eMScaleType)item.Tag)
                 ScaleTypeBox.SelectedItem = item;
 
             item = new ComboBoxItem { Content = Properties.Resources.None, Tag = eMScaleType.eMST_None };
             ScaleTypeBox.Items.Add(item);
-            if (editerSetting.eScaleType == (eMScaleType)item.Tag)
+            if (videoProps.eScaleType == (eMScaleType)item.Tag)
                 ScaleTypeBox.SelectedItem = item;
 
             item = new ComboBoxItem { Content = Properties.Resources.NoScale, Tag = eMScaleType.eMST_NoScale };
             ScaleTypeBox.Items.Add(item);
-            if (editerSetting.eScaleType == (eMScaleType)item.Tag)
+            if (videoProps.eScaleType == (eMScaleType)item.Tag)
                 ScaleTypeBox.SelectedItem = item;
 
             if (ScaleTypeBox.SelectedIndex < 0)
