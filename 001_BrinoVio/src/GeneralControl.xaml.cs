@@ -2869,12 +2869,12 @@ namespace BrinoVio
             this.CapturedDataGrid.SelectAll();
         }
 
-        private void SortDurationCapturedItems(object sender, RoutedEventArgs e)
+        private void SortNameCapturedItems(object sender, RoutedEventArgs e)
         {
             StaticClass.Sort(this._capturedList, (x, y) => string.Compare(x.FileName, y.FileName, StringComparison.Ordinal), ListSortDirection.Ascending);
         }
 
-        private void SortDurationCapturedItemsDesc(object sender, RoutedEventArgs e)
+        private void SortNameCapturedItemsDesc(object sender, RoutedEventArgs e)
         {
             StaticClass.Sort(this._capturedList, (x, y) => string.Compare(x.FileName, y.FileName, StringComparison.Ordinal), ListSortDirection.Descending);
         }
@@ -2889,7 +2889,7 @@ namespace BrinoVio
             StaticClass.Sort(this._capturedList, (x, y) => x.Lenght.CompareTo(y.Lenght), ListSortDirection.Descending);
         }
 
-        private void SortDurationPlaylistItems(object sender, RoutedEventArgs e)
+        private void SortNamePlaylistItems(object sender, RoutedEventArgs e)
         {
             StaticClass.Sort(this._mainList, (x, y) => string.Compare(x.Name, y.Name, StringComparison.Ordinal), ListSortDirection.Ascending);
             var thr = new Thread(this.SortPlaylist) { Name = "SortPlaylist", Priority = ThreadPriority.BelowNormal };
@@ -2927,7 +2927,7 @@ namespace BrinoVio
             this.UpdatePositions();
         }
 
-        private void SortDurationPlaylistItemsDesc(object sender, RoutedEventArgs e)
+        private void SortNamePlaylistItemsDesc(object sender, RoutedEventArgs e)
         {
             StaticClass.Sort(this._mainList, (x, y) => string.Compare(x.Name, y.Name, StringComparison.Ordinal), ListSortDirection.Descending);
             var thr = new Thread(this.SortPlaylist) { Name = "SortPlaylist", Priority = ThreadPriority.BelowNormal };
