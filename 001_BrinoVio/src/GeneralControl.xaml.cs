@@ -573,8 +573,7 @@ namespace BrinoVio
 
                 pFile.ItemPosGet(out dDuration, out a);
                 var time = TimeSpan.FromSeconds(dDuration);
-                string str = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
-                newItem.Position = str;
+                newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
                 pFile.ItemPlayTimeGet(out dDuration);
                 newItem.Lenght = dDuration;
@@ -620,10 +619,8 @@ namespace BrinoVio
                 var test = e.Data.GetData(DataFormats.FileDrop) as string[];
                 var oldCursor = this.Cursor;
                 this.Cursor = Cursors.Wait;
-                int temp = 0;
                 var thr = new Thread(() => this.AddItem(test, this.manager.dropIndex)) { Name = "AddItemDrop", Priority = ThreadPriority.BelowNormal };
                 thr.Start();
-                temp++;
                 this.manager.ClearMargins();
                 this.Cursor = oldCursor;
                 if (this.TitleDisplayPart.enabler)
@@ -642,8 +639,7 @@ namespace BrinoVio
                 item.TagItem.ItemPosGet(out dDuration, out index);
                 var time = TimeSpan.FromSeconds(dDuration);
 
-                string str = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
-                item.Position = str;
+                item.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
                 item.TagItem.ItemPlayTimeGet(out dDuration);
                 item.Lenght = dDuration;
@@ -770,8 +766,7 @@ namespace BrinoVio
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var tmp = this._capturedList[this.CapturedDataGrid.SelectedIndex];
-            string path = tmp.FullPath;
+            string path = this._capturedList[this.CapturedDataGrid.SelectedIndex].FullPath;
             var tFile = new FileInfo(path);
 
             if (tFile.Exists)
@@ -863,16 +858,14 @@ namespace BrinoVio
                 int key;
                 pItem.ItemPosGet(out dDuration2, out key);
                 var time2 = TimeSpan.FromSeconds(dDuration2);
-                string str2 = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
-                newItem.Position = str2;
+                newItem.Position = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
 
                 pItem.ItemPlayTimeGet(out dDuration2);
                 newItem.Lenght = dDuration2;
 
                 if (type != eMItemType.eMPIT_Command)
                 {
-                    string tmp = Truncate(name.Substring(name.LastIndexOf('\\') + 1), 45);
-                    newItem.Name = tmp;
+                    newItem.Name = Truncate(name.Substring(name.LastIndexOf('\\') + 1), 45);
                 }
                 else
                 {
@@ -1007,8 +1000,7 @@ namespace BrinoVio
             int key;
             pLive.ItemPosGet(out dDuration2, out key);
             var time2 = TimeSpan.FromSeconds(dDuration2);
-            string str2 = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
-            newItem.Position = str2;
+            newItem.Position = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
 
             pLive.ItemPlayTimeGet(out dDuration2);
             newItem.Lenght = dDuration2;
@@ -1150,8 +1142,7 @@ namespace BrinoVio
             int key;
             pPlaylist.ItemPosGet(out dDuration2, out key);
             var time2 = TimeSpan.FromSeconds(dDuration2);
-            string str2 = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
-            newItem.Position = str2;
+            newItem.Position = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
 
             pPlaylist.ItemPlayTimeGet(out dDuration2);
             newItem.Lenght = dDuration2;
@@ -1250,8 +1241,7 @@ namespace BrinoVio
             int key;
             pItem.ItemPosGet(out dDuration2, out key);
             var time2 = TimeSpan.FromSeconds(dDuration2);
-            string str2 = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
-            newItem.Position = str2;
+            newItem.Position = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
 
             pItem.ItemPlayTimeGet(out dDuration2);
             newItem.Lenght = dDuration2;
@@ -1982,13 +1972,12 @@ namespace BrinoVio
 
         public MainWindow.InternalTab GetTab()
         {
-            var internalTab = new MainWindow.InternalTab
+            return new MainWindow.InternalTab
             {
                 Playlist = this.tabItemPlayback.Visibility == Visibility.Visible ? this.MainPlaylist : null,
                 Live = this.tabItemCapture.Visibility == Visibility.Visible ? this.MainLiveClass : null,
                 Renderer = this.MainRenderer
             };
-            return internalTab;
         }
 
         public string GetOutputName()
@@ -2303,8 +2292,7 @@ namespace BrinoVio
 
         private void ShowItemInExplorer(object sender, RoutedEventArgs e)
         {
-            var tmpItem = this._mainList[this.Playlist.SelectedIndex];
-            MItem currItem = tmpItem.TagItem;
+            MItem currItem = this._mainList[this.Playlist.SelectedIndex].TagItem;
 
             currItem.FileNameGet(out string path);
 
@@ -2409,21 +2397,18 @@ namespace BrinoVio
 
                 if (tabType == "<None>")
                 {
-                    var rb1 = new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Playlist, GroupName = "TabListGroup" };
-                    rb.Add(rb1);
+                    rb.Add(new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Playlist, GroupName = "TabListGroup" });
                 }
                 else
                 {
                     if (tab.Live != null)
                     {
-                        var rb2 = new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Live, GroupName = "TabListGroup" };
-                        rb.Add(rb2);
+                        rb.Add(new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Live, GroupName = "TabListGroup" });
                     }
 
                     if (tab.Playlist != null)
                     {
-                        var rb3 = new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Playlist, GroupName = "TabListGroup" };
-                        rb.Add(rb3);
+                        rb.Add(new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Playlist, GroupName = "TabListGroup" });
                     }
                 }
             }
@@ -2479,8 +2464,7 @@ namespace BrinoVio
             };
             pLive.ItemPosGet(out double dDuration2, out int key);
             var time2 = TimeSpan.FromSeconds(dDuration2);
-            string str2 = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
-            newItem.Position = str2;
+            newItem.Position = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
 
             pLive.ItemPlayTimeGet(out dDuration2);
             newItem.Lenght = dDuration2;
@@ -2527,8 +2511,7 @@ namespace BrinoVio
 
         public string GetDestination()
         {
-            var dir = this.CaptureController.GetDestination();
-            return dir;
+            return this.CaptureController.GetDestination();
         }
 
         public bool CheckIsMulticapturing()
@@ -2546,8 +2529,7 @@ namespace BrinoVio
             {
                 try
                 {
-                    var tmp = this._capturedList[this.CapturedDataGrid.SelectedIndex];
-                    string path = tmp.FullPath;
+                    string path = this._capturedList[this.CapturedDataGrid.SelectedIndex].FullPath;
                     if (!string.IsNullOrEmpty(path))
                     {
                         var form = new CapturedFileEditor();
@@ -2836,8 +2818,7 @@ namespace BrinoVio
         {
             try
             {
-                var tmp = this._capturedList[this.CapturedDataGrid.SelectedIndex];
-                this._capturedList.Remove(tmp);
+                this._capturedList.Remove(this._capturedList[this.CapturedDataGrid.SelectedIndex]);
             }
             catch (Exception ex)
             {
@@ -2981,8 +2962,7 @@ namespace BrinoVio
 
         private void OpenCapturedFile(object sender, RoutedEventArgs e)
         {
-                var tmp = this._capturedList[this.CapturedDataGrid.SelectedIndex];
-                string path = tmp.FullPath;
+                string path = this._capturedList[this.CapturedDataGrid.SelectedIndex].FullPath;
 
                 if (string.IsNullOrEmpty(path))
                     return;
