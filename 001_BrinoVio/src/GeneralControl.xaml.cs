@@ -530,7 +530,7 @@ namespace BrinoVio
         {
             int insertIndex;
             double dDuration;
-            int a;
+            int itemIndex;
             if (this.MainPlaylist == null)
             {
                 return;
@@ -571,7 +571,7 @@ namespace BrinoVio
                     IsInternalSync = true
                 };
 
-                pFile.ItemPosGet(out dDuration, out a);
+                pFile.ItemPosGet(out dDuration, out itemIndex);
                 var time = TimeSpan.FromSeconds(dDuration);
                 newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
@@ -720,11 +720,11 @@ namespace BrinoVio
                     MItem pItem;
                     this.MainPlaylist.PlaylistGetByIndex(-1, out d, out s, out pItem);
                     double dDuration;
-                    int iPos;
-                    pItem.ItemPosGet(out dDuration, out iPos);
+                    int itemIndex;
+                    pItem.ItemPosGet(out dDuration, out itemIndex);
                     try
                     {
-                        this.Playlist.SelectedIndex = iPos;
+                        this.Playlist.SelectedIndex = itemIndex;
                     }
                     catch
                     {
@@ -823,8 +823,8 @@ namespace BrinoVio
             this._mainList.Clear();
             this.timelineList.Clear();
             int cnt;
-            double dDuration;
-            this.MainPlaylist.PlaylistGetCount(out cnt, out dDuration);
+            double dTotalDuration;
+            this.MainPlaylist.PlaylistGetCount(out cnt, out dTotalDuration);
             for (var i = 0; i < cnt; i++)
             {
                 double dur;
@@ -854,14 +854,14 @@ namespace BrinoVio
                     IsInternalSync = true
                 };
 
-                double dDuration2;
-                int key;
-                pItem.ItemPosGet(out dDuration2, out key);
-                var time2 = TimeSpan.FromSeconds(dDuration2);
-                newItem.Position = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
+                double dDuration;
+                int itemIndex;
+                pItem.ItemPosGet(out dDuration, out itemIndex);
+                var time = TimeSpan.FromSeconds(dDuration);
+                newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
-                pItem.ItemPlayTimeGet(out dDuration2);
-                newItem.Lenght = dDuration2;
+                pItem.ItemPlayTimeGet(out dDuration);
+                newItem.Lenght = dDuration;
 
                 if (type != eMItemType.eMPIT_Command)
                 {
@@ -996,14 +996,14 @@ namespace BrinoVio
                 IsFile = false,
                 IsInternalSync = true
             };
-            double dDuration2;
-            int key;
-            pLive.ItemPosGet(out dDuration2, out key);
-            var time2 = TimeSpan.FromSeconds(dDuration2);
-            newItem.Position = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
+            double dDuration;
+            int itemIndex;
+            pLive.ItemPosGet(out dDuration, out itemIndex);
+            var time = TimeSpan.FromSeconds(dDuration);
+            newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
-            pLive.ItemPlayTimeGet(out dDuration2);
-            newItem.Lenght = dDuration2;
+            pLive.ItemPlayTimeGet(out dDuration);
+            newItem.Lenght = dDuration;
 
             this.Playlist.Dispatcher.Invoke(
                 new Action(() =>
@@ -1138,14 +1138,14 @@ namespace BrinoVio
                 item.FillControl(pPlaylist, this.PlaybackController.PlaylisTimeline.GetInterval());
             }), null);
 
-            double dDuration2;
-            int key;
-            pPlaylist.ItemPosGet(out dDuration2, out key);
-            var time2 = TimeSpan.FromSeconds(dDuration2);
-            newItem.Position = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
+            double dDuration;
+            int itemIndex;
+            pPlaylist.ItemPosGet(out dDuration, out itemIndex);
+            var time = TimeSpan.FromSeconds(dDuration);
+            newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
-            pPlaylist.ItemPlayTimeGet(out dDuration2);
-            newItem.Lenght = dDuration2;
+            pPlaylist.ItemPlayTimeGet(out dDuration);
+            newItem.Lenght = dDuration;
 
             this.Playlist.Dispatcher.Invoke(new Action(() =>
             {
@@ -1237,14 +1237,14 @@ namespace BrinoVio
                 IsFile = true,
                 IsInternalSync = true
             };
-            double dDuration2;
-            int key;
-            pItem.ItemPosGet(out dDuration2, out key);
-            var time2 = TimeSpan.FromSeconds(dDuration2);
-            newItem.Position = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
+            double dDuration;
+            int itemIndex;
+            pItem.ItemPosGet(out dDuration, out itemIndex);
+            var time = TimeSpan.FromSeconds(dDuration);
+            newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
-            pItem.ItemPlayTimeGet(out dDuration2);
-            newItem.Lenght = dDuration2;
+            pItem.ItemPlayTimeGet(out dDuration);
+            newItem.Lenght = dDuration;
 
             this.Playlist.Dispatcher.Invoke(new Action(() =>
             {
@@ -1735,9 +1735,9 @@ namespace BrinoVio
         private void OpenSettingsMenu(MPLATFORMLib.MItem currItem)
         {
             double dur;
-            int key;
-            currItem.ItemPosGet(out dur, out key);
-            this.Playlist.SelectedIndex = key;
+            int itemIndex;
+            currItem.ItemPosGet(out dur, out itemIndex);
+            this.Playlist.SelectedIndex = itemIndex;
             eMItemType type;
             currItem.ItemTypeGet(out type);
             switch (type)
@@ -1747,7 +1747,7 @@ namespace BrinoVio
                         var form = new FormFileName { Owner = Window.GetWindow(this) };
                         form.SetControlledObject((MFile)currItem);
                         form.ShowDialog();
-                        this.timelineList[key].FillControl(currItem, this.PlaybackController.PlaylisTimeline.GetInterval());
+                        this.timelineList[itemIndex].FillControl(currItem, this.PlaybackController.PlaylisTimeline.GetInterval());
                         break;
                     }
 
@@ -2462,12 +2462,12 @@ namespace BrinoVio
                 IsFile = false,
                 IsInternalSync = false
             };
-            pLive.ItemPosGet(out double dDuration2, out int key);
-            var time2 = TimeSpan.FromSeconds(dDuration2);
-            newItem.Position = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
+            pLive.ItemPosGet(out double dDuration, out int itemIndex);
+            var time = TimeSpan.FromSeconds(dDuration);
+            newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
-            pLive.ItemPlayTimeGet(out dDuration2);
-            newItem.Lenght = dDuration2;
+            pLive.ItemPlayTimeGet(out dDuration);
+            newItem.Lenght = dDuration;
 
             this.Playlist.Dispatcher.Invoke(new Action(() =>
             {
