@@ -495,8 +495,8 @@ namespace BrinoVio
 
         private void Playlist_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var test = Mouse.DirectlyOver as DependencyObject;
-            if (test != null && !test.ToString().Contains("ScrollViewer"))
+            var elementUnderMouse = Mouse.DirectlyOver as DependencyObject;
+            if (elementUnderMouse != null && !elementUnderMouse.ToString().Contains("ScrollViewer"))
             {
                 try
                 {
@@ -536,17 +536,17 @@ namespace BrinoVio
                 return;
             }
 
-            foreach (string t in arrStrFiles)
+            foreach (string path in arrStrFiles)
             {
                 MItem pFile;
                 insertIndex = insertInd;
                 try
                 {
-                    this.MainPlaylist.PlaylistAdd(null, t, string.Empty, ref insertIndex, out pFile);
+                    this.MainPlaylist.PlaylistAdd(null, path, string.Empty, ref insertIndex, out pFile);
                 }
                 catch (Exception ex)
                 {
-                    this.Dispatcher.Invoke(new Action(() => { CustomMessage.Display(Properties.Resources.File + t + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this)); }), null);
+                    this.Dispatcher.Invoke(new Action(() => { CustomMessage.Display(Properties.Resources.File + path + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this)); }), null);
                     continue;
                 }
 
@@ -565,7 +565,7 @@ namespace BrinoVio
 
                 var newItem = new PlaylistItem
                 {
-                    Name = Truncate(t.Substring(t.LastIndexOf("\\", StringComparison.Ordinal) + 1), 45),
+                    Name = Truncate(path.Substring(path.LastIndexOf("\\", StringComparison.Ordinal) + 1), 45),
                     TagItem = pFile,
                     IsFile = true,
                     IsInternalSync = true
@@ -616,10 +616,10 @@ namespace BrinoVio
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                var test = e.Data.GetData(DataFormats.FileDrop) as string[];
+                var files = e.Data.GetData(DataFormats.FileDrop) as string[];
                 var oldCursor = this.Cursor;
                 this.Cursor = Cursors.Wait;
-                var thr = new Thread(() => this.AddItem(test, this.manager.dropIndex)) { Name = "AddItemDrop", Priority = ThreadPriority.BelowNormal };
+                var thr = new Thread(() => this.AddItem(files, this.manager.dropIndex)) { Name = "AddItemDrop", Priority = ThreadPriority.BelowNormal };
                 thr.Start();
                 this.manager.ClearMargins();
                 this.Cursor = oldCursor;
@@ -694,8 +694,8 @@ namespace BrinoVio
 
         private void Playlist_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var test = Mouse.DirectlyOver as DependencyObject;
-            if (test != null && !test.ToString().Contains("TextBlock"))
+            var elementUnderMouse = Mouse.DirectlyOver as DependencyObject;
+            if (elementUnderMouse != null && !elementUnderMouse.ToString().Contains("TextBlock"))
             {
                 this.Playlist.UnselectAll();
             }
@@ -869,8 +869,8 @@ namespace BrinoVio
                 }
                 else
                 {
-                    pItem.ItemCommandGet(out name, out string commandStr, out object pValue);
-                    newItem.Name = name + " " + commandStr;
+                    pItem.ItemCommandGet(out name, out string parameters, out object pValue);
+                    newItem.Name = name + " " + parameters;
                 }
 
                 this._mainList.Add(newItem);
@@ -1061,7 +1061,7 @@ namespace BrinoVio
             }
         }
 
-        private void AddSubPlaylistItem(string[] array)
+        private void AddSubPlaylistItem(string[] files)
         {
             if (this.MainPlaylist == null)
             {
@@ -1071,24 +1071,24 @@ namespace BrinoVio
             int index = -1;
             MItem pPlaylist = null;
             var filename = string.Empty;
-            foreach (string t in array)
+            foreach (string path in files)
             {
                 index = -1;
                 if (pPlaylist == null)
                 {
                     try
                     {
-                        this.MainPlaylist.PlaylistAdd(null, t, "playlist", ref index, out pPlaylist);
+                        this.MainPlaylist.PlaylistAdd(null, path, "playlist", ref index, out pPlaylist);
                         if (string.IsNullOrEmpty(filename))
                         {
-                            filename = t;
+                            filename = path;
                         }
                     }
                     catch
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            CustomMessage.Display(Properties.Resources.File + t + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
+                            CustomMessage.Display(Properties.Resources.File + path + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
                         }));
                         pPlaylist = null;
                         filename = string.Empty;
@@ -1099,13 +1099,13 @@ namespace BrinoVio
                 {
                     try
                     {
-                        ((IMPlaylist)pPlaylist).PlaylistAdd(null, t, string.Empty, ref index, out var temp);
+                        ((IMPlaylist)pPlaylist).PlaylistAdd(null, path, string.Empty, ref index, out var temp);
                     }
                     catch
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            CustomMessage.Display(Properties.Resources.File + t + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
+                            CustomMessage.Display(Properties.Resources.File + path + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
                         }));
                     }
                 }
@@ -1162,16 +1162,16 @@ namespace BrinoVio
 
         public void ButtonAddCommand_Click(object sender, RoutedEventArgs e)
         {
-            var folderDialog4 = new System.Windows.Forms.FolderBrowserDialog
+            var folderDialog = new System.Windows.Forms.FolderBrowserDialog
             {
                 ShowNewFolderButton = false,
                 Description = Properties.Resources.imageSequenceTitle
             };
 
             var selectedFolder = string.Empty;
-            if (folderDialog4.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                selectedFolder = folderDialog4.SelectedPath;
+                selectedFolder = folderDialog.SelectedPath;
             }
 
             if (string.IsNullOrEmpty(selectedFolder))
@@ -1194,7 +1194,7 @@ namespace BrinoVio
             }
         }
 
-        private void AddIsItem(string s)
+        private void AddIsItem(string folder)
         {
             if (this.MainPlaylist == null)
             {
@@ -1206,7 +1206,7 @@ namespace BrinoVio
             try
             {
                 insertIndex = -1;
-                this.MainPlaylist.PlaylistAdd(null, Path.Combine(s, "*.*"), "mformats=false", ref insertIndex, out pItem);
+                this.MainPlaylist.PlaylistAdd(null, Path.Combine(folder, "*.*"), "mformats=false", ref insertIndex, out pItem);
             }
             catch
             {
@@ -1232,7 +1232,7 @@ namespace BrinoVio
 
             var newItem = new PlaylistItem
             {
-                Name = Properties.Resources.ImageSequence + ": " + Truncate(s.Substring(s.LastIndexOf("\\", StringComparison.Ordinal) + 1), 25),
+                Name = Properties.Resources.ImageSequence + ": " + Truncate(folder.Substring(folder.LastIndexOf("\\", StringComparison.Ordinal) + 1), 25),
                 TagItem = pItem,
                 IsFile = true,
                 IsInternalSync = true
@@ -1389,9 +1389,9 @@ namespace BrinoVio
         {
             var tabCol = (ObservableCollection<TabItem>)this.ParrenTabControl.ItemsSource;
 
-            foreach (var tmp in tabCol.Select(tabItem => (GeneralControl)tabItem.Content).Where(tmp => tmp != null).Where(tmp => tmp.FullScreen != null))
+            foreach (var control in tabCol.Select(tabItem => (GeneralControl)tabItem.Content).Where(control => control != null).Where(control => control.FullScreen != null))
             {
-                tmp.FullScreen.Close();
+                control.FullScreen.Close();
             }
 
             var curItem = (MenuItem)sender;
@@ -1443,7 +1443,7 @@ namespace BrinoVio
                 var curTrack = Convert.ToInt32(curTrackStr, CultureInfo.InvariantCulture);
                 var tracks = Convert.ToInt32(tracksQty, CultureInfo.InvariantCulture);
                 var multiselector = new MenuItem[tracks + 1];
-                var a = true;
+                var noTrackSelected = true;
                 for (var i = 1; i <= tracks; i++)
                 {
                     multiselector[i] = new MenuItem
@@ -1462,7 +1462,7 @@ namespace BrinoVio
                     }
 
                     multiselector[i].IsChecked = true;
-                    a = false;
+                    noTrackSelected = false;
                 }
 
                 var disableVideo = new MenuItem
@@ -1470,13 +1470,13 @@ namespace BrinoVio
                     Tag = (-1).ToString(CultureInfo.InvariantCulture),
                     Header = Properties.Resources.Disablevideo,
                     IsCheckable = true,
-                    IsChecked = a
+                    IsChecked = noTrackSelected
                 };
 
                 videoItem.Items.Add(disableVideo);
                 disableVideo.Click += this.VideoTrackSelection_Click;
             }
-            catch (Exception a)
+            catch (Exception ex)
             {
             }
         }
@@ -1522,7 +1522,7 @@ namespace BrinoVio
                 var curTrack = Convert.ToInt32(curTrackStr, CultureInfo.InvariantCulture);
                 var tracks = Convert.ToInt32(tracksQty, CultureInfo.InvariantCulture);
                 var multiselector = new MenuItem[tracks + 1];
-                var a = true;
+                var noTrackSelected = true;
                 for (var i = 1; i <= tracks; i++)
                 {
                     multiselector[i] = new MenuItem
@@ -1540,7 +1540,7 @@ namespace BrinoVio
                     }
 
                     multiselector[i].IsChecked = true;
-                    a = false;
+                    noTrackSelected = false;
                 }
 
                 var disableAudio = new MenuItem
@@ -1548,7 +1548,7 @@ namespace BrinoVio
                     Tag = (-1).ToString(CultureInfo.InvariantCulture),
                     Header = Properties.Resources.Disableaudio,
                     IsCheckable = true,
-                    IsChecked = a
+                    IsChecked = noTrackSelected
                 };
 
                 audioItem.Items.Add(disableAudio);
@@ -1785,11 +1785,11 @@ namespace BrinoVio
                     {
                         var form = new FormCommand { MPPlaylistItem = currItem, Owner = Window.GetWindow(this) };
                         form.ShowDialog();
-                        string tmp;
-                        string comm;
+                        string command;
+                        string parameters;
                         object pValue;
-                        currItem.ItemCommandGet(out tmp, out comm, out pValue);
-                        this._mainList[this.Playlist.SelectedIndex].Name = tmp + " " + comm;
+                        currItem.ItemCommandGet(out command, out parameters, out pValue);
+                        this._mainList[this.Playlist.SelectedIndex].Name = command + " " + parameters;
                         this._mainList[this.Playlist.SelectedIndex].TagItem = currItem;
                         break;
                     }
@@ -2189,17 +2189,17 @@ namespace BrinoVio
                         if (this.MainPlaylist != null)
                         {
                             this.MainPlaylist.ObjectStateGet(out state);
-                            string tt = Properties.Resources.Nothing;
+                            string curItemName = Properties.Resources.Nothing;
                             try
                             {
-                                this.MainPlaylist.PlaylistGetByIndex(-1, out double d, out tt, out MItem newItem);
+                                this.MainPlaylist.PlaylistGetByIndex(-1, out double d, out curItemName, out MItem newItem);
                             }
                             catch (Exception ex)
                             {
                             }
 
                             res += Properties.Resources.MVPlaylist + MHelpers.StateToString(state) + Environment.NewLine;
-                            res += Properties.Resources.MVCurItem + tt + Environment.NewLine;
+                            res += Properties.Resources.MVCurItem + curItemName + Environment.NewLine;
 
                             MFrame goodFrame;
                             this.MainPlaylist.ObjectFrameGet(out goodFrame, string.Empty);
@@ -2253,17 +2253,17 @@ namespace BrinoVio
                 if (this.MainPlaylist != null)
                 {
                     this.MainPlaylist.ObjectStateGet(out state);
-                    string tt = Properties.Resources.Nothing;
+                    string curItemName = Properties.Resources.Nothing;
                     try
                     {
-                        this.MainPlaylist.PlaylistGetByIndex(-1, out double d, out tt, out MItem newItem);
+                        this.MainPlaylist.PlaylistGetByIndex(-1, out double d, out curItemName, out MItem newItem);
                     }
                     catch (Exception ex)
                     {
                     }
 
                     res += Properties.Resources.MVPlaylist + MHelpers.StateToString(state) + Environment.NewLine;
-                    res += Properties.Resources.MVCurItem + tt;
+                    res += Properties.Resources.MVCurItem + curItemName;
 
                     MFrame goodFrame;
                     this.MainPlaylist.ObjectFrameGet(out goodFrame, string.Empty);
@@ -2431,7 +2431,7 @@ namespace BrinoVio
             }
         }
 
-        private void AddTabItem(string s, string tabName)
+        private void AddTabItem(string url, string tabName)
         {
             MItem pLive;
             if (this.MainPlaylist == null)
@@ -2440,7 +2440,7 @@ namespace BrinoVio
             }
 
             var insertIndex = -1;
-            this.MainPlaylist.PlaylistAdd(null, s, string.Empty, ref insertIndex, out pLive);
+            this.MainPlaylist.PlaylistAdd(null, url, string.Empty, ref insertIndex, out pLive);
 
             if (this._mainList.Count == 0)
             {
@@ -2491,9 +2491,9 @@ namespace BrinoVio
                 this.OpenFileTrimmerForCapturedItem(button.Tag.ToString());
         }
 
-        private void OpenFileTrimmerForCapturedItem(string toString)
+        private void OpenFileTrimmerForCapturedItem(string path)
         {
-            if (string.IsNullOrEmpty(toString))
+            if (string.IsNullOrEmpty(path))
             {
                 return;
             }
@@ -2501,7 +2501,7 @@ namespace BrinoVio
             var form = new CapturedFileEditor();
             form.IsPWR = true;
             form.Owner = Window.GetWindow(this);
-            form.SetControlledObjectCapture(toString);
+            form.SetControlledObjectCapture(path);
             form.ShowDialog();
         }
 
@@ -2524,8 +2524,8 @@ namespace BrinoVio
 
         private void CapturedDataGrid_OnPreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var test = Mouse.DirectlyOver as DependencyObject;
-            if (test != null && !test.ToString().Contains("ScrollViewer"))
+            var elementUnderMouse = Mouse.DirectlyOver as DependencyObject;
+            if (elementUnderMouse != null && !elementUnderMouse.ToString().Contains("ScrollViewer"))
             {
                 try
                 {
@@ -2831,8 +2831,8 @@ namespace BrinoVio
             {
                 try
                 {
-                    IList tmp = this.CapturedDataGrid.SelectedItems.Cast<object>().ToList();
-                    foreach (var item in tmp)
+                    IList selectedItems = this.CapturedDataGrid.SelectedItems.Cast<object>().ToList();
+                    foreach (var item in selectedItems)
                     {
                         this._capturedList.Remove((CapturedItems)item);
                     }
@@ -2886,11 +2886,11 @@ namespace BrinoVio
 
             for (var count = 0; count < this._mainList.Count; count++)
             {
-                MItem ss = this._mainList[this._mainList.Count - 1 - count].TagItem;
+                MItem itemToMove = this._mainList[this._mainList.Count - 1 - count].TagItem;
                 for (var j = count; j < this._mainList.Count; j++)
                 {
                     this.MainPlaylist.PlaylistGetByIndex(j, out double temp, out string temp1, out MItem newItem);
-                    if (!Equals(newItem, ss))
+                    if (!Equals(newItem, itemToMove))
                     {
                         continue;
                     }
@@ -2898,9 +2898,9 @@ namespace BrinoVio
                     this.MainPlaylist.PlaylistReorder(j, -this._mainList.Count);
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                            var ass = this.timelineList[j];
+                            var timelineItem = this.timelineList[j];
                             this.timelineList.RemoveAt(j);
-                            this.timelineList.Insert(0, ass);
+                            this.timelineList.Insert(0, timelineItem);
                     }));
                 }
             }
@@ -2979,9 +2979,9 @@ namespace BrinoVio
             this.CaptureController.RemoveSync(mObjSync);
         }
 
-        public void RemoveUnusedTabs(bool isRender1, string devManufacturer)
+        public void RemoveUnusedTabs(bool isRenderer, string devManufacturer)
         {
-            if (isRender1)
+            if (isRenderer)
             {
                 this.tabControl1.Items.Remove(this.tabItemCapture);
             }
