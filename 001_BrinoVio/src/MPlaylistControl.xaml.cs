@@ -286,11 +286,11 @@ namespace BrinoVio
             if (e.Key == Key.Delete)
             {
                 int count = PlaylistTable.SelectedItems.Count;
-                IList selectedItem = PlaylistTable.SelectedItems;
+                IList selectedItems = PlaylistTable.SelectedItems;
 
                 for (int i = 0; i < count; i++)
                 {
-                    _subPlaylist.PlaylistRemove(((PlaylistItem)selectedItem[0]).TagItem);
+                    _subPlaylist.PlaylistRemove(((PlaylistItem)selectedItems[0]).TagItem);
                     _subplaylistItems.RemoveAt(PlaylistTable.SelectedIndex);
                 }
                 UpdatePositions();
