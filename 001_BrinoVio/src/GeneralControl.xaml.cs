@@ -495,8 +495,8 @@ namespace BrinoVio
 
         private void Playlist_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var test = Mouse.DirectlyOver as DependencyObject;
-            if (test != null && !test.ToString().Contains("ScrollViewer"))
+            var elementUnderMouse = Mouse.DirectlyOver as DependencyObject;
+            if (elementUnderMouse != null && !elementUnderMouse.ToString().Contains("ScrollViewer"))
             {
                 try
                 {
@@ -530,23 +530,23 @@ namespace BrinoVio
         {
             int insertIndex;
             double dDuration;
-            int a;
+            int itemIndex;
             if (this.MainPlaylist == null)
             {
                 return;
             }
 
-            foreach (string t in arrStrFiles)
+            foreach (string path in arrStrFiles)
             {
                 MItem pFile;
                 insertIndex = insertInd;
                 try
                 {
-                    this.MainPlaylist.PlaylistAdd(null, t, string.Empty, ref insertIndex, out pFile);
+                    this.MainPlaylist.PlaylistAdd(null, path, string.Empty, ref insertIndex, out pFile);
                 }
                 catch (Exception ex)
                 {
-                    this.Dispatcher.Invoke(new Action(() => { CustomMessage.Display(Properties.Resources.File + t + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this)); }), null);
+                    this.Dispatcher.Invoke(new Action(() => { CustomMessage.Display(Properties.Resources.File + path + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this)); }), null);
                     continue;
                 }
 
@@ -565,16 +565,15 @@ namespace BrinoVio
 
                 var newItem = new PlaylistItem
                 {
-                    Name = Truncate(t.Substring(t.LastIndexOf("\\", StringComparison.Ordinal) + 1), 45),
+                    Name = Truncate(path.Substring(path.LastIndexOf("\\", StringComparison.Ordinal) + 1), 45),
                     TagItem = pFile,
                     IsFile = true,
                     IsInternalSync = true
                 };
 
-                pFile.ItemPosGet(out dDuration, out a);
+                pFile.ItemPosGet(out dDuration, out itemIndex);
                 var time = TimeSpan.FromSeconds(dDuration);
-                string str = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
-                newItem.Position = str;
+                newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
                 pFile.ItemPlayTimeGet(out dDuration);
                 newItem.Lenght = dDuration;
@@ -617,13 +616,11 @@ namespace BrinoVio
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                var test = e.Data.GetData(DataFormats.FileDrop) as string[];
+                var files = e.Data.GetData(DataFormats.FileDrop) as string[];
                 var oldCursor = this.Cursor;
                 this.Cursor = Cursors.Wait;
-                int temp = 0;
-                var thr = new Thread(() => this.AddItem(test, this.manager.dropIndex)) { Name = "AddItemDrop", Priority = ThreadPriority.BelowNormal };
+                var thr = new Thread(() => this.AddItem(files, this.manager.dropIndex)) { Name = "AddItemDrop", Priority = ThreadPriority.BelowNormal };
                 thr.Start();
-                temp++;
                 this.manager.ClearMargins();
                 this.Cursor = oldCursor;
                 if (this.TitleDisplayPart.enabler)
@@ -642,8 +639,7 @@ namespace BrinoVio
                 item.TagItem.ItemPosGet(out dDuration, out index);
                 var time = TimeSpan.FromSeconds(dDuration);
 
-                string str = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
-                item.Position = str;
+                item.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
                 item.TagItem.ItemPlayTimeGet(out dDuration);
                 item.Lenght = dDuration;
@@ -698,8 +694,8 @@ namespace BrinoVio
 
         private void Playlist_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var test = Mouse.DirectlyOver as DependencyObject;
-            if (test != null && !test.ToString().Contains("TextBlock"))
+            var elementUnderMouse = Mouse.DirectlyOver as DependencyObject;
+            if (elementUnderMouse != null && !elementUnderMouse.ToString().Contains("TextBlock"))
             {
                 this.Playlist.UnselectAll();
             }
@@ -724,11 +720,11 @@ namespace BrinoVio
                     MItem pItem;
                     this.MainPlaylist.PlaylistGetByIndex(-1, out d, out s, out pItem);
                     double dDuration;
-                    int iPos;
-                    pItem.ItemPosGet(out dDuration, out iPos);
+                    int itemIndex;
+                    pItem.ItemPosGet(out dDuration, out itemIndex);
                     try
                     {
-                        this.Playlist.SelectedIndex = iPos;
+                        this.Playlist.SelectedIndex = itemIndex;
                     }
                     catch
                     {
@@ -770,8 +766,7 @@ namespace BrinoVio
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
-            var tmp = this._capturedList[this.CapturedDataGrid.SelectedIndex];
-            string path = tmp.FullPath;
+            string path = this._capturedList[this.CapturedDataGrid.SelectedIndex].FullPath;
             var tFile = new FileInfo(path);
 
             if (tFile.Exists)
@@ -828,8 +823,8 @@ namespace BrinoVio
             this._mainList.Clear();
             this.timelineList.Clear();
             int cnt;
-            double dDuration;
-            this.MainPlaylist.PlaylistGetCount(out cnt, out dDuration);
+            double dTotalDuration;
+            this.MainPlaylist.PlaylistGetCount(out cnt, out dTotalDuration);
             for (var i = 0; i < cnt; i++)
             {
                 double dur;
@@ -859,25 +854,23 @@ namespace BrinoVio
                     IsInternalSync = true
                 };
 
-                double dDuration2;
-                int key;
-                pItem.ItemPosGet(out dDuration2, out key);
-                var time2 = TimeSpan.FromSeconds(dDuration2);
-                string str2 = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
-                newItem.Position = str2;
+                double dDuration;
+                int itemIndex;
+                pItem.ItemPosGet(out dDuration, out itemIndex);
+                var time = TimeSpan.FromSeconds(dDuration);
+                newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
-                pItem.ItemPlayTimeGet(out dDuration2);
-                newItem.Lenght = dDuration2;
+                pItem.ItemPlayTimeGet(out dDuration);
+                newItem.Lenght = dDuration;
 
                 if (type != eMItemType.eMPIT_Command)
                 {
-                    string tmp = Truncate(name.Substring(name.LastIndexOf('\\') + 1), 45);
-                    newItem.Name = tmp;
+                    newItem.Name = Truncate(name.Substring(name.LastIndexOf('\\') + 1), 45);
                 }
                 else
                 {
-                    pItem.ItemCommandGet(out name, out string commandStr, out object pValue);
-                    newItem.Name = name + " " + commandStr;
+                    pItem.ItemCommandGet(out name, out string parameters, out object pValue);
+                    newItem.Name = name + " " + parameters;
                 }
 
                 this._mainList.Add(newItem);
@@ -1003,15 +996,14 @@ namespace BrinoVio
                 IsFile = false,
                 IsInternalSync = true
             };
-            double dDuration2;
-            int key;
-            pLive.ItemPosGet(out dDuration2, out key);
-            var time2 = TimeSpan.FromSeconds(dDuration2);
-            string str2 = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
-            newItem.Position = str2;
+            double dDuration;
+            int itemIndex;
+            pLive.ItemPosGet(out dDuration, out itemIndex);
+            var time = TimeSpan.FromSeconds(dDuration);
+            newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
-            pLive.ItemPlayTimeGet(out dDuration2);
-            newItem.Lenght = dDuration2;
+            pLive.ItemPlayTimeGet(out dDuration);
+            newItem.Lenght = dDuration;
 
             this.Playlist.Dispatcher.Invoke(
                 new Action(() =>
@@ -1069,7 +1061,7 @@ namespace BrinoVio
             }
         }
 
-        private void AddSubPlaylistItem(string[] array)
+        private void AddSubPlaylistItem(string[] files)
         {
             if (this.MainPlaylist == null)
             {
@@ -1079,24 +1071,24 @@ namespace BrinoVio
             int index = -1;
             MItem pPlaylist = null;
             var filename = string.Empty;
-            foreach (string t in array)
+            foreach (string path in files)
             {
                 index = -1;
                 if (pPlaylist == null)
                 {
                     try
                     {
-                        this.MainPlaylist.PlaylistAdd(null, t, "playlist", ref index, out pPlaylist);
+                        this.MainPlaylist.PlaylistAdd(null, path, "playlist", ref index, out pPlaylist);
                         if (string.IsNullOrEmpty(filename))
                         {
-                            filename = t;
+                            filename = path;
                         }
                     }
                     catch
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            CustomMessage.Display(Properties.Resources.File + t + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
+                            CustomMessage.Display(Properties.Resources.File + path + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
                         }));
                         pPlaylist = null;
                         filename = string.Empty;
@@ -1107,13 +1099,13 @@ namespace BrinoVio
                 {
                     try
                     {
-                        ((IMPlaylist)pPlaylist).PlaylistAdd(null, t, string.Empty, ref index, out var temp);
+                        ((IMPlaylist)pPlaylist).PlaylistAdd(null, path, string.Empty, ref index, out var temp);
                     }
                     catch
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            CustomMessage.Display(Properties.Resources.File + t + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
+                            CustomMessage.Display(Properties.Resources.File + path + Properties.Resources.CantAddToPlaylist, Window.GetWindow(this));
                         }));
                     }
                 }
@@ -1146,15 +1138,14 @@ namespace BrinoVio
                 item.FillControl(pPlaylist, this.PlaybackController.PlaylisTimeline.GetInterval());
             }), null);
 
-            double dDuration2;
-            int key;
-            pPlaylist.ItemPosGet(out dDuration2, out key);
-            var time2 = TimeSpan.FromSeconds(dDuration2);
-            string str2 = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
-            newItem.Position = str2;
+            double dDuration;
+            int itemIndex;
+            pPlaylist.ItemPosGet(out dDuration, out itemIndex);
+            var time = TimeSpan.FromSeconds(dDuration);
+            newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
-            pPlaylist.ItemPlayTimeGet(out dDuration2);
-            newItem.Lenght = dDuration2;
+            pPlaylist.ItemPlayTimeGet(out dDuration);
+            newItem.Lenght = dDuration;
 
             this.Playlist.Dispatcher.Invoke(new Action(() =>
             {
@@ -1171,16 +1162,16 @@ namespace BrinoVio
 
         public void ButtonAddCommand_Click(object sender, RoutedEventArgs e)
         {
-            var folderDialog4 = new System.Windows.Forms.FolderBrowserDialog
+            var folderDialog = new System.Windows.Forms.FolderBrowserDialog
             {
                 ShowNewFolderButton = false,
                 Description = Properties.Resources.imageSequenceTitle
             };
 
             var selectedFolder = string.Empty;
-            if (folderDialog4.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                selectedFolder = folderDialog4.SelectedPath;
+                selectedFolder = folderDialog.SelectedPath;
             }
 
             if (string.IsNullOrEmpty(selectedFolder))
@@ -1203,7 +1194,7 @@ namespace BrinoVio
             }
         }
 
-        private void AddIsItem(string s)
+        private void AddIsItem(string folder)
         {
             if (this.MainPlaylist == null)
             {
@@ -1215,7 +1206,7 @@ namespace BrinoVio
             try
             {
                 insertIndex = -1;
-                this.MainPlaylist.PlaylistAdd(null, Path.Combine(s, "*.*"), "mformats=false", ref insertIndex, out pItem);
+                this.MainPlaylist.PlaylistAdd(null, Path.Combine(folder, "*.*"), "mformats=false", ref insertIndex, out pItem);
             }
             catch
             {
@@ -1241,20 +1232,19 @@ namespace BrinoVio
 
             var newItem = new PlaylistItem
             {
-                Name = Properties.Resources.ImageSequence + ": " + Truncate(s.Substring(s.LastIndexOf("\\", StringComparison.Ordinal) + 1), 25),
+                Name = Properties.Resources.ImageSequence + ": " + Truncate(folder.Substring(folder.LastIndexOf("\\", StringComparison.Ordinal) + 1), 25),
                 TagItem = pItem,
                 IsFile = true,
                 IsInternalSync = true
             };
-            double dDuration2;
-            int key;
-            pItem.ItemPosGet(out dDuration2, out key);
-            var time2 = TimeSpan.FromSeconds(dDuration2);
-            string str2 = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
-            newItem.Position = str2;
+            double dDuration;
+            int itemIndex;
+            pItem.ItemPosGet(out dDuration, out itemIndex);
+            var time = TimeSpan.FromSeconds(dDuration);
+            newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
-            pItem.ItemPlayTimeGet(out dDuration2);
-            newItem.Lenght = dDuration2;
+            pItem.ItemPlayTimeGet(out dDuration);
+            newItem.Lenght = dDuration;
 
             this.Playlist.Dispatcher.Invoke(new Action(() =>
             {
@@ -1399,9 +1389,9 @@ namespace BrinoVio
         {
             var tabCol = (ObservableCollection<TabItem>)this.ParrenTabControl.ItemsSource;
 
-            foreach (var tmp in tabCol.Select(tabItem => (GeneralControl)tabItem.Content).Where(tmp => tmp != null).Where(tmp => tmp.FullScreen != null))
+            foreach (var control in tabCol.Select(tabItem => (GeneralControl)tabItem.Content).Where(control => control != null).Where(control => control.FullScreen != null))
             {
-                tmp.FullScreen.Close();
+                control.FullScreen.Close();
             }
 
             var curItem = (MenuItem)sender;
@@ -1453,7 +1443,7 @@ namespace BrinoVio
                 var curTrack = Convert.ToInt32(curTrackStr, CultureInfo.InvariantCulture);
                 var tracks = Convert.ToInt32(tracksQty, CultureInfo.InvariantCulture);
                 var multiselector = new MenuItem[tracks + 1];
-                var a = true;
+                var noTrackSelected = true;
                 for (var i = 1; i <= tracks; i++)
                 {
                     multiselector[i] = new MenuItem
@@ -1472,7 +1462,7 @@ namespace BrinoVio
                     }
 
                     multiselector[i].IsChecked = true;
-                    a = false;
+                    noTrackSelected = false;
                 }
 
                 var disableVideo = new MenuItem
@@ -1480,13 +1470,13 @@ namespace BrinoVio
                     Tag = (-1).ToString(CultureInfo.InvariantCulture),
                     Header = Properties.Resources.Disablevideo,
                     IsCheckable = true,
-                    IsChecked = a
+                    IsChecked = noTrackSelected
                 };
 
                 videoItem.Items.Add(disableVideo);
                 disableVideo.Click += this.VideoTrackSelection_Click;
             }
-            catch (Exception a)
+            catch (Exception ex)
             {
             }
         }
@@ -1532,7 +1522,7 @@ namespace BrinoVio
                 var curTrack = Convert.ToInt32(curTrackStr, CultureInfo.InvariantCulture);
                 var tracks = Convert.ToInt32(tracksQty, CultureInfo.InvariantCulture);
                 var multiselector = new MenuItem[tracks + 1];
-                var a = true;
+                var noTrackSelected = true;
                 for (var i = 1; i <= tracks; i++)
                 {
                     multiselector[i] = new MenuItem
@@ -1550,7 +1540,7 @@ namespace BrinoVio
                     }
 
                     multiselector[i].IsChecked = true;
-                    a = false;
+                    noTrackSelected = false;
                 }
 
                 var disableAudio = new MenuItem
@@ -1558,7 +1548,7 @@ namespace BrinoVio
                     Tag = (-1).ToString(CultureInfo.InvariantCulture),
                     Header = Properties.Resources.Disableaudio,
                     IsCheckable = true,
-                    IsChecked = a
+                    IsChecked = noTrackSelected
                 };
 
                 audioItem.Items.Add(disableAudio);
@@ -1745,9 +1735,9 @@ namespace BrinoVio
         private void OpenSettingsMenu(MPLATFORMLib.MItem currItem)
         {
             double dur;
-            int key;
-            currItem.ItemPosGet(out dur, out key);
-            this.Playlist.SelectedIndex = key;
+            int itemIndex;
+            currItem.ItemPosGet(out dur, out itemIndex);
+            this.Playlist.SelectedIndex = itemIndex;
             eMItemType type;
             currItem.ItemTypeGet(out type);
             switch (type)
@@ -1757,7 +1747,7 @@ namespace BrinoVio
                         var form = new FormFileName { Owner = Window.GetWindow(this) };
                         form.SetControlledObject((MFile)currItem);
                         form.ShowDialog();
-                        this.timelineList[key].FillControl(currItem, this.PlaybackController.PlaylisTimeline.GetInterval());
+                        this.timelineList[itemIndex].FillControl(currItem, this.PlaybackController.PlaylisTimeline.GetInterval());
                         break;
                     }
 
@@ -1795,11 +1785,11 @@ namespace BrinoVio
                     {
                         var form = new FormCommand { MPPlaylistItem = currItem, Owner = Window.GetWindow(this) };
                         form.ShowDialog();
-                        string tmp;
-                        string comm;
+                        string command;
+                        string parameters;
                         object pValue;
-                        currItem.ItemCommandGet(out tmp, out comm, out pValue);
-                        this._mainList[this.Playlist.SelectedIndex].Name = tmp + " " + comm;
+                        currItem.ItemCommandGet(out command, out parameters, out pValue);
+                        this._mainList[this.Playlist.SelectedIndex].Name = command + " " + parameters;
                         this._mainList[this.Playlist.SelectedIndex].TagItem = currItem;
                         break;
                     }
@@ -1982,13 +1972,12 @@ namespace BrinoVio
 
         public MainWindow.InternalTab GetTab()
         {
-            var internalTab = new MainWindow.InternalTab
+            return new MainWindow.InternalTab
             {
                 Playlist = this.tabItemPlayback.Visibility == Visibility.Visible ? this.MainPlaylist : null,
                 Live = this.tabItemCapture.Visibility == Visibility.Visible ? this.MainLiveClass : null,
                 Renderer = this.MainRenderer
             };
-            return internalTab;
         }
 
         public string GetOutputName()
@@ -2200,17 +2189,17 @@ namespace BrinoVio
                         if (this.MainPlaylist != null)
                         {
                             this.MainPlaylist.ObjectStateGet(out state);
-                            string tt = Properties.Resources.Nothing;
+                            string curItemName = Properties.Resources.Nothing;
                             try
                             {
-                                this.MainPlaylist.PlaylistGetByIndex(-1, out double d, out tt, out MItem newItem);
+                                this.MainPlaylist.PlaylistGetByIndex(-1, out double d, out curItemName, out MItem newItem);
                             }
                             catch (Exception ex)
                             {
                             }
 
                             res += Properties.Resources.MVPlaylist + MHelpers.StateToString(state) + Environment.NewLine;
-                            res += Properties.Resources.MVCurItem + tt + Environment.NewLine;
+                            res += Properties.Resources.MVCurItem + curItemName + Environment.NewLine;
 
                             MFrame goodFrame;
                             this.MainPlaylist.ObjectFrameGet(out goodFrame, string.Empty);
@@ -2264,17 +2253,17 @@ namespace BrinoVio
                 if (this.MainPlaylist != null)
                 {
                     this.MainPlaylist.ObjectStateGet(out state);
-                    string tt = Properties.Resources.Nothing;
+                    string curItemName = Properties.Resources.Nothing;
                     try
                     {
-                        this.MainPlaylist.PlaylistGetByIndex(-1, out double d, out tt, out MItem newItem);
+                        this.MainPlaylist.PlaylistGetByIndex(-1, out double d, out curItemName, out MItem newItem);
                     }
                     catch (Exception ex)
                     {
                     }
 
                     res += Properties.Resources.MVPlaylist + MHelpers.StateToString(state) + Environment.NewLine;
-                    res += Properties.Resources.MVCurItem + tt;
+                    res += Properties.Resources.MVCurItem + curItemName;
 
                     MFrame goodFrame;
                     this.MainPlaylist.ObjectFrameGet(out goodFrame, string.Empty);
@@ -2303,8 +2292,7 @@ namespace BrinoVio
 
         private void ShowItemInExplorer(object sender, RoutedEventArgs e)
         {
-            var tmpItem = this._mainList[this.Playlist.SelectedIndex];
-            MItem currItem = tmpItem.TagItem;
+            MItem currItem = this._mainList[this.Playlist.SelectedIndex].TagItem;
 
             currItem.FileNameGet(out string path);
 
@@ -2409,21 +2397,18 @@ namespace BrinoVio
 
                 if (tabType == "<None>")
                 {
-                    var rb1 = new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Playlist, GroupName = "TabListGroup" };
-                    rb.Add(rb1);
+                    rb.Add(new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Playlist, GroupName = "TabListGroup" });
                 }
                 else
                 {
                     if (tab.Live != null)
                     {
-                        var rb2 = new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Live, GroupName = "TabListGroup" };
-                        rb.Add(rb2);
+                        rb.Add(new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Live, GroupName = "TabListGroup" });
                     }
 
                     if (tab.Playlist != null)
                     {
-                        var rb3 = new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Playlist, GroupName = "TabListGroup" };
-                        rb.Add(rb3);
+                        rb.Add(new RadioButton { Content = Truncate(tab.Header, 45), Margin = new Thickness(5, 0, 0, 0), Tag = tab.Playlist, GroupName = "TabListGroup" });
                     }
                 }
             }
@@ -2446,7 +2431,7 @@ namespace BrinoVio
             }
         }
 
-        private void AddTabItem(string s, string tabName)
+        private void AddTabItem(string url, string tabName)
         {
             MItem pLive;
             if (this.MainPlaylist == null)
@@ -2455,7 +2440,7 @@ namespace BrinoVio
             }
 
             var insertIndex = -1;
-            this.MainPlaylist.PlaylistAdd(null, s, string.Empty, ref insertIndex, out pLive);
+            this.MainPlaylist.PlaylistAdd(null, url, string.Empty, ref insertIndex, out pLive);
 
             if (this._mainList.Count == 0)
             {
@@ -2477,13 +2462,12 @@ namespace BrinoVio
                 IsFile = false,
                 IsInternalSync = false
             };
-            pLive.ItemPosGet(out double dDuration2, out int key);
-            var time2 = TimeSpan.FromSeconds(dDuration2);
-            string str2 = $"{time2.Hours:D2}:{time2.Minutes:D2}:{time2.Seconds:D2}";
-            newItem.Position = str2;
+            pLive.ItemPosGet(out double dDuration, out int itemIndex);
+            var time = TimeSpan.FromSeconds(dDuration);
+            newItem.Position = $"{time.Hours:D2}:{time.Minutes:D2}:{time.Seconds:D2}";
 
-            pLive.ItemPlayTimeGet(out dDuration2);
-            newItem.Lenght = dDuration2;
+            pLive.ItemPlayTimeGet(out dDuration);
+            newItem.Lenght = dDuration;
 
             this.Playlist.Dispatcher.Invoke(new Action(() =>
             {
@@ -2507,9 +2491,9 @@ namespace BrinoVio
                 this.OpenFileTrimmerForCapturedItem(button.Tag.ToString());
         }
 
-        private void OpenFileTrimmerForCapturedItem(string toString)
+        private void OpenFileTrimmerForCapturedItem(string path)
         {
-            if (string.IsNullOrEmpty(toString))
+            if (string.IsNullOrEmpty(path))
             {
                 return;
             }
@@ -2517,7 +2501,7 @@ namespace BrinoVio
             var form = new CapturedFileEditor();
             form.IsPWR = true;
             form.Owner = Window.GetWindow(this);
-            form.SetControlledObjectCapture(toString);
+            form.SetControlledObjectCapture(path);
             form.ShowDialog();
         }
 
@@ -2527,8 +2511,7 @@ namespace BrinoVio
 
         public string GetDestination()
         {
-            var dir = this.CaptureController.GetDestination();
-            return dir;
+            return this.CaptureController.GetDestination();
         }
 
         public bool CheckIsMulticapturing()
@@ -2541,13 +2524,12 @@ namespace BrinoVio
 
         private void CapturedDataGrid_OnPreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var test = Mouse.DirectlyOver as DependencyObject;
-            if (test != null && !test.ToString().Contains("ScrollViewer"))
+            var elementUnderMouse = Mouse.DirectlyOver as DependencyObject;
+            if (elementUnderMouse != null && !elementUnderMouse.ToString().Contains("ScrollViewer"))
             {
                 try
                 {
-                    var tmp = this._capturedList[this.CapturedDataGrid.SelectedIndex];
-                    string path = tmp.FullPath;
+                    string path = this._capturedList[this.CapturedDataGrid.SelectedIndex].FullPath;
                     if (!string.IsNullOrEmpty(path))
                     {
                         var form = new CapturedFileEditor();
@@ -2836,8 +2818,7 @@ namespace BrinoVio
         {
             try
             {
-                var tmp = this._capturedList[this.CapturedDataGrid.SelectedIndex];
-                this._capturedList.Remove(tmp);
+                this._capturedList.Remove(this._capturedList[this.CapturedDataGrid.SelectedIndex]);
             }
             catch (Exception ex)
             {
@@ -2850,8 +2831,8 @@ namespace BrinoVio
             {
                 try
                 {
-                    IList tmp = this.CapturedDataGrid.SelectedItems.Cast<object>().ToList();
-                    foreach (var item in tmp)
+                    IList selectedItems = this.CapturedDataGrid.SelectedItems.Cast<object>().ToList();
+                    foreach (var item in selectedItems)
                     {
                         this._capturedList.Remove((CapturedItems)item);
                     }
@@ -2869,12 +2850,12 @@ namespace BrinoVio
             this.CapturedDataGrid.SelectAll();
         }
 
-        private void SortDurationCapturedItems(object sender, RoutedEventArgs e)
+        private void SortNameCapturedItems(object sender, RoutedEventArgs e)
         {
             StaticClass.Sort(this._capturedList, (x, y) => string.Compare(x.FileName, y.FileName, StringComparison.Ordinal), ListSortDirection.Ascending);
         }
 
-        private void SortDurationCapturedItemsDesc(object sender, RoutedEventArgs e)
+        private void SortNameCapturedItemsDesc(object sender, RoutedEventArgs e)
         {
             StaticClass.Sort(this._capturedList, (x, y) => string.Compare(x.FileName, y.FileName, StringComparison.Ordinal), ListSortDirection.Descending);
         }
@@ -2889,7 +2870,7 @@ namespace BrinoVio
             StaticClass.Sort(this._capturedList, (x, y) => x.Lenght.CompareTo(y.Lenght), ListSortDirection.Descending);
         }
 
-        private void SortDurationPlaylistItems(object sender, RoutedEventArgs e)
+        private void SortNamePlaylistItems(object sender, RoutedEventArgs e)
         {
             StaticClass.Sort(this._mainList, (x, y) => string.Compare(x.Name, y.Name, StringComparison.Ordinal), ListSortDirection.Ascending);
             var thr = new Thread(this.SortPlaylist) { Name = "SortPlaylist", Priority = ThreadPriority.BelowNormal };
@@ -2905,11 +2886,11 @@ namespace BrinoVio
 
             for (var count = 0; count < this._mainList.Count; count++)
             {
-                MItem ss = this._mainList[this._mainList.Count - 1 - count].TagItem;
+                MItem itemToMove = this._mainList[this._mainList.Count - 1 - count].TagItem;
                 for (var j = count; j < this._mainList.Count; j++)
                 {
                     this.MainPlaylist.PlaylistGetByIndex(j, out double temp, out string temp1, out MItem newItem);
-                    if (!Equals(newItem, ss))
+                    if (!Equals(newItem, itemToMove))
                     {
                         continue;
                     }
@@ -2917,9 +2898,9 @@ namespace BrinoVio
                     this.MainPlaylist.PlaylistReorder(j, -this._mainList.Count);
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                            var ass = this.timelineList[j];
+                            var timelineItem = this.timelineList[j];
                             this.timelineList.RemoveAt(j);
-                            this.timelineList.Insert(0, ass);
+                            this.timelineList.Insert(0, timelineItem);
                     }));
                 }
             }
@@ -2927,7 +2908,7 @@ namespace BrinoVio
             this.UpdatePositions();
         }
 
-        private void SortDurationPlaylistItemsDesc(object sender, RoutedEventArgs e)
+        private void SortNamePlaylistItemsDesc(object sender, RoutedEventArgs e)
         {
             StaticClass.Sort(this._mainList, (x, y) => string.Compare(x.Name, y.Name, StringComparison.Ordinal), ListSortDirection.Descending);
             var thr = new Thread(this.SortPlaylist) { Name = "SortPlaylist", Priority = ThreadPriority.BelowNormal };
@@ -2981,8 +2962,7 @@ namespace BrinoVio
 
         private void OpenCapturedFile(object sender, RoutedEventArgs e)
         {
-                var tmp = this._capturedList[this.CapturedDataGrid.SelectedIndex];
-                string path = tmp.FullPath;
+                string path = this._capturedList[this.CapturedDataGrid.SelectedIndex].FullPath;
 
                 if (string.IsNullOrEmpty(path))
                     return;
@@ -2999,9 +2979,9 @@ namespace BrinoVio
             this.CaptureController.RemoveSync(mObjSync);
         }
 
-        public void RemoveUnusedTabs(bool isRender1, string devManufacturer)
+        public void RemoveUnusedTabs(bool isRenderer, string devManufacturer)
         {
-            if (isRender1)
+            if (isRenderer)
             {
                 this.tabControl1.Items.Remove(this.tabItemCapture);
             }

@@ -286,11 +286,11 @@ namespace BrinoVio
             if (e.Key == Key.Delete)
             {
                 int count = PlaylistTable.SelectedItems.Count;
-                IList selectedItem = PlaylistTable.SelectedItems;
+                IList selectedItems = PlaylistTable.SelectedItems;
 
                 for (int i = 0; i < count; i++)
                 {
-                    _subPlaylist.PlaylistRemove(((PlaylistItem)selectedItem[0]).TagItem);
+                    _subPlaylist.PlaylistRemove(((PlaylistItem)selectedItems[0]).TagItem);
                     _subplaylistItems.RemoveAt(PlaylistTable.SelectedIndex);
                 }
                 UpdatePositions();
@@ -538,7 +538,7 @@ namespace BrinoVio
                     liveWnd.ShowDialog();
 
                     eMState devState;
-                    ((IMObject)(object)item).ObjectStateGet(out devState);
+                    ((IMObject)item).ObjectStateGet(out devState);
 
                     string devName;
                     string vDevPath;
@@ -546,7 +546,7 @@ namespace BrinoVio
 
                     if (devState == eMState.eMS_Running)
                     {
-                        ((IMDevice)(object)item).DeviceGet("video", out devName, out vDevPath, out vVideoPinNum);
+                        ((IMDevice)item).DeviceGet("video", out devName, out vDevPath, out vVideoPinNum);
                     }
                     else
                     {
